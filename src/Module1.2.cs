@@ -1,0 +1,1034 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Security;
+using evveVan.Engine;
+
+internal partial class Module1
+{
+	internal static unsafe void CopyFileInfo(dtsDataSourceFileInfo* pDest, dtsDataSourceFileInfo* pSource, int defaultSize)
+	{
+		// The first int of each record holds its own size in bytes. A zero size means "use
+		// defaultSize", so records that were never sized still copy.
+		int nBytes, nSize, num = *(int*)pDest;
+		if (num != 0)
+		{
+			nSize = num;
+		}
+		else
+		{
+			nSize = defaultSize;
+		}
+		int nDestSize;
+		int num2 = *(int*)pSource;
+		if (num2 != 0)
+		{
+			nBytes = num2;
+		}
+		else
+		{
+			nBytes = defaultSize;
+		}
+		// Only the smaller of the two sizes is copied. For example, with a 100-byte destination
+		// and an 80-byte source, 80 bytes are copied and the destination's tail stays as it was.
+		if (nSize < nBytes)
+		{
+			nDestSize = nSize;
+		}
+		else
+		{
+			nDestSize = nBytes;
+		}
+		// The copy overwrites the destination's size header with the source's, so the original
+		// size is saved here and written back after the memmove. This keeps the caller's declared
+		// size, including a zero one.
+		int nReal = num;
+		memmove((void*)pDest, (void*)pSource, (uint)((ulong)((long)nDestSize)));
+		*(int*)pDest = nReal;
+	}
+
+	internal static unsafe long GetFileLength(dtsContainerItemInfo* pItem)
+	{
+		// The int at 1602 acts as the record's size. Only records of at least 2162 bytes reach the
+		// 64-bit length at 2154, so smaller ones must use the 32-bit field at 2134.
+		if ((uint)(*(int*)((byte*)pItem + 1602)) < 2162u)
+		{
+			return (long)(*(int*)((byte*)pItem + 2134));
+		}
+		long nLength = *(long*)((byte*)pItem + 2154);
+		// A zero 64-bit length is treated as unset, and the 32-bit field is used instead.
+		if (nLength != 0L)
+		{
+			return nLength;
+		}
+		return (long)(*(int*)((byte*)pItem + 2134));
+	}
+
+	internal static unsafe void SetFileLength(dtsContainerItemInfo* pItem, long l)
+	{
+		// The 64-bit field is written only when the record is large enough to hold it. Otherwise
+		// the write would land past the record's end.
+		if ((uint)(*(int*)((byte*)pItem + 1602)) >= 2162u)
+		{
+			*(long*)((byte*)pItem + 2154) = l;
+		}
+		// The 32-bit field gets the length only below int.MaxValue. Larger lengths store 0 there.
+		// For example, 3,000,000,000 leaves 0 at 2134 and the full value at 2154.
+		if (l < 2147483647L)
+		{
+			*(int*)((byte*)pItem + 2134) = (int)l;
+			return;
+		}
+		*(int*)((byte*)pItem + 2134) = 0;
+	}
+
+	internal static unsafe TypeId GetTypeId(DFileConvertJob* self)
+	{
+		return (TypeId)(*(int*)((byte*)self + 732));
+	}
+
+	internal static unsafe dtsErrorInfo* GetErrorInfo(DJobBase* self)
+	{
+		return (dtsErrorInfo*)((byte*)self + 8);
+	}
+
+	internal static unsafe void Copy(DExtractionOptions* self, DExtractionOptions* other)
+	{
+		cck(self, (dtsExtractionOptions*)((byte*)other + 240));
+	}
+
+	internal static unsafe dtsExtractionOptions* AsOptStruct(DExtractionOptions* self)
+	{
+		return (dtsExtractionOptions*)((byte*)self + 240);
+	}
+
+	internal static unsafe void Init(DFileConvertJob* self, DExtractionOptions* opts)
+	{
+		cck((DExtractionOptions*)((byte*)self + 760), (dtsExtractionOptions*)((byte*)opts + 240));
+		*(int*)((byte*)self + 744) = (int)((byte*)self + 1000);
+	}
+
+	internal static unsafe void SetFlags(DExtractionOptions* self, int f)
+	{
+		*(int*)((byte*)self + 244) = f;
+	}
+
+	internal static unsafe void set_docId(DFileConvertJob* self, int docId)
+	{
+		*(int*)((byte*)self + 724) = docId;
+	}
+
+	internal static unsafe void set_type(DFileConvertJob* self, int t)
+	{
+		*(int*)((byte*)self + 720) = t;
+	}
+
+	internal static unsafe void AssignTo(DStringProperty* self, DString* utf8Dest)
+	{
+		bai(utf8Dest, (DString*)self);
+	}
+
+	internal static unsafe int GetCompareMethod(DFileConvertJob* self)
+	{
+		return *(int*)((byte*)self + 720);
+	}
+
+	internal static unsafe int GetDocNumber(DFileConvertJob* self)
+	{
+		return *(int*)((byte*)self + 724);
+	}
+
+	internal unsafe static int* GetRequestFlagsPtr(DSearchResults* self)
+	{
+		// The flags pointer is returned only when the int at 488 is zero or above. Callers must
+		// handle null.
+		if (*(int*)((byte*)self + 488) > -1)
+		{
+			return (int*)(*(int*)((byte*)self + 239));
+		}
+		return null;
+	}
+
+	internal unsafe static int* GetResponseFlagsPtr(DSearchResults* self)
+	{
+		if (*(int*)((byte*)self + 488) > -1)
+		{
+			return (int*)(*(int*)((byte*)self + 239));
+		}
+		return null;
+	}
+
+	internal static unsafe int GetDocCount(dtsSearchResults* self)
+	{
+		// The counts are fetched from the native results only once. The flag at 24 caches them, so
+		// later calls return the stored doc count at 20 without a native call.
+		if (*(int*)((byte*)self + 24) == 0)
+		{
+			dtsSR_GetCounts(*(int*)((byte*)self + 4), (int*)((byte*)self + 12), (int*)((byte*)self + 16), (int*)((byte*)self + 20));
+			dtsSR_GetSearchFlags(*(int*)((byte*)self + 4), (int*)((byte*)self + 36), (int*)((byte*)self + 40));
+		}
+		*(int*)((byte*)self + 24) = 1;
+		return *(int*)((byte*)self + 20);
+	}
+
+	internal unsafe static DStringProperty* filterSpec(DSearchResults* self)
+	{
+		brd(self);
+		return (DStringProperty*)((byte*)self + 612);
+	}
+
+	internal unsafe static string AsString(DStringProperty* self)
+	{
+		return bcf((DString*)self);
+	}
+
+	internal static unsafe void* Destroy(DOptions* self, uint flags)
+	{
+		// Bit 0 of flags chooses between destruct-only and destruct-and-free.
+		cde(self);
+		if ((flags & 1u) != 0u)
+		{
+			delete((void*)self);
+		}
+		return (void*)self;
+	}
+
+	internal static unsafe void* Destroy(dtsErrorInfo* self, uint flags)
+	{
+		bmz(self);
+		if ((flags & 1u) != 0u)
+		{
+			delete((void*)self);
+		}
+		return (void*)self;
+	}
+
+	/// <summary>
+	/// The native cache handle is at +4, and the byte at 0 says whether this wrapper owns it. Only
+	/// an owned handle is freed, but both fields are cleared either way, so a second Release does
+	/// nothing.
+	/// </summary>
+	internal static unsafe void Release(dtsIndexCache* self)
+	{
+		uint num = (uint)(*(int*)((byte*)self + 4));
+		if (num != 0u)
+		{
+			if (*(bool*)self)
+			{
+				dtsIndexCache_Free(num);
+			}
+			*(int*)((byte*)self + 4) = 0;
+			*(bool*)self = false;
+		}
+	}
+
+	internal static unsafe void GetStatus(dtsIndexCache* self, dtsIndexCacheStatus* status)
+	{
+		uint num = (uint)(*(int*)((byte*)self + 4));
+		if (num != 0u)
+		{
+			dtsIndexCache_GetStatus(num, status);
+		}
+	}
+
+	internal static unsafe void SetOptions(dtsIndexCache* self, dtsIndexCacheOptions* options)
+	{
+		uint num = (uint)(*(int*)((byte*)self + 4));
+		if (num != 0u)
+		{
+			dtsIndexCache_SetOptions(num, options);
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool CloseIndex(dtsIndexCache* self, sbyte* filenamePattern)
+	{
+		uint num = (uint)(*(int*)((byte*)self + 4));
+		return num != 0u && dtsIndexCache_CloseIndex(num, filenamePattern) != 0;
+	}
+
+	internal static unsafe void* GetIndexListClone(dtsIndexCache* self)
+	{
+		uint num = (uint)(*(int*)((byte*)self + 4));
+		if (num != 0u)
+		{
+			return (void*)dtsIndexCache_GetOpenIndexes(num);
+		}
+		return null;
+	}
+
+	internal static unsafe void Init(dtsIndexCache* self)
+	{
+		*(sbyte*)self = 0;
+		*(int*)((byte*)self + 4) = 0;
+	}
+
+	/// <summary>
+	/// This matches Release, so destroying after a Release is harmless.
+	/// </summary>
+	internal static unsafe void Destroy(dtsIndexCache* self)
+	{
+		uint num = (uint)(*(int*)((byte*)self + 4));
+		if (num != 0u)
+		{
+			if (*(bool*)self)
+			{
+				dtsIndexCache_Free(num);
+			}
+			*(int*)((byte*)self + 4) = 0;
+			*(bool*)self = false;
+		}
+	}
+
+	internal static unsafe void* Destroy(dtsIndexCache* self, uint flags)
+	{
+		uint num = (uint)(*(int*)((byte*)self + 4));
+		if (num != 0u)
+		{
+			if (*(bool*)self)
+			{
+				dtsIndexCache_Free(num);
+			}
+			*(int*)((byte*)self + 4) = 0;
+			*(bool*)self = false;
+		}
+		// Bit 0 of flags also frees this block's memory. Without it only the contents are torn
+		// down, as for an embedded or stack object.
+		if ((flags & 1u) != 0u)
+		{
+			delete((void*)self);
+		}
+		return (void*)self;
+	}
+
+	internal static unsafe void ClearContents(InternalApiIndexJob.CJobStatus* self)
+	{
+		// The three buffered sections are reset before their flags and the change counter are
+		// zeroed. With the counter at 0, the next lazy CopyStateFrom from any non-zero source
+		// copies again.
+		cdy((InternalApiIndexJob.CIndexProgressWithBuffers*)self);
+		cdw((InternalApiIndexJob.CMergeStatusWithBuffers*)((byte*)self + 420));
+		cdu((InternalApiIndexJob.CVerifyStatusWithBuffers*)((byte*)self + 552));
+		*(int*)((byte*)self + 688) = 0;
+		*(int*)((byte*)self + 692) = 0;
+		*(int*)((byte*)self + 684) = 0;
+		*(int*)((byte*)self + 700) = 0;
+		*(int*)((byte*)self + 696) = 0;
+	}
+
+	internal static unsafe void CopyStateFrom(InternalApiIndexJob.CJobStatus* self, InternalApiIndexJob.CJobStatus* other, int fLazy)
+	{
+		// In lazy mode the copy is skipped while the change counter at 696 matches the source's.
+		// The counter is copied last, so a partial copy is retried on the next call.
+		if (fLazy == 0 || *(int*)((byte*)self + 696) != *(int*)((byte*)other + 696))
+		{
+			*(int*)((byte*)self + 684) = *(int*)((byte*)other + 684);
+			*(int*)((byte*)self + 688) = *(int*)((byte*)other + 688);
+			*(int*)((byte*)self + 692) = *(int*)((byte*)other + 692);
+			*(int*)((byte*)self + 700) = *(int*)((byte*)other + 700);
+			// The index, merge and verify buffers are copied only when their "present" flag at
+			// 684, 688 or 692 is set. The flags are copied first so that these checks test the
+			// source's state.
+			if (*(int*)((byte*)self + 684) != 0)
+			{
+				api((InternalApiIndexJob.CIndexProgressWithBuffers*)self, (dtsIndexProgressInfo*)other);
+			}
+			if (*(int*)((byte*)self + 688) != 0)
+			{
+				aph((InternalApiIndexJob.CMergeStatusWithBuffers*)((byte*)self + 420), (dtsMergeStatusInfo*)((byte*)other + 420));
+			}
+			if (*(int*)((byte*)self + 692) != 0)
+			{
+				apg((InternalApiIndexJob.CVerifyStatusWithBuffers*)((byte*)self + 552), (dtsVerifyStatusInfo*)((byte*)other + 552));
+			}
+			*(int*)((byte*)self + 696) = *(int*)((byte*)other + 696);
+		}
+	}
+
+	internal unsafe static void OnIndexProgress(InternalApiIndexJob.CApiIndexJob* job, dtsIndexProgressInfo* info)
+	{
+	}
+
+	internal unsafe static void OnMergeProgress(InternalApiIndexJob.CApiIndexJob* job, dtsMergeStatusInfo* info)
+	{
+	}
+
+	internal unsafe static void OnVerifyProgress(InternalApiIndexJob.CApiIndexJob* job, dtsVerifyStatusInfo* info)
+	{
+	}
+
+	internal unsafe static void OnIndexJobDone(InternalApiIndexJob.CApiIndexJob* job)
+	{
+	}
+
+	internal unsafe static void* GetInfo(InternalApiIndexJob.CInputStreamMaker* self)
+	{
+		return (void*)(*(int*)((byte*)self + 1784));
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool AppendIfSet(CNetDataSource* self, DString* dest)
+	{
+		// The return value tells the caller whether anything was appended. When the flag is false,
+		// dest is left untouched.
+		if (*(bool*)((byte*)self + 226))
+		{
+			aoz(dest, *(int*)((byte*)self + 228 + 12), *(int*)((byte*)self + 228 + 4));
+		}
+		return *(bool*)((byte*)self + 226);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool AppendIfSet(CApiIndexJobForNet* self, DString* dest)
+	{
+		if (*(bool*)((byte*)self + 4982))
+		{
+			aoz(dest, *(int*)((byte*)self + 4996), *(int*)((byte*)self + 4988));
+		}
+		return *(bool*)((byte*)self + 4982);
+	}
+
+	internal unsafe static void OnIndexProgress(CApiIndexJobForNet* self, dtsIndexProgressInfo* info)
+	{
+		// The handler slot is a GCHandle that may hold null. Progress is built and forwarded only
+		// when a handler is set.
+		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
+		if (GetStatusHandler((fu*)handler) != null)
+		{
+			cfy(self, info);
+			GetStatusHandlerTarget((fu*)handler).OnProgressUpdate(GetProgressInfo((fw*)((byte*)self + 4748)));
+		}
+	}
+
+	internal unsafe static void OnMergeProgress(CApiIndexJobForNet* self, dtsMergeStatusInfo* info)
+	{
+		evveVan.Engine.IndexProgressInfo info2;
+		CApiIndexJobForNet* ptr;
+		// The merge and verify callbacks reuse the shared progress object at 4748, setting step,
+		// update type and percent from the native info before notifying the handler.
+		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
+		if (GetStatusHandler((fu*)handler) != null)
+		{
+			ptr = (CApiIndexJobForNet*)((byte*)self + 4748);
+			info2 = GetProgressInfo((fw*)ptr);
+			info2.Step = evveVan.Engine.IndexingStep.ixStepMergingIndexes;
+			info2.UpdateType = evveVan.Engine.MessageCode.dtsnIndexMergeJobProgress;
+			info2.PercentDone = *(int*)((byte*)info + 44);
+			GetStatusHandlerTarget((fu*)handler).OnProgressUpdate(GetProgressInfo((fw*)ptr));
+		}
+	}
+
+	internal unsafe static void OnVerifyProgress(CApiIndexJobForNet* self, dtsVerifyStatusInfo* info)
+	{
+		evveVan.Engine.IndexProgressInfo info2;
+		CApiIndexJobForNet* ptr;
+		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
+		if (GetStatusHandler((fu*)handler) != null)
+		{
+			ptr = (CApiIndexJobForNet*)((byte*)self + 4748);
+			info2 = GetProgressInfo((fw*)ptr);
+			info2.Step = evveVan.Engine.IndexingStep.ixStepVerifyingIndex;
+			info2.UpdateType = evveVan.Engine.MessageCode.dtsnIndexVerifyProgress;
+			info2.PercentDone = *(int*)((byte*)info + 28);
+			GetStatusHandlerTarget((fu*)handler).OnProgressUpdate(GetProgressInfo((fw*)ptr));
+		}
+	}
+
+	/// <summary>
+	/// This is an owning pointer. The flag at +4 is true only for a non-null pointer, so wrapping
+	/// null owns nothing.
+	/// </summary>
+	internal unsafe static bx* Wrap(bx* self, DInputStreamBase* p)
+	{
+		*(bool*)((byte*)self + 4) = false;
+		*(int*)self = (int)((ulong)((long)p));
+		bool flag = (IntPtr)p != IntPtr.Zero;
+		*(bool*)((byte*)self + 4) = flag;
+		return self;
+	}
+
+	[DebuggerStepThrough]
+	[SecuritySafeCritical]
+	internal unsafe static fr* Init(fr* self)
+	{
+		// This allocates a handle whose target is null, so a later Assign can set Target without a
+		// new allocation. Each Init must be paired with exactly one Free.
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fr* Init(fr* self, Stream t)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	/// <summary>
+	/// This allocates a separate handle to the same object instead of sharing r's handle, so each
+	/// wrapper frees its own handle.
+	/// </summary>
+	internal unsafe static fr* Init(fr* self, fr* r)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)r);
+		GCHandle handle = (GCHandle)intPtr;
+		IntPtr intPtr2 = (IntPtr)GCHandle.Alloc(handle.Target);
+		*(int*)self = (int)intPtr2.ToPointer();
+		return self;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void Free(fr* self)
+	{
+		// The handle slot is zeroed after freeing so the stored value no longer refers to the
+		// released handle.
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
+		*(int*)self = 0;
+	}
+
+	/// <summary>
+	/// Assign replaces only the target of this wrapper's existing handle. No handle is allocated or
+	/// freed, and r keeps its own.
+	/// </summary>
+	internal unsafe static fr* Assign(fr* self, fr* r)
+	{
+		Stream t = GetStream(r);
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static Stream GetStream(fr* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (Stream)handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static Stream GetStreamTarget(fr* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (Stream)handle.Target;
+	}
+
+	[DebuggerStepThrough]
+	[SecuritySafeCritical]
+	internal unsafe static fv* Init(fv* self)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fv* Init(fv* self, byte[] t)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void Free(fv* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
+		*(int*)self = 0;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static fv* Assign(fv* self, byte[] t)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	internal unsafe static fv* Assign(fv* self, fv* r)
+	{
+		byte[] t = GetBytes(r);
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static byte[] GetBytes(fv* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (byte[])handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	[DebuggerStepThrough]
+	internal unsafe static fs* Init(fs* self)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fs* Init(fs* self, DataSource t)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fs* Init(fs* self, fs* r)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)r);
+		GCHandle handle = (GCHandle)intPtr;
+		IntPtr intPtr2 = (IntPtr)GCHandle.Alloc(handle.Target);
+		*(int*)self = (int)intPtr2.ToPointer();
+		return self;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void Free(fs* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
+		*(int*)self = 0;
+	}
+
+	internal unsafe static fs* Assign(fs* self, fs* r)
+	{
+		DataSource t = GetDataSourceTarget(r);
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static DataSource GetDataSource(fs* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (DataSource)handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	[DebuggerStepThrough]
+	internal unsafe static fu* Init(fu* self)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fu* Init(fu* self, IIndexStatusHandler t)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fu* Init(fu* self, fu* r)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)r);
+		GCHandle handle = (GCHandle)intPtr;
+		IntPtr intPtr2 = (IntPtr)GCHandle.Alloc(handle.Target);
+		*(int*)self = (int)intPtr2.ToPointer();
+		return self;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void Free(fu* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
+		*(int*)self = 0;
+	}
+
+	internal unsafe static fu* Assign(fu* self, fu* r)
+	{
+		IIndexStatusHandler t = GetStatusHandler(r);
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static IIndexStatusHandler GetStatusHandler(fu* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (IIndexStatusHandler)handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static IIndexStatusHandler GetStatusHandlerTarget(fu* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (IIndexStatusHandler)handle.Target;
+	}
+
+	[DebuggerStepThrough]
+	[SecuritySafeCritical]
+	internal unsafe static fw* Init(fw* self)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fw* Init(fw* self, IndexProgressInfo t)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static void Free(fw* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
+		*(int*)self = 0;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static fw* Assign(fw* self, IndexProgressInfo t)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	internal unsafe static fw* Assign(fw* self, fw* r)
+	{
+		IndexProgressInfo t = GetProgressInfo(r);
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static IndexProgressInfo GetProgressInfo(fw* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (IndexProgressInfo)handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static IndexProgressInfo GetProgressInfoTarget(fw* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (IndexProgressInfo)handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	[DebuggerStepThrough]
+	internal unsafe static fx* Init(fx* self)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	internal unsafe static fx* Init(fx* self, IndexFileInfo t)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
+		*(int*)self = (int)intPtr.ToPointer();
+		return self;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static void Free(fx* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
+		*(int*)self = 0;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static fx* Assign(fx* self, IndexFileInfo t)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	internal unsafe static fx* Assign(fx* self, fx* r)
+	{
+		IndexFileInfo t = GetFileInfo(r);
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
+		return self;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static IndexFileInfo GetFileInfo(fx* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (IndexFileInfo)handle.Target;
+	}
+
+	/// <summary>
+	/// The flag at +4 marks ownership of the job status, and it is set only for a non-null pointer.
+	/// </summary>
+	internal unsafe static fy* Init(fy* self, InternalApiIndexJob.CJobStatus* p)
+	{
+		*(bool*)((byte*)self + 4) = false;
+		*(int*)self = (int)((ulong)((long)p));
+		bool flag = (IntPtr)p != IntPtr.Zero;
+		*(bool*)((byte*)self + 4) = flag;
+		return self;
+	}
+
+	internal unsafe static void Destroy(fy* self)
+	{
+		// The stored pointer is cleared before the status is destroyed. Clearing at the end as
+		// well leaves the wrapper empty whether or not it owned anything.
+		if (*(bool*)((byte*)self + 4))
+		{
+			InternalApiIndexJob.CJobStatus* ptr = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+			*(int*)self = 0;
+			if (ptr != null)
+			{
+				ceh(ptr);
+				delete((void*)ptr);
+			}
+		}
+		*(int*)self = 0;
+		*(bool*)((byte*)self + 4) = false;
+	}
+
+	internal unsafe static InternalApiIndexJob.CJobStatus* GetJobStatus(fy* self)
+	{
+		return (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+	}
+
+	internal unsafe static InternalApiIndexJob.CJobStatus* GetJobStatusPointer(fy* self)
+	{
+		return (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+	}
+
+	internal unsafe static void Negate(bx* self)
+	{
+		*(bool*)((byte*)self + 4) = false;
+		*(int*)self = 0;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static DataSource GetDataSourceTarget(fs* self)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)self);
+		GCHandle handle = (GCHandle)intPtr;
+		return (DataSource)handle.Target;
+	}
+
+	internal unsafe static void Release(fy* self)
+	{
+		if (*(bool*)((byte*)self + 4))
+		{
+			InternalApiIndexJob.CJobStatus* ptr = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+			*(int*)self = 0;
+			if (ptr != null)
+			{
+				ceh(ptr);
+				delete((void*)ptr);
+			}
+		}
+		*(int*)self = 0;
+		*(bool*)((byte*)self + 4) = false;
+	}
+
+	internal unsafe static InternalApiIndexJob.CJobStatus* Assign(fy* self, InternalApiIndexJob.CJobStatus* p)
+	{
+		// The old owned status is destroyed before the new pointer is taken. Assigning the pointer
+		// already held would destroy it, so callers must pass a different pointer.
+		if (*(bool*)((byte*)self + 4))
+		{
+			InternalApiIndexJob.CJobStatus* ptr = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+			*(int*)self = 0;
+			if (ptr != null)
+			{
+				ceh(ptr);
+				delete((void*)ptr);
+			}
+		}
+		*(bool*)((byte*)self + 4) = false;
+		*(int*)self = (int)((ulong)((long)p));
+		bool flag = (IntPtr)p != IntPtr.Zero;
+		*(bool*)((byte*)self + 4) = flag;
+		return p;
+	}
+
+	/// <summary>
+	/// This drops ownership without deleting, for when the status has been handed elsewhere.
+	/// </summary>
+	internal unsafe static void Negate(fy* self)
+	{
+		*(bool*)((byte*)self + 4) = false;
+		*(int*)self = 0;
+	}
+
+	internal unsafe static void* Destroy(InternalApiIndexJob.CJobStatus* self, uint flags)
+	{
+		ceh(self);
+		if ((flags & 1u) != 0u)
+		{
+			delete((void*)self);
+		}
+		return (void*)self;
+	}
+
+	internal unsafe static bw* Init(bw* self, int aSize)
+	{
+		*(int*)self = 0;
+		*(int*)((byte*)self + 4) = 0;
+		*(int*)((byte*)self + 8) = 0;
+		*(int*)((byte*)self + 16) = 0;
+		*(int*)((byte*)self + 20) = 0;
+		*(bool*)((byte*)self + 24) = false;
+		// A size below 1 is raised to 1, so a zero or negative request still allocates.
+		if (aSize < 1)
+		{
+			aSize = 1;
+		}
+		aqk(self, aSize);
+		return self;
+	}
+
+	internal unsafe static void Release(bw* self)
+	{
+		// The native buffer is released only if present. The two counts are reset so the object
+		// reads as empty.
+		uint num = (uint)(*(int*)((byte*)self + 8));
+		if (num != 0u)
+		{
+			cpx(num);
+			*(int*)((byte*)self + 8) = 0;
+		}
+		*(int*)self = 0;
+		*(int*)((byte*)self + 4) = 0;
+	}
+
+	/// <summary>
+	/// This is a linear search that returns the index of the first entry equal to s, or -1 when
+	/// none matches or the set is empty.
+	/// </summary>
+	internal unsafe static int Contains(DStringSetProperty* self, sbyte* s)
+	{
+		int num = 0;
+		if (0 < bgh((DStringSet*)self))
+		{
+			while (true)
+			{
+				sbyte* ptr = bgr((DStringSet*)self, num);
+				sbyte b = *s;
+				sbyte b2 = *ptr;
+				// Bytes are compared as signed values. A pair of strings leaves the inner loop as
+				// soon as one byte differs.
+				if (b >= b2)
+				{
+					// num2 is the distance from the entry to s. Stepping ptr alone then reads both
+					// strings in step.
+					int num2 = (int)((byte*)s - (byte*)ptr);
+					while (b <= b2)
+					{
+						// Reaching a terminator with every byte equal means the whole string
+						// matched.
+						if (b == 0)
+						{
+							return num;
+						}
+						ptr++;
+						b = *(ptr + num2);
+						b2 = *ptr;
+						if (b < b2)
+						{
+							break;
+						}
+					}
+				}
+				num++;
+				if (num >= bgh((DStringSet*)self))
+				{
+					break;
+				}
+			}
+		}
+		return -1;
+	}
+
+	internal unsafe static void SetWordCache(DIndexMergeJob* self, int f)
+	{
+		*(int*)((byte*)self + 228) = f;
+	}
+
+	internal unsafe static void SetAccentsMatter(DIndexJob* self, int v)
+	{
+		*(int*)((byte*)self + 3272) = v;
+	}
+
+	/// <summary>
+	/// The boolean setters store exactly 0 or 1 in a short field, whatever non-zero value is passed
+	/// in.
+	/// </summary>
+	internal unsafe static void SetFavorLongUSPatents(DIndexJob* self, int v)
+	{
+		*(short*)((byte*)self + 1158) = (short)((v != 0) ? 1 : 0);
+	}
+
+	internal unsafe static void SetIndexFoldedFields(DIndexJob* self, int v)
+	{
+		*(short*)((byte*)self + 1160) = (short)((v != 0) ? 1 : 0);
+	}
+
+	internal unsafe static void SetKeepCommonWordsColumn(DIndexJob* self, int v)
+	{
+		*(short*)((byte*)self + 1156) = (short)((v != 0) ? 1 : 0);
+	}
+
+	internal unsafe static void SetExtraFlag(DIndexJob* self, int v)
+	{
+		*(short*)((byte*)self + 1150) = (short)((v != 0) ? 1 : 0);
+	}
+
+	internal unsafe static void SetRemovePunctuation(DIndexJob* self, int v)
+	{
+		*(short*)((byte*)self + 1154) = (short)((v != 0) ? 1 : 0);
+	}
+
+	internal unsafe static void SetRemoveSentenceBreaks(DIndexJob* self, int v)
+	{
+		*(short*)((byte*)self + 1152) = (short)((v != 0) ? 1 : 0);
+	}
+}

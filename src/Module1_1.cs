@@ -1,0 +1,968 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security;
+internal partial class Module1
+{
+	/// <summary>
+	/// Any nonzero v is stored as 1, so the field only ever holds 0 or 1.
+	/// </summary>
+	internal static unsafe void cia(DIndexJob* a, int v)
+	{
+		*(short*)((long)a + (long)1148) = (short)(v == 0 ? 0 : 1);
+	}
+	/// <summary>
+	/// Nonzero values are normalised to 1.
+	/// </summary>
+	internal static unsafe void cib(DIndexJob* a, int v)
+	{
+		*(short*)((long)a + (long)1146) = (short)(v == 0 ? 0 : 1);
+	}
+	internal static unsafe void cic(DIndexJob* a, int v)
+	{
+		*(int*)((long)a + (long)3260) = v;
+	}
+	/// <summary>
+	/// When the value at +4 is 7, the count is taken from +140 instead of +20.
+	/// </summary>
+	internal static unsafe int cij(dtsIndexProgressInfo* a)
+	{
+		if (*(int*)((long)a + (long)4) == 7)
+		{
+			return *(int*)((long)a + (long)140);
+		}
+		return *(int*)((long)a + (long)20);
+	}
+	internal static unsafe void cik(DCriticalSection* a)
+	{
+		DeleteCriticalSection((_RTL_CRITICAL_SECTION*)a);
+	}
+	/// <summary>
+	/// The critical section must be initialised here before use, and released with cik.
+	/// </summary>
+	internal static unsafe DCriticalSection* cil(DCriticalSection* a)
+	{
+		InitializeCriticalSection((_RTL_CRITICAL_SECTION*)a);
+		return a;
+	}
+	internal static unsafe void cim(DListIndexJob* a, int v)
+	{
+		*(int*)((long)a + (long)288) = v;
+	}
+	internal static unsafe void cin(DListIndexJob* a, int v)
+	{
+		*(int*)((long)a + (long)292) = v;
+	}
+	internal static unsafe dtsErrorInfo* cio(DJobBase* a)
+	{
+		return (dtsErrorInfo*)((long)a + (long)8);
+	}
+	/// <summary>
+	/// The pointer at +0 is owned only while the byte at +4 is nonzero. A null p therefore leaves
+	/// the holder not owning anything.
+	/// </summary>
+	internal static unsafe gd* cip(gd* a, DOptions* p)
+	{
+		*(sbyte*)((long)a + (long)4) = 0;
+		*(int*)a = (int)p;
+		*(sbyte*)((long)a + (long)4) = (sbyte)(p == null ? 0 : 1);
+		return a;
+	}
+	/// <summary>
+	/// The options are destroyed and deleted only when the holder owns them. The pointer is zeroed
+	/// before deletion, so the holder never refers to freed memory.
+	/// </summary>
+	internal static unsafe void ciq(gd* a)
+	{
+		if (*(byte*)((long)a + (long)4) != 0)
+		{
+			DOptions* options = (DOptions*)*(int*)a;
+			*(int*)a = 0;
+			if ((long)options != 0)
+			{
+				cde(options);
+				delete((void*)options);
+			}
+		}
+		*(int*)a = 0;
+		*(sbyte*)((long)a + (long)4) = 0;
+	}
+	internal static unsafe DOptions* cir(gd* a)
+	{
+		return (DOptions*)*(int*)a;
+	}
+	internal static unsafe void cis(gd* a)
+	{
+		if (*(byte*)((long)a + (long)4) != 0)
+		{
+			DOptions* options = (DOptions*)*(int*)a;
+			*(int*)a = 0;
+			if ((long)options != 0)
+			{
+				cde(options);
+				delete((void*)options);
+			}
+		}
+		*(int*)a = 0;
+		*(sbyte*)((long)a + (long)4) = 0;
+	}
+	/// <summary>
+	/// The previously owned options are released before p is adopted. Passing the same pointer that
+	/// is already held would delete it first.
+	/// </summary>
+	internal static unsafe DOptions* cit(gd* a, DOptions* p)
+	{
+		if (*(byte*)((long)a + (long)4) != 0)
+		{
+			DOptions* options = (DOptions*)*(int*)a;
+			*(int*)a = 0;
+			if ((long)options != 0)
+			{
+				cde(options);
+				delete((void*)options);
+			}
+		}
+		*(sbyte*)((long)a + (long)4) = 0;
+		*(int*)a = (int)p;
+		*(sbyte*)((long)a + (long)4) = (sbyte)(p == null ? 0 : 1);
+		return p;
+	}
+	/// <summary>
+	/// Ownership is dropped without freeing anything. The caller becomes responsible for the
+	/// options.
+	/// </summary>
+	internal static unsafe void ciu(gd* a)
+	{
+		*(sbyte*)((long)a + (long)4) = 0;
+		*(int*)a = 0;
+	}
+	internal static unsafe uint* civ(br* a)
+	{
+		return (uint*)*(int*)((long)a + (long)8);
+	}
+	internal static unsafe int ciw(br* a)
+	{
+		return *(int*)((long)a + (long)4);
+	}
+	/// <summary>
+	/// Every field is zeroed before the buffer is sized, so the cleanup methods never see leftover
+	/// values. A requested size below 1 is raised to 1: a size of 0 or -5 both allocate for 1.
+	/// </summary>
+	internal static unsafe br* cix(br* a, int aSize)
+	{
+		*(int*)a = 0;
+		*(int*)((long)a + (long)4) = 0;
+		*(int*)((long)a + (long)8) = 0;
+		*(int*)((long)a + (long)16) = 0;
+		*(int*)((long)a + (long)20) = 0;
+		*(sbyte*)((long)a + (long)24) = 0;
+		if (aSize < (long)1)
+		{
+			aSize = 1;
+		}
+		ciz(a, aSize);
+		return a;
+	}
+	internal static unsafe void ciy(br* a)
+	{
+		uint buffer = (uint)*(int*)((long)a + 8);
+		if (buffer != 0u)
+		{
+			cpx(buffer);
+			*(int*)((long)a + 8) = 0;
+		}
+		*(int*)a = 0;
+		*(int*)((long)a + 4) = 0;
+	}
+	internal static unsafe void cja(br* a)
+	{
+		uint buffer = (uint)*(int*)((long)a + 8);
+		if (buffer != 0u)
+		{
+			cpx(buffer);
+			*(int*)((long)a + 8) = 0;
+		}
+	}
+	/// <summary>
+	/// The current buffer at +8 is released first. The pending pointer that cjc stored at +20 then
+	/// becomes the active buffer. The pending slot is cleared so the same memory is never adopted
+	/// twice, and aSize is recorded as the new size.
+	/// </summary>
+	internal static unsafe void cjb(br* a, int aSize)
+	{
+		uint buffer = (uint)*(int*)((long)a + 8);
+		if (buffer != 0u)
+		{
+			cpx(buffer);
+			*(int*)((long)a + 8) = 0;
+		}
+		*(int*)((long)a + 8) = *(int*)((long)a + 20);
+		*(int*)((long)a + 20) = 0;
+		*(int*)a = aSize;
+	}
+	/// <summary>
+	/// This only stages the pointer. It takes effect when cjb runs.
+	/// </summary>
+	internal static unsafe void cjc(br* a, uint* t)
+	{
+		*(int*)((long)a + (long)20) = (int)t;
+	}
+	internal static unsafe void* cjd(dtsSearchFilter* a, int iIndex)
+	{
+		return dtsSF_GetIndexPath(*(int*)a, iIndex);
+	}
+	internal static unsafe void* cje(dtsSearchFilter* a, int iIndex)
+	{
+		return dtsSF_GetItems(*(int*)a, iIndex);
+	}
+	/// <summary>
+	/// Returns -1 when no native filter exists, without calling the engine.
+	/// </summary>
+	internal static unsafe int cjf(dtsSearchFilter* a, sbyte* name)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			return dtsSF_Write(filter, name);
+		}
+		return -1;
+	}
+	/// <summary>
+	/// Any existing filter is freed before the read. If the read fails, the slot stays null and -1
+	/// is returned.
+	/// </summary>
+	internal static unsafe int cjg(dtsSearchFilter* a, sbyte* name)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			uint oldFilter = filter;
+			*(int*)a = 0;
+			dtsSF_Free(oldFilter);
+		}
+		void* newFilter = dtsSF_Read(name);
+		*(int*)a = (int)newFilter;
+		int result = newFilter == null ? -1 : 0;
+		return result;
+	}
+	internal static unsafe int cjh(dtsSearchFilter* a, dtsSearchFilter* other)
+	{
+		return dtsSF_Equals(*(int*)a, *(int*)other);
+	}
+	internal static unsafe void cji(dtsSearchFilter* a, dtsSearchFilter* other)
+	{
+		dtsSF_Or(*(int*)a, *(int*)other);
+	}
+	internal static unsafe void cjj(dtsSearchFilter* a, dtsSearchFilter* other)
+	{
+		dtsSF_AndNot(*(int*)a, *(int*)other);
+	}
+	internal static unsafe void cjk(dtsSearchFilter* a, dtsSearchFilter* other)
+	{
+		dtsSF_And(*(int*)a, *(int*)other);
+	}
+	internal static unsafe dtsSearchJob* cjl(DSearchJob* a)
+	{
+		return (dtsSearchJob*)((long)a + (long)476);
+	}
+	internal static unsafe void cjm(dtsSearchFilter* a, int iIndex, dtsSearchJob* searchJob, int fSelected)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			dtsSF_SelectItemsBySearch(filter, iIndex, searchJob, fSelected);
+		}
+	}
+	internal static unsafe void cjn(DSearchJob* a, int v)
+	{
+		*(int*)((long)a + (long)3732) = v;
+	}
+	internal static unsafe void cjo(dtsSearchFilter* a, int iIndex, uint* idList, uint idCount, int fSelected)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			dtsSF_SetSelections(filter, iIndex, idList, idCount, fSelected);
+		}
+	}
+	internal static unsafe void cjp(dtsSearchFilter* a, int iIndex, uint firstId, uint lastId, int fSelected)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			dtsSF_SelectItems(filter, iIndex, firstId, lastId, fSelected);
+		}
+	}
+	internal static unsafe void cjq(dtsSearchFilter* a, int iIndex)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			dtsSF_SelectNone(filter, iIndex);
+		}
+	}
+	internal static unsafe void cjr(dtsSearchFilter* a, int iIndex)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			dtsSF_SelectAll(filter, iIndex);
+		}
+	}
+	/// <summary>
+	/// The old native filter is freed, then replaced with a copy of other. The two filters are
+	/// independent afterwards.
+	/// </summary>
+	internal static unsafe void cjs(dtsSearchFilter* a, dtsSearchFilter* other)
+	{
+		uint filter = (uint)*(int*)a;
+		if (filter != 0u)
+		{
+			uint oldFilter = filter;
+			*(int*)a = 0;
+			dtsSF_Free(oldFilter);
+		}
+		*(int*)a = dtsSF_Copy(*(int*)other);
+	}
+	[SpecialName()]
+	internal static unsafe dtsSearchFilter* bxr(dtsSearchFilter* a, dtsSearchFilter* other)
+	{
+		*(int*)a = 0;
+		*(int*)a = dtsSF_Copy(*(int*)other);
+		return a;
+	}
+	internal static unsafe int cjt(dtsSearchFilter* a)
+	{
+		return dtsSF_GetIndexCount(*(int*)a);
+	}
+	internal static unsafe void* cju(dtsIndexCache* a)
+	{
+		return (void*)*(int*)((long)a + (long)4);
+	}
+	internal static unsafe void cjy(SearchJobStatus* a)
+	{
+		DeleteCriticalSection((_RTL_CRITICAL_SECTION*)a);
+	}
+	internal static unsafe void cka(NetSearchJob* a, dtsMessage* msg)
+	{
+		brp((DSearchJob*)a, msg);
+	}
+	/// <summary>
+	/// Stores the running file and hit totals, then gives the item to the status handler when one
+	/// is set. Any filename argument is not read here.
+	/// </summary>
+	internal static unsafe void ckb(NetSearchJob* a, int totalFiles, int totalHits, sbyte* name, int hitsInFile, dtsSearchResultsItem* item)
+	{
+		*(int*)((long)a + (long)3796) = totalFiles;
+		*(int*)((long)a + (long)3800) = totalHits;
+		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
+		if (ckl((ge*)handlerSlot) != null)
+		{
+			NetSearchJob* itemSlot = (NetSearchJob*)((long)a + (long)4068);
+			ckp((gg*)itemSlot, evveVan.Engine.Converters.MakeResultsItem(item));
+			// The veto is reset before each callback, so a veto left on a reused item cannot drop
+			// the next item.
+			ckr((gg*)itemSlot).VetoThisItem = false;
+			ckm((ge*)handlerSlot).OnFound(ckq((gg*)itemSlot));
+			// A veto sets the same byte that clk sets.
+			if (ckr((gg*)itemSlot).VetoThisItem)
+			{
+				*(sbyte*)((long)a + (long)3768) = 1;
+			}
+		}
+	}
+	internal static unsafe void ckc(NetSearchJob* a, sbyte* @file, int toSearch, int searched)
+	{
+		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
+		if (ckl((ge*)handlerSlot) != null)
+		{
+			string fileName = bcf(@file);
+			ckm((ge*)handlerSlot).OnSearchingFile(fileName);
+		}
+	}
+	internal static unsafe void ckd(NetSearchJob* a, sbyte* indexPath)
+	{
+		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
+		if (ckl((ge*)handlerSlot) != null)
+		{
+			string indexName = bcf(indexPath);
+			ckm((ge*)handlerSlot).OnSearchingIndex(indexName);
+		}
+	}
+	/// <summary>
+	/// A handle is allocated even for a null target. This keeps the slot holding a valid handle,
+	/// which ckl and ckm need because they read the Target without checking.
+	/// </summary>
+	[SecuritySafeCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe ge* cki(ge* a)
+	{
+		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
+		*(int*)a = (int)handlePtr.ToPointer();
+		return a;
+	}
+	internal static unsafe ge* cki(ge* a, evveVan.Engine.ISearchStatusHandler t)
+	{
+		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)t);
+		*(int*)a = (int)handlePtr.ToPointer();
+		return a;
+	}
+	/// <summary>
+	/// Copying allocates a second handle to the same target. Each slot then owns its own handle,
+	/// and ckj can free one without affecting the other.
+	/// </summary>
+	[SpecialName()]
+	internal static unsafe ge* cki(ge* a, ge* r)
+	{
+		System.IntPtr sourcePtr = new System.IntPtr(*(int*)r);
+		System.IntPtr handlePtr;
+		GCHandle handle = (GCHandle)sourcePtr;
+		handlePtr = (System.IntPtr)GCHandle.Alloc((object)handle.Target);
+		*(int*)a = (int)handlePtr.ToPointer();
+		return a;
+	}
+	/// <summary>
+	/// This frees the handle and zeroes the slot. Any later ckl, ckm or ckk on this slot is invalid
+	/// until cki runs again.
+	/// </summary>
+	[SecurityCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe void ckj(ge* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Free();
+		*(int*)a = 0;
+	}
+	/// <summary>
+	/// Only the target is changed. The existing handle is kept, so the slot must already hold a
+	/// live handle.
+	/// </summary>
+	[SecurityCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe ge* ckk(ge* a, evveVan.Engine.ISearchStatusHandler t)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Target = (object)t;
+		return a;
+	}
+	/// <summary>
+	/// Assignment copies only the target of r. Each slot keeps its own handle.
+	/// </summary>
+	internal static unsafe ge* ckk(ge* a, ge* r)
+	{
+		evveVan.Engine.ISearchStatusHandler handler = ckl(r);
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Target = (object)handler;
+		return a;
+	}
+	[SecuritySafeCritical()]
+	internal static unsafe evveVan.Engine.ISearchStatusHandler ckl(ge* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		return (evveVan.Engine.ISearchStatusHandler)handle.Target;
+	}
+	[SecuritySafeCritical()]
+	internal static unsafe evveVan.Engine.ISearchStatusHandler ckm(ge* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		return (evveVan.Engine.ISearchStatusHandler)handle.Target;
+	}
+	/// <summary>
+	/// Same handle pattern as the status-handler slot: cko frees the handle, and ckp or ckq use it
+	/// in between.
+	/// </summary>
+	[SecuritySafeCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe gg* ckn(gg* a)
+	{
+		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
+		*(int*)a = (int)handlePtr.ToPointer();
+		return a;
+	}
+	[SecurityCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe void cko(gg* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Free();
+		*(int*)a = 0;
+	}
+	[SecurityCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe gg* ckp(gg* a, evveVan.Engine.SearchResultsItem t)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Target = (object)t;
+		return a;
+	}
+	[SecuritySafeCritical()]
+	internal static unsafe evveVan.Engine.SearchResultsItem ckq(gg* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		return (evveVan.Engine.SearchResultsItem)handle.Target;
+	}
+	[SecuritySafeCritical()]
+	internal static unsafe evveVan.Engine.SearchResultsItem ckr(gg* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		return (evveVan.Engine.SearchResultsItem)handle.Target;
+	}
+	[SecuritySafeCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe gf* cks(gf* a)
+	{
+		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
+		*(int*)a = (int)handlePtr.ToPointer();
+		return a;
+	}
+	internal static unsafe gf* cks(gf* a, evveVan.Engine.ISearchStatusHandler2 t)
+	{
+		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)t);
+		*(int*)a = (int)handlePtr.ToPointer();
+		return a;
+	}
+	/// <summary>
+	/// Copy gives this slot a handle of its own, as the ISearchStatusHandler copy does.
+	/// </summary>
+	[SpecialName()]
+	internal static unsafe gf* cks(gf* a, gf* r)
+	{
+		System.IntPtr sourcePtr = new System.IntPtr(*(int*)r);
+		System.IntPtr handlePtr;
+		GCHandle handle = (GCHandle)sourcePtr;
+		handlePtr = (System.IntPtr)GCHandle.Alloc((object)handle.Target);
+		*(int*)a = (int)handlePtr.ToPointer();
+		return a;
+	}
+	[SecurityCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe void ckt(gf* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Free();
+		*(int*)a = 0;
+	}
+	[SecurityCritical()]
+	[DebuggerStepThrough()]
+	internal static unsafe gf* cku(gf* a, evveVan.Engine.ISearchStatusHandler2 t)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Target = (object)t;
+		return a;
+	}
+	internal static unsafe gf* cku(gf* a, gf* r)
+	{
+		evveVan.Engine.ISearchStatusHandler2 handler = ckv(r);
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		handle.Target = (object)handler;
+		return a;
+	}
+	[SecuritySafeCritical()]
+	internal static unsafe evveVan.Engine.ISearchStatusHandler2 ckv(gf* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		return (evveVan.Engine.ISearchStatusHandler2)handle.Target;
+	}
+	[SecuritySafeCritical()]
+	internal static unsafe evveVan.Engine.ISearchStatusHandler2 ckw(gf* a)
+	{
+		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		GCHandle handle = (GCHandle)handlePtr;
+		return (evveVan.Engine.ISearchStatusHandler2)handle.Target;
+	}
+	internal static unsafe void ckx(DSearchJob* a, void* hCache)
+	{
+		*(int*)((long)a + (long)3718) = (int)hCache;
+	}
+	internal static unsafe void cky(DSearchJob* a, void* hFilter)
+	{
+		*(int*)((long)a + (long)3686) = (int)hFilter;
+	}
+	internal static unsafe void ckz(DSearchJob* a, int v)
+	{
+		*(int*)((long)a + (long)3756) = v;
+	}
+	internal static unsafe void cla(DSearchJob* a, int v)
+	{
+		*(int*)((long)a + (long)3678) = v;
+	}
+	internal static unsafe void clb(DSearchJob* a, short v)
+	{
+		*(short*)((long)a + (long)3672) = v;
+	}
+	/// <summary>
+	/// Ownership moves to the caller. The slot and its owned flag are cleared, so this holder will
+	/// not free the filter.
+	/// </summary>
+	internal static unsafe dtsSearchFilter* clc(ff* a)
+	{
+		int filter = *(int*)a;
+		*(int*)a = 0;
+		*(sbyte*)((long)a + (long)4) = 0;
+		return (dtsSearchFilter*)filter;
+	}
+	/// <summary>
+	/// Hands the filter held at +3760 to the caller, and clears its pointer and owned byte.
+	/// </summary>
+	internal static unsafe dtsSearchFilter* cld(DSearchJob* a)
+	{
+		int filter = *(int*)((long)a + (long)3760);
+		*(int*)((long)a + (long)3760) = 0;
+		*(sbyte*)((long)a + (long)3760 + (long)4) = 0;
+		return (dtsSearchFilter*)filter;
+	}
+	/// <summary>
+	/// Counts and search flags are fetched from the engine only while the cache flag at +24 is 0.
+	/// After that the stored value at +16 is returned without a native call. Any method that
+	/// changes the result set must clear or refresh that flag.
+	/// </summary>
+	internal static unsafe int cle(dtsSearchResults* a)
+	{
+		int results = *(int*)((long)a + (long)4);
+		if (*(int*)((long)a + (long)24) == (long)0)
+		{
+			dtsSR_GetCounts(results, (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
+			dtsSR_GetSearchFlags(results, (int*)((long)a + (long)36), (int*)((long)a + (long)40));
+		}
+		*(int*)((long)a + (long)24) = 1;
+		return *(int*)((long)a + (long)16);
+	}
+	/// <summary>
+	/// Ownership of the results moves to the caller, and the holder is left empty.
+	/// </summary>
+	internal static unsafe DSearchResults* clf(fe* a)
+	{
+		int results = *(int*)a;
+		*(int*)a = 0;
+		*(sbyte*)((long)a + (long)4) = 0;
+		return (DSearchResults*)results;
+	}
+	/// <summary>
+	/// Takes the results at +3744 out of the job. The job no longer owns them.
+	/// </summary>
+	internal static unsafe DSearchResults* clg(DSearchJob* a)
+	{
+		int results = *(int*)((long)a + (long)3744);
+		*(int*)((long)a + (long)3744) = 0;
+		*(sbyte*)((long)a + (long)3744 + (long)4) = 0;
+		return (DSearchResults*)results;
+	}
+	internal static unsafe DSearchResults* clh(DSearchJob* a)
+	{
+		int results = *(int*)((long)a + (long)3744);
+		*(int*)((long)a + (long)3744) = 0;
+		*(sbyte*)((long)a + (long)3744 + (long)4) = 0;
+		return (DSearchResults*)results;
+	}
+    /// <summary>
+    /// A negative index count from the engine means the filter is not usable.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool cli(dtsSearchFilter* a)
+	{
+bool valid = dtsSF_GetIndexCount(*(int*)a) >= (long)0;
+    return valid;
+	}
+	/// <summary>
+	/// Returns 1 when a native filter handle is present, 0 otherwise.
+	/// </summary>
+	internal static unsafe int clj(dtsSearchFilter* a)
+	{
+		int hasFilter;
+		if (*(int*)a == (long)0)
+		{
+			hasFilter = 0;
+		}
+		else
+		{
+			hasFilter = 1;
+		}
+		return (int)(sbyte)hasFilter;
+	}
+	internal static unsafe void clk(DSearchJob* a)
+	{
+		*(sbyte*)((long)a + (long)3768) = 1;
+	}
+	internal static unsafe void cll(DSearchReportJob* a, int v)
+	{
+		*(int*)((long)a + (long)712) = v;
+	}
+	internal static unsafe int clm(DSearchReportJob* a)
+	{
+		return *(int*)((long)a + (long)712);
+	}
+	internal static unsafe void cln(DSearchReportJob* a, int n)
+	{
+		*(int*)((long)a + (long)748) = n;
+	}
+	internal static unsafe void clo(DSearchReportJob* a, int n)
+	{
+		*(int*)((long)a + (long)744) = n;
+	}
+	/// <summary>
+	/// After the union, counts and flags are read again and the cache is marked valid, so cle
+	/// reports the merged totals.
+	/// </summary>
+	internal static unsafe void clp(dtsSearchResults* a, dtsSearchResults* other)
+	{
+		dtsSR_UnionWith(*(int*)((long)a + (long)4), *(int*)((long)other + (long)4));
+dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
+dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (int*)((long)a + (long)40));
+		*(int*)((long)a + (long)24) = 1;
+	}
+	/// <summary>
+	/// The intersection of A and B is written into this result set, and its cached counts are then
+	/// refreshed.
+	/// </summary>
+	internal static unsafe void clq(dtsSearchResults* a, dtsSearchResults* A, dtsSearchResults* B)
+	{
+		dtsSR_IntersectionOf(*(int*)((long)a + (long)4), *(int*)((long)A + (long)4), *(int*)((long)B + (long)4));
+dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
+dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (int*)((long)a + (long)40));
+		*(int*)((long)a + (long)24) = 1;
+	}
+	internal static unsafe DWString* bdq(DWString* a, sbyte c)
+	{
+		blb(a, (char)c);
+		return a;
+	}
+	internal static unsafe int clr(DSearchResults* a, int i)
+	{
+		return brc(a, i);
+	}
+	internal static unsafe void cls(dtsSearchResults* a, int iItem, sbyte* fn, sbyte* tempFilename)
+	{
+		dtsSR_MakePdfHighlightFile(*(int*)((long)a + (long)4), iItem, fn, tempFilename);
+	}
+	internal static unsafe int bwr(dtsSearchResults* a, int iItem, sbyte* dest, int maxLen)
+	{
+		return dtsSR_UrlEncodeItem(*(int*)((long)a + (long)4), iItem, dest, maxLen);
+	}
+	/// <summary>
+	/// Decoding replaces the contents, so the counts are reloaded before the result is returned.
+	/// </summary>
+	internal static unsafe int clt(dtsSearchResults* a, sbyte* str)
+	{
+		int result = dtsSR_UrlDecodeItem(*(int*)((long)a + (long)4), str);
+dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
+dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (int*)((long)a + (long)40));
+		*(int*)((long)a + (long)24) = 1;
+		return result;
+	}
+	internal static unsafe void* clu(dtsSearchResults* a, int iItem)
+	{
+		return dtsSR_SerializeAsXml(*(int*)((long)a + (long)4), iItem);
+	}
+	/// <summary>
+	/// The cache flag is cleared so the next cle call re-reads counts for the loaded XML.
+	/// </summary>
+	internal static unsafe void clv(dtsSearchResults* a, sbyte* s)
+	{
+		dtsSR_SerializeFromXml(*(int*)((long)a + (long)4), s);
+		*(int*)((long)a + (long)24) = 0;
+	}
+	/// <summary>
+	/// Like clv, but this version also calls bqz after loading.
+	/// </summary>
+	internal static unsafe void clw(DSearchResults* a, sbyte* s)
+	{
+		dtsSR_SerializeFromXml(*(int*)((long)a + (long)4), s);
+		*(int*)((long)a + (long)24) = 0;
+		bqz(a);
+	}
+	internal static unsafe void clx(dtsSearchResults* a, int iItem, sbyte* key)
+	{
+		dtsSR_SetSortKey(*(int*)((long)a + (long)4), iItem, key);
+	}
+	/// <summary>
+	/// The cache is invalidated before the items are added, so the counts are reloaded even if the
+	/// add fails.
+	/// </summary>
+	internal static unsafe int cly(dtsSearchResults* a, sbyte* indexRetrievedFrom, int count, int* docIds)
+	{
+		*(int*)((long)a + (long)24) = 0;
+		return dtsSR_AddItems(*(int*)((long)a + (long)4), indexRetrievedFrom, count, docIds);
+	}
+	internal static unsafe int clz(dtsSearchResults* a, sbyte* indexRetrievedFrom, int docId, int hitCount, int* hits)
+	{
+		*(int*)((long)a + (long)24) = 0;
+		return dtsSR_AddItem(*(int*)((long)a + (long)4), indexRetrievedFrom, docId, hitCount, hits);
+	}
+	/// <summary>
+	/// Messages are logged only when logging is enabled and the text is not blank.
+	/// </summary>
+	internal static unsafe void debugLog(sbyte* s)
+	{
+		if (gfLoggingEnabled != 0 && !strIsBlank(s))
+		{
+			dtssAddToLog(s);
+		}
+	}	
+	internal static unsafe void cmd(dtsJobOptions* a)
+	{
+		uint jobOptions = (uint)*(int*)a;
+		if (jobOptions != 0u)
+		{
+			dtsJO_Free(jobOptions);
+			*(int*)a = 0;
+		}
+	}
+	/// <summary>
+	/// An existing options handle is freed before a new one is created, so only one is held at a
+	/// time.
+	/// </summary>
+	internal static unsafe void cme(dtsJobOptions* a, dtsOptions* options)
+	{
+		uint jobOptions = (uint)*(int*)a;
+		if (jobOptions != 0u)
+		{
+			dtsJO_Free(jobOptions);
+			*(int*)a = 0;
+		}
+		*(int*)a = dtsJO_Create(options);
+	}
+	/// <summary>
+	/// Does nothing when no job options exist, and options is then left unchanged.
+	/// </summary>
+	internal static unsafe void cmf(dtsJobOptions* a, dtsOptions* options)
+	{
+		uint jobOptions = (uint)*(int*)a;
+		if (jobOptions != 0u)
+		{
+			dtsJO_GetOptions(jobOptions, options);
+		}
+	}
+	[SpecialName()]
+	internal static unsafe DAllocHandler* bjq(DAllocHandler* a, DAllocHandler* other)
+	{
+		*(sbyte*)a = *(sbyte*)other;
+		return a;
+	}
+	internal static unsafe void cmg(DAllocHandler* a, DAllocHandler* other)
+	{
+		*(sbyte*)a = *(sbyte*)other;
+	}
+	[SpecialName()]
+	internal static unsafe std._Exception_ptr* cmh(std._Exception_ptr* a, std._Exception_ptr* _Rhs)
+	{
+		__ExceptionPtrCopy((void*)a, (void*)_Rhs);
+		return a;
+	}
+	/// <summary>
+	/// A null parent leaves the iterator unchanged.
+	/// </summary>
+	internal static unsafe void cmk(std._Iterator_base12* a, std._Container_base12* _Parent)
+	{
+	if(_Parent != null)
+		{
+	*(int*)a = *(int*)_Parent;
+		}
+	}
+	[SpecialName()]
+	internal static unsafe std.hd* cml(std.hd* a, std.hd* b)
+	{
+		return a;
+	}
+	/// <summary>
+	/// The message copy is bounded to 1024 bytes.
+	/// </summary>
+	[SpecialName()]
+	internal static unsafe DFileException* cmm(DFileException* a, DFileException* other)
+	{
+		*(long*)a = *(long*)other;
+		strCopy((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024u);
+		return a;
+	}
+	internal static unsafe void cmn(DFileException* a, DFileException* other)
+	{
+		*(long*)a = *(long*)other;
+		strCopy((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024u);
+	}
+	/// <summary>
+	/// The size field at +4 is always set to 452, whatever the source holds. The name and string
+	/// fields are copied with bounded lengths of 40 and 32.
+	/// </summary>
+	internal static unsafe void cmo(DIndexInfo* a, DIndexInfo* other)
+	{
+		*(int*)((long)a + (long)4) = 452;
+		*(int*)((long)a + (long)8) = *(int*)((long)other + (long)8);
+		*(int*)((long)a + (long)12) = *(int*)((long)other + (long)12);
+		*(int*)((long)a + (long)16) = *(int*)((long)other + (long)16);
+		*(int*)((long)a + (long)20) = *(int*)((long)other + (long)20);
+		*(int*)((long)a + (long)24) = *(int*)((long)other + (long)24);
+		strCopy((sbyte*)((long)a + (long)28), (sbyte*)((long)other + (long)28), 40u);
+		*(ushort*)((long)a + (long)68) = *(ushort*)((long)other + (long)68);
+		*(sbyte*)((long)a + (long)70) = *(sbyte*)((long)other + (long)70);
+		*(sbyte*)((long)a + (long)71) = *(sbyte*)((long)other + (long)71);
+		*(sbyte*)((long)a + (long)72) = *(sbyte*)((long)other + (long)72);
+		*(sbyte*)((long)a + (long)73) = *(sbyte*)((long)other + (long)73);
+		*(sbyte*)((long)a + (long)74) = *(sbyte*)((long)other + (long)74);
+		*(ushort*)((long)a + (long)75) = *(ushort*)((long)other + (long)75);
+		*(sbyte*)((long)a + (long)77) = *(sbyte*)((long)other + (long)77);
+		*(sbyte*)((long)a + (long)78) = *(sbyte*)((long)other + (long)78);
+		*(sbyte*)((long)a + (long)79) = *(sbyte*)((long)other + (long)79);
+		*(sbyte*)((long)a + (long)80) = *(sbyte*)((long)other + (long)80);
+		*(sbyte*)((long)a + (long)81) = *(sbyte*)((long)other + (long)81);
+		*(ushort*)((long)a + (long)82) = *(ushort*)((long)other + (long)82);
+		*(sbyte*)((long)a + (long)84) = *(sbyte*)((long)other + (long)84);
+		*(sbyte*)((long)a + (long)85) = *(sbyte*)((long)other + (long)85);
+		*(sbyte*)((long)a + (long)86) = *(sbyte*)((long)other + (long)86);
+		*(sbyte*)((long)a + (long)87) = *(sbyte*)((long)other + (long)87);
+		*(sbyte*)((long)a + (long)88) = *(sbyte*)((long)other + (long)88);
+		*(sbyte*)((long)a + (long)89) = *(sbyte*)((long)other + (long)89);
+		*(sbyte*)((long)a + (long)90) = *(sbyte*)((long)other + (long)90);
+		*(int*)((long)a + (long)92) = *(int*)((long)other + (long)92);
+		*(long*)((long)a + (long)128) = *(long*)((long)other + (long)128);
+		strCopy((sbyte*)((long)a + (long)96), (sbyte*)((long)other + (long)96), 32u);
+		azg((DStringProperty*)((long)a + (long)456), (DStringProperty*)((long)other + (long)456));
+	}
+	[SpecialName()]
+	internal static unsafe std.ie* cmp(std.ie* a, std.ie* b)
+	{
+		return a;
+	}
+	[SpecialName()]
+	internal static unsafe std.ik* cmq(std.ik* a, std.ik* b)
+	{
+		return a;
+	}
+	/// <summary>
+	/// The native builder is always freed. The wrapper itself is deleted only when bit 0 of b is
+	/// set, for example b = 1 deletes it and b = 0 keeps it.
+	/// </summary>
+	internal static unsafe void* cmx(dtsWordListBuilder* a, uint b)
+	{
+		dtsWLB_Free(*(int*)a);
+		if ((b & (long)1u) != (long)0u)
+		{
+			delete((void*)a);
+		}
+		return (void*)a;
+	}
+	internal static unsafe void cmy(dtsWordListBuilder* a, int wordListBuilderFlags)
+	{
+		dtsWLB_SetFlags(*(int*)a, wordListBuilderFlags);
+	}
+	internal static unsafe void cmz(dtsWordListBuilder* a, int iWord, sbyte* buf, int bufSize)
+	{
+		dtsWLB_GetField(*(int*)a, iWord, buf, bufSize);
+	}
+	internal static unsafe void cna(dtsWordListBuilder* a, int iWord, sbyte* buf, int bufSize, int* count, int* docCount)
+	{
+		dtsWLB_GetWord2(*(int*)a, iWord, buf, bufSize, count, docCount);
+	}
+}
