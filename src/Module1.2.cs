@@ -159,10 +159,10 @@ internal partial class Module1
 		return null;
 	}
 
-	internal static unsafe int GetDocCount(dtsSearchResults* self)
+	internal static unsafe int GetTotalDocCount(dtsSearchResults* self)
 	{
 		// The counts are fetched from the native results only once. The flag at 24 caches them, so
-		// later calls return the stored doc count at 20 without a native call.
+		// later calls return the stored total doc count at 20 without a native call.
 		if (*(int*)((byte*)self + 24) == 0)
 		{
 			dtsSR_GetCounts(*(int*)((byte*)self + 4), (int*)((byte*)self + 12), (int*)((byte*)self + 16), (int*)((byte*)self + 20));
@@ -196,7 +196,7 @@ internal partial class Module1
 
 	internal static unsafe void* Destroy(dtsErrorInfo* self, uint flags)
 	{
-		bmz(self);
+		Clear(self);
 		if ((flags & 1u) != 0u)
 		{
 			delete((void*)self);

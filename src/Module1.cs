@@ -385,7 +385,7 @@ internal static void DefaultMergeProgress(DIndexMergeJob* job, dtsMergeStatusInf
 }
 
 internal static void ClearHitLongPaths(DSearchResults* results) {
-    bqz(results);
+    UpdateCounts(results);
 }
 
 /// <summary>
@@ -700,7 +700,7 @@ internal static dtsFileInfo* CopyFileInfo(dtsFileInfo* dest, dtsFileInfo* source
 
 /// <summary>
 /// Nothing changes when the type id is the same. A missing or empty type name is replaced by the
-/// text bnu returns for the id, limited to 39 characters.
+/// text FileTypeDetail returns for the id, limited to 39 characters.
 /// </summary>
 internal static void SetFileType(dtsFileInfo* info, int aTypeId, sbyte* aTypeName) {
     if (*(ushort*)((byte*)info + 1554) != aTypeId) {
@@ -708,7 +708,7 @@ internal static void SetFileType(dtsFileInfo* info, int aTypeId, sbyte* aTypeNam
         if (aTypeName != null && *aTypeName != 0) {
             SafeCopyString((sbyte*)info + 1558, aTypeName, 40);
         } else {
-            SafeCopyString((sbyte*)info + 1558, bnu(aTypeId), 40);
+            SafeCopyString((sbyte*)info + 1558, FileTypeDetail(aTypeId), 40);
         }
     }
 }

@@ -776,13 +776,13 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		*(int*)((long)a + (long)24) = 0;
 	}
 	/// <summary>
-	/// Like clv, but this version also calls bqz after loading.
+	/// Like clv, but this version also calls UpdateCounts after loading.
 	/// </summary>
 	internal static unsafe void clw(DSearchResults* a, sbyte* s)
 	{
 		dtsSR_SerializeFromXml(*(int*)((long)a + (long)4), s);
 		*(int*)((long)a + (long)24) = 0;
-		bqz(a);
+		UpdateCounts(a);
 	}
 	internal static unsafe void clx(dtsSearchResults* a, int iItem, sbyte* key)
 	{
@@ -807,7 +807,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// </summary>
 	internal static unsafe void debugLog(sbyte* s)
 	{
-		if (gfLoggingEnabled != 0 && !strIsBlank(s))
+		if (gfLoggingEnabled != 0 && IsBlank(s) == 0)
 		{
 			dtssAddToLog(s);
 		}
@@ -884,13 +884,13 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	internal static unsafe DFileException* cmm(DFileException* a, DFileException* other)
 	{
 		*(long*)a = *(long*)other;
-		strCopy((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024u);
+		SafeCopyString((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024);
 		return a;
 	}
 	internal static unsafe void cmn(DFileException* a, DFileException* other)
 	{
 		*(long*)a = *(long*)other;
-		strCopy((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024u);
+		SafeCopyString((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024);
 	}
 	/// <summary>
 	/// The size field at +4 is always set to 452, whatever the source holds. The name and string
@@ -904,7 +904,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		*(int*)((long)a + (long)16) = *(int*)((long)other + (long)16);
 		*(int*)((long)a + (long)20) = *(int*)((long)other + (long)20);
 		*(int*)((long)a + (long)24) = *(int*)((long)other + (long)24);
-		strCopy((sbyte*)((long)a + (long)28), (sbyte*)((long)other + (long)28), 40u);
+		SafeCopyString((sbyte*)((long)a + (long)28), (sbyte*)((long)other + (long)28), 40);
 		*(ushort*)((long)a + (long)68) = *(ushort*)((long)other + (long)68);
 		*(sbyte*)((long)a + (long)70) = *(sbyte*)((long)other + (long)70);
 		*(sbyte*)((long)a + (long)71) = *(sbyte*)((long)other + (long)71);
@@ -927,7 +927,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		*(sbyte*)((long)a + (long)90) = *(sbyte*)((long)other + (long)90);
 		*(int*)((long)a + (long)92) = *(int*)((long)other + (long)92);
 		*(long*)((long)a + (long)128) = *(long*)((long)other + (long)128);
-		strCopy((sbyte*)((long)a + (long)96), (sbyte*)((long)other + (long)96), 32u);
+		SafeCopyString((sbyte*)((long)a + (long)96), (sbyte*)((long)other + (long)96), 32);
 		azg((DStringProperty*)((long)a + (long)456), (DStringProperty*)((long)other + (long)456));
 	}
 	[SpecialName()]

@@ -592,12 +592,12 @@ internal partial class Module1
         if (*fieldName == 95)
         {
             ParseHiddenFields(results);
-            index = FindKey((DStringSetProperty*)((byte*)(results) + 564), fieldName);
+            index = FindStringSetItem((DStringSetProperty*)((byte*)(results) + 564), fieldName);
             if (index > -1)
             {
                 // The set alternates names and values, so the value sits at index + 1. Returns 0
                 // when found and -1 otherwise.
-                Assign(dest, GetString((DStringSet*)((byte*)(results) + 564), index + 1));
+                bai(dest, bgr((DStringSet*)((byte*)(results) + 564), index + 1));
                 return 0;
             }
             return -1;
@@ -605,10 +605,10 @@ internal partial class Module1
 
         EnsureDocInfoParsed(results);
         DStringSet* docInfo = (DStringSet*)((byte*)(results) + 520);
-        index = FindName(docInfo, fieldName);
+        index = FindFieldIndex((DFieldSet*)docInfo, fieldName);
         if (index > -1)
         {
-            Assign(dest, GetString(docInfo, index + 1));
+            bai(dest, bgr(docInfo, index + 1));
             return 0;
         }
         return -1;
@@ -895,7 +895,7 @@ internal partial class Module1
         sbyte* name = (sbyte*)*((int*)((byte*)(other) + 348));
         // When the name pointer is blank, the text held inside the record at offset 92 is used
         // instead.
-        if (strIsBlank(name))
+        if (IsBlank(name) != 0)
         {
             AssignString((DStringProperty*)((byte*)(info) + 368), (sbyte*)((byte*)(other) + 92));
         }

@@ -13,6 +13,11 @@ namespace evveVan.Engine
 			m_bDisposedUnmanaged = false;
 		}
 
+		~DisposableObject()
+		{
+			Dispose(false);
+		}
+
 		// dispose of the object
 		public void Dispose()
 		{

@@ -5,6 +5,21 @@ namespace evveVan.Engine
 {
 	public class Server : IDisposable
 	{
+		// reads the engine's version
+		public unsafe Server()
+		{
+			int major, minor, build;
+			Module1.dtssGetVersion(&major, &minor, &build);
+			m_majorVersion = major;
+			m_minorVersion = minor;
+			m_build = build;
+		}
+
+		~Server()
+		{
+			Dispose(false);
+		}
+
 		private void dispose_server()
 		{
 			// Records the release of one server object with the shared counter.

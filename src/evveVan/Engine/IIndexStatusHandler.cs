@@ -1,0 +1,7 @@
+namespace evveVan.Engine
+{
+	public interface IIndexStatusHandler
+	{
+		void OnProgressUpdate( IndexProgressInfo info );
+	}
+}
