@@ -73,9 +73,9 @@ internal partial class Module1
 		{
 			*(long*)((byte*)pItem + 2154) = l;
 		}
-		// The 32-bit field gets the length only below int.MaxValue. Larger lengths store 0 there.
+		// The 32-bit field gets the length only up to int.MaxValue. Larger lengths store 0 there.
 		// For example, 3,000,000,000 leaves 0 at 2134 and the full value at 2154.
-		if (l < 2147483647L)
+		if (l <= 2147483647L)
 		{
 			*(int*)((byte*)pItem + 2134) = (int)l;
 			return;
@@ -872,7 +872,11 @@ internal partial class Module1
 	internal unsafe static InternalApiIndexJob.CJobStatus* Assign(fy* self, InternalApiIndexJob.CJobStatus* p)
 	{
 		// The old owned status is destroyed before the new pointer is taken. Assigning the pointer
-		// already held would destroy it, so callers must pass a different pointer.
+		// already held changes nothing.
+		if (p == (InternalApiIndexJob.CJobStatus*)(*(int*)self))
+		{
+			return p;
+		}
 		if (*(bool*)((byte*)self + 4))
 		{
 			InternalApiIndexJob.CJobStatus* ptr = (InternalApiIndexJob.CJobStatus*)(*(int*)self);

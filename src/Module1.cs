@@ -101,9 +101,12 @@ internal static dtsSearchFilter* GetSearchFilter(ff* holder) {
 
 /// <summary>
 /// Frees the old filter's engine handle before deleting the wrapper. The handle is zeroed first so
-/// a second free sees 0 and skips the call.
+/// a second free sees 0 and skips the call. Passing the held pointer again changes nothing.
 /// </summary>
 internal static dtsSearchFilter* ResetSearchFilter(ff* holder, dtsSearchFilter* p) {
+    if (p == (dtsSearchFilter*)*(int*)holder) {
+        return p;
+    }
     if (*((byte*)holder + 4) != 0) {
         dtsSearchFilter* old = (dtsSearchFilter*)*(int*)holder;
         *(int*)holder = 0;
@@ -152,10 +155,12 @@ internal static void* DeleteSearchResults(DSearchResults* results, uint flags) {
 }
 
 /// <summary>
-/// Same ownership rule as AssignSearchResults, but without the equality check: passing the owned
-/// pointer again frees it and then stores it.
+/// Same ownership rule as AssignSearchResults: passing the held pointer again changes nothing.
 /// </summary>
 internal static DSearchResults* ResetSearchResults(fe* holder, DSearchResults* p) {
+    if (p == (DSearchResults*)*(int*)holder) {
+        return p;
+    }
     if (*((byte*)holder + 4) != 0) {
         DSearchResults* old = (DSearchResults*)*(int*)holder;
         *(int*)holder = 0;
@@ -754,9 +759,8 @@ internal static dtsContainerItemInfo* CopyContainerItemInfo(dtsContainerItemInfo
     if ((uint)*(int*)((byte*)dest + 1602) >= 2162u) {
         *(long*)((byte*)dest + 2154) = size;
     }
-    // The 32-bit field holds 0 when the size does not fit below int.MaxValue. Here a size of
-    // exactly 2147483647 also stores 0.
-    if (size < 2147483647L) {
+    // The 32-bit field holds 0 when the size does not fit in it.
+    if (size <= 2147483647L) {
         *(int*)((byte*)dest + 2134) = (int)size;
     } else {
         *(int*)((byte*)dest + 2134) = 0;
@@ -828,7 +832,7 @@ internal static void FillFileInfo(dtsInputStreamReader* reader, dtsFileInfo* fi)
     if (displayName != 0u) {
         SafeCopyString((sbyte*)fi + 512, (sbyte*)displayName, 512);
     } else {
-        SafeCopyString((sbyte*)fi, (sbyte*)*(int*)((byte*)reader + 4), 512);
+        SafeCopyString((sbyte*)fi + 512, (sbyte*)*(int*)((byte*)reader + 4), 512);
     }
     *(ushort*)((byte*)fi + 1028) = *(ushort*)((byte*)reader + 16);
     *((sbyte*)fi + 1028 + 2) = *((sbyte*)reader + 16 + 2);

@@ -109,10 +109,14 @@ internal partial class Module1
 	}
 	/// <summary>
 	/// The previously owned options are released before p is adopted. Passing the same pointer that
-	/// is already held would delete it first.
+	/// is already held changes nothing.
 	/// </summary>
 	internal static unsafe DOptions* cit(gd* a, DOptions* p)
 	{
+		if (p == (DOptions*)*(int*)a)
+		{
+			return p;
+		}
 		if (*(byte*)((long)a + (long)4) != 0)
 		{
 			DOptions* options = (DOptions*)*(int*)a;

@@ -643,7 +643,7 @@ internal partial class Module1
     internal static unsafe void SetSearchFlags(DSearchJob* job, int flags)
     {
         *((int*)((byte*)(job) + 3682)) = flags;
-        *((short*)((byte*)(job) + 3674)) = 0;
+        *((short*)((byte*)(job) + 3674)) = (short)flags;
     }
 
     internal static unsafe void ClearSearchFlags(DSearchJob* job)
@@ -686,9 +686,9 @@ internal partial class Module1
             aMaxFiles = 0;
         }
 
-        // The 16-bit field cannot hold 32767 or more, so it gets 0 and the full count goes to the
+        // The 16-bit field cannot hold more than 32767, so it gets 0 and the full count goes to the
         // int at 3694.
-        if (aMaxFiles >= 32767)
+        if (aMaxFiles > 32767)
         {
             *((short*)((byte*)(job) + 3670)) = 0;
         }
