@@ -67,15 +67,9 @@ private static void* Own(EngineObject o, string kind, void* p) {
     return p;
 }
 
+// Like bcf, but null stays null.
 private static string FromNative(sbyte* p) {
-    if (p == null) {
-        return null;
-    }
-    int len = 0;
-    while (p[len] != 0) {
-        len++;
-    }
-    return new string(p, 0, len, Encoding.UTF8);
+    return p == null ? null : bcf(p);
 }
 
 // A NUL-terminated UTF-8 copy from MemAlloc, or null when MemAlloc fails.
