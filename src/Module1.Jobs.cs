@@ -27,7 +27,6 @@ internal const int ixStepVerifyingIndex = 8;
 /// The class code a job keeps at +0, where its C++ vtable pointer was; it decides where the
 /// engine's messages go.
 /// </summary>
-internal const int JobClassOther = 0;
 internal const int JobClassNetSearchJob = 1;
 internal const int JobClassApiIndexJobForNet = 2;
 
@@ -181,10 +180,15 @@ internal static void bvv(DSearchResults* results) {
 }
 
 /// <summary>
-/// Makes item i the cached item at +44 and returns the engine's answer.
+/// Makes item i the cached item at +44 and returns the engine's answer. When the engine refuses
+/// item i, no item is cached: +488 holds -1 and the doc-info text pointer (+207) is 0.
 /// </summary>
 internal static int brc(DSearchResults* results, int i) {
     int result = dtsSR_GetDocInfo(*(int*)((byte*)results + 4), i, (dtsSearchResultsItem*)((byte*)results + 44));
+    if (result != 0) {
+        i = -1;
+        *(int*)((byte*)results + 207) = 0;
+    }
     *(int*)((byte*)results + 488) = i;
     *((sbyte*)results + 516) = 0;
     *((sbyte*)results + 517) = 0;

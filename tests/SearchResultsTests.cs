@@ -132,6 +132,8 @@ public unsafe class SearchResultsTests
 		Assert.Equal(0, Module1.brc(r, 1));
 		Assert.Equal(new[] { 5, 1 }, new[] { Native.Int(r, 48), Module1.GetCachedItemIndex(r) });
 		Assert.Equal(new[] { "Ann", "k5", null, null }, new[] { Info(r, "Author"), Info(r, "_key"), Info(r, "_Author"), Info(r, "Missing") });
+		Assert.Equal(-1, Module1.clr(r, 3));
+		Assert.True(Module1.GetCachedItemIndex(r) == -1 && Module1.GetRequestFlagsPtr(r) == null && Info(r, "Author") == null);
 		Module1.brc(r, 0);
 		Module1.EnsureDocInfoParsed(r);
 		Assert.Equal(new[] { 1, 4 }, new[] { (int)*((byte*)r + 517), Native.Int(r, 520) });
