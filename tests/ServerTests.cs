@@ -11,6 +11,7 @@ public class ServerTests
 		Server server = new Server();
 		Assert.Equal(new[] { Module1.EngineMajorVersion, Module1.EngineMinorVersion, Module1.EngineBuild }, new[] { server.MajorVersion, server.MinorVersion, server.Build });
 		server.Dispose();
+		server.Dispose();
 		Assert.Equal(before + 1, ApiObjectCounter.GetDeleteCount(ApiObjectCounter.ApiObjectType.otServer));
 		MakeGarbageServer();
 		GC.Collect();

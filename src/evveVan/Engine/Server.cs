@@ -52,9 +52,10 @@ namespace evveVan.Engine
 
 		protected virtual void Dispose( [MarshalAs(UnmanagedType.U1)] bool bDisposing )
 		{
-			// Only Dispose(true) records the release; Dispose(false) leaves the counter unchanged.
-			if ( bDisposing )
+			// Only the first Dispose(true) records the release; Dispose(false) leaves the counter unchanged.
+			if ( bDisposing && !m_bDisposed )
 			{
+				m_bDisposed = true;
 				dispose_server();
 			}
 		}
@@ -69,5 +70,6 @@ namespace evveVan.Engine
 		int m_majorVersion;
 		int m_minorVersion;
 		int m_build;
+		bool m_bDisposed;
 	}
 }
