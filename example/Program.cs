@@ -56,13 +56,13 @@ internal static unsafe class Program
 		{
 			Console.WriteLine("AddIndexToFilter " + indexes[i] + ": " + Module1.AddIndexToFilter(filter, Text(indexes[i])));
 		}
-		Module1.cjp(filter, 0, 3u, 5u, 1);
-		Module1.cjp(filter, 1, 10u, 11u, 1);
+		Module1.SelectItems(filter, 0, 3u, 5u, 1);
+		Module1.SelectItems(filter, 1, 10u, 11u, 1);
 		string fileName = Path.Combine(Path.GetTempPath(), "example-filter.txt");
-		Console.WriteLine("Write filter: " + Module1.cjf(filter, Text(fileName)));
+		Console.WriteLine("Write filter: " + Module1.Write(filter, Text(fileName)));
 		dtsSearchFilter* readBack = (dtsSearchFilter*)Module1.MemAlloc(4u);
-		Console.WriteLine("Read filter: " + Module1.cjg(readBack, Text(fileName)));
-		Console.WriteLine("Filter read back has " + Module1.cjt(readBack) + " indexes, equal: " + Module1.cjh(filter, readBack));
+		Console.WriteLine("Read filter: " + Module1.Read(readBack, Text(fileName)));
+		Console.WriteLine("Filter read back has " + Module1.GetIndexCount(readBack) + " indexes, equal: " + Module1.EqualTo(filter, readBack));
 		File.Delete(fileName);
 
 		dtsSearchResults* first = NewResults();
@@ -70,27 +70,27 @@ internal static unsafe class Program
 		ids[0] = 3;
 		ids[1] = 4;
 		ids[2] = 5;
-		Module1.cly(first, Text(indexes[0]), 3, ids);
+		Module1.AddItems(first, Text(indexes[0]), 3, ids);
 		dtsSearchResults* second = NewResults();
 		int* hits = (int*)Module1.MemAlloc(8u);
 		hits[0] = 120;
 		hits[1] = 480;
-		Module1.clz(second, Text(indexes[1]), 10, 2, hits);
-		Module1.clz(second, Text(indexes[0]), 4, 0, null);
-		Console.WriteLine("First: " + Module1.GetDocCount(first) + " documents; second: " + Module1.GetDocCount(second) + " documents, " + Module1.cle(second) + " hits");
-		Module1.clp(first, second);
-		Console.WriteLine("Union: " + Module1.GetDocCount(first) + " documents, " + Module1.cle(first) + " hits");
+		Module1.AddItem(second, Text(indexes[1]), 10, 2, hits);
+		Module1.AddItem(second, Text(indexes[0]), 4, 0, null);
+		Console.WriteLine("First: " + Module1.GetDocCount(first) + " documents; second: " + Module1.GetDocCount(second) + " documents, " + Module1.GetHitCount(second) + " hits");
+		Module1.UnionWith(first, second);
+		Console.WriteLine("Union: " + Module1.GetDocCount(first) + " documents, " + Module1.GetHitCount(first) + " hits");
 
 		sbyte* url = (sbyte*)Module1.MemAlloc(1024u);
-		Console.WriteLine("UrlEncodeItem: " + Module1.bwr(second, 0, url, 1024) + " bytes: " + Module1.bcf(url));
+		Console.WriteLine("UrlEncodeItem: " + Module1.UrlEncodeItem(second, 0, url, 1024) + " bytes: " + Module1.AsString(url));
 		dtsSearchResults* decoded = NewResults();
-		Console.WriteLine("UrlDecodeItem: " + Module1.clt(decoded, url) + ", " + Module1.GetDocCount(decoded) + " document, " + Module1.cle(decoded) + " hits");
+		Console.WriteLine("UrlDecodeItem: " + Module1.UrlDecodeItem(decoded, url) + ", " + Module1.GetDocCount(decoded) + " document, " + Module1.GetHitCount(decoded) + " hits");
 
 		NetSearchJob* job = (NetSearchJob*)Module1.MemAlloc(4072u);
 		*(int*)job = Module1.JobClassNetSearchJob;
 		*(int*)((byte*)job + 4) = 1126240820;
-		Module1.cki((ge*)((byte*)job + 4064), new PrintingHandler());
-		Module1.ckn((gg*)((byte*)job + 4068));
+		Module1.Init((SearchStatusHandlerRoot*)((byte*)job + 4064), new PrintingHandler());
+		Module1.Init((SearchResultsItemRoot*)((byte*)job + 4068));
 		dtsSearchResultsItem* item = (dtsSearchResultsItem*)Module1.MemAlloc(200u);
 		*(int*)((byte*)item + 8) = (int)Text("/data/docs/summary.pdf");
 		*(int*)((byte*)item + 12) = (int)Text("Quarterly summary");
@@ -101,7 +101,7 @@ internal static unsafe class Program
 		*(int*)((byte*)message + 8) = 2;
 		*(int*)((byte*)message + 28) = (int)item;
 		Console.WriteLine("MessageHandlerCallback: " + Module1.MessageHandlerCallback(job, message));
-		Module1.ckj((ge*)((byte*)job + 4064));
-		Module1.cko((gg*)((byte*)job + 4068));
+		Module1.Free((SearchStatusHandlerRoot*)((byte*)job + 4064));
+		Module1.Free((SearchResultsItemRoot*)((byte*)job + 4068));
 	}
 }

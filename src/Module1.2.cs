@@ -95,7 +95,7 @@ internal partial class Module1
 
 	internal static unsafe void Copy(DExtractionOptions* self, DExtractionOptions* other)
 	{
-		cck(self, (dtsExtractionOptions*)((byte*)other + 240));
+		CopyFrom(self, (dtsExtractionOptions*)((byte*)other + 240));
 	}
 
 	internal static unsafe dtsExtractionOptions* AsOptStruct(DExtractionOptions* self)
@@ -105,7 +105,7 @@ internal partial class Module1
 
 	internal static unsafe void Init(DFileConvertJob* self, DExtractionOptions* opts)
 	{
-		cck((DExtractionOptions*)((byte*)self + 760), (dtsExtractionOptions*)((byte*)opts + 240));
+		CopyFrom((DExtractionOptions*)((byte*)self + 760), (dtsExtractionOptions*)((byte*)opts + 240));
 		*(int*)((byte*)self + 744) = (int)((byte*)self + 1000);
 	}
 
@@ -126,7 +126,7 @@ internal partial class Module1
 
 	internal static unsafe void AssignTo(DStringProperty* self, DString* utf8Dest)
 	{
-		bai(utf8Dest, (DString*)self);
+		Assign(utf8Dest, (DString*)self);
 	}
 
 	internal static unsafe int GetCompareMethod(DFileConvertJob* self)
@@ -174,19 +174,19 @@ internal partial class Module1
 
 	internal unsafe static DStringProperty* filterSpec(DSearchResults* self)
 	{
-		brd(self);
+		UpdateFilterSpec(self);
 		return (DStringProperty*)((byte*)self + 612);
 	}
 
 	internal unsafe static string AsString(DStringProperty* self)
 	{
-		return bcf((DString*)self);
+		return AsString((DString*)self);
 	}
 
 	internal static unsafe void* Destroy(DOptions* self, uint flags)
 	{
 		// Bit 0 of flags chooses between destruct-only and destruct-and-free.
-		cde(self);
+		DestroyOptions(self);
 		if ((flags & 1u) != 0u)
 		{
 			delete((void*)self);
@@ -307,9 +307,9 @@ internal partial class Module1
 		// The three buffered sections are reset before their flags and the change counter are
 		// zeroed. With the counter at 0, the next lazy CopyStateFrom from any non-zero source
 		// copies again.
-		cdy((InternalApiIndexJob.CIndexProgressWithBuffers*)self);
-		cdw((InternalApiIndexJob.CMergeStatusWithBuffers*)((byte*)self + 420));
-		cdu((InternalApiIndexJob.CVerifyStatusWithBuffers*)((byte*)self + 552));
+		ClearInfo((InternalApiIndexJob.CIndexProgressWithBuffers*)self);
+		ClearInfo((InternalApiIndexJob.CMergeStatusWithBuffers*)((byte*)self + 420));
+		ClearInfo((InternalApiIndexJob.CVerifyStatusWithBuffers*)((byte*)self + 552));
 		*(int*)((byte*)self + 688) = 0;
 		*(int*)((byte*)self + 692) = 0;
 		*(int*)((byte*)self + 684) = 0;
@@ -332,15 +332,15 @@ internal partial class Module1
 			// source's state.
 			if (*(int*)((byte*)self + 684) != 0)
 			{
-				api((InternalApiIndexJob.CIndexProgressWithBuffers*)self, (dtsIndexProgressInfo*)other);
+				CopyInfo((InternalApiIndexJob.CIndexProgressWithBuffers*)self, (dtsIndexProgressInfo*)other);
 			}
 			if (*(int*)((byte*)self + 688) != 0)
 			{
-				aph((InternalApiIndexJob.CMergeStatusWithBuffers*)((byte*)self + 420), (dtsMergeStatusInfo*)((byte*)other + 420));
+				CopyInfo((InternalApiIndexJob.CMergeStatusWithBuffers*)((byte*)self + 420), (dtsMergeStatusInfo*)((byte*)other + 420));
 			}
 			if (*(int*)((byte*)self + 692) != 0)
 			{
-				apg((InternalApiIndexJob.CVerifyStatusWithBuffers*)((byte*)self + 552), (dtsVerifyStatusInfo*)((byte*)other + 552));
+				CopyInfo((InternalApiIndexJob.CVerifyStatusWithBuffers*)((byte*)self + 552), (dtsVerifyStatusInfo*)((byte*)other + 552));
 			}
 			*(int*)((byte*)self + 696) = *(int*)((byte*)other + 696);
 		}
@@ -374,7 +374,7 @@ internal partial class Module1
 		// dest is left untouched.
 		if (*(bool*)((byte*)self + 226))
 		{
-			aoz(dest, *(int*)((byte*)self + 228 + 12), *(int*)((byte*)self + 228 + 4));
+			Append(dest, *(int*)((byte*)self + 228 + 12), *(int*)((byte*)self + 228 + 4));
 		}
 		return *(bool*)((byte*)self + 226);
 	}
@@ -384,7 +384,7 @@ internal partial class Module1
 	{
 		if (*(bool*)((byte*)self + 4982))
 		{
-			aoz(dest, *(int*)((byte*)self + 4996), *(int*)((byte*)self + 4988));
+			Append(dest, *(int*)((byte*)self + 4996), *(int*)((byte*)self + 4988));
 		}
 		return *(bool*)((byte*)self + 4982);
 	}
@@ -394,10 +394,10 @@ internal partial class Module1
 		// The handler slot is a GCHandle that may hold null. Progress is built and forwarded only
 		// when a handler is set.
 		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
-		if (GetStatusHandler((fu*)handler) != null)
+		if (GetStatusHandler((IndexStatusHandlerRoot*)handler) != null)
 		{
-			cfy(self, info);
-			GetStatusHandlerTarget((fu*)handler).OnProgressUpdate(GetProgressInfo((fw*)((byte*)self + 4748)));
+			UpdateProgressInfo(self, info);
+			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)((byte*)self + 4748)));
 		}
 	}
 
@@ -408,14 +408,14 @@ internal partial class Module1
 		// The merge and verify callbacks reuse the shared progress object at 4748, setting step,
 		// update type and percent from the native info before notifying the handler.
 		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
-		if (GetStatusHandler((fu*)handler) != null)
+		if (GetStatusHandler((IndexStatusHandlerRoot*)handler) != null)
 		{
 			ptr = (CApiIndexJobForNet*)((byte*)self + 4748);
-			info2 = GetProgressInfo((fw*)ptr);
+			info2 = GetProgressInfo((IndexProgressInfoRoot*)ptr);
 			info2.Step = evveVan.Engine.IndexingStep.ixStepMergingIndexes;
 			info2.UpdateType = evveVan.Engine.MessageCode.dtsnIndexMergeJobProgress;
 			info2.PercentDone = *(int*)((byte*)info + 44);
-			GetStatusHandlerTarget((fu*)handler).OnProgressUpdate(GetProgressInfo((fw*)ptr));
+			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)ptr));
 		}
 	}
 
@@ -424,14 +424,14 @@ internal partial class Module1
 		evveVan.Engine.IndexProgressInfo info2;
 		CApiIndexJobForNet* ptr;
 		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
-		if (GetStatusHandler((fu*)handler) != null)
+		if (GetStatusHandler((IndexStatusHandlerRoot*)handler) != null)
 		{
 			ptr = (CApiIndexJobForNet*)((byte*)self + 4748);
-			info2 = GetProgressInfo((fw*)ptr);
+			info2 = GetProgressInfo((IndexProgressInfoRoot*)ptr);
 			info2.Step = evveVan.Engine.IndexingStep.ixStepVerifyingIndex;
 			info2.UpdateType = evveVan.Engine.MessageCode.dtsnIndexVerifyProgress;
 			info2.PercentDone = *(int*)((byte*)info + 28);
-			GetStatusHandlerTarget((fu*)handler).OnProgressUpdate(GetProgressInfo((fw*)ptr));
+			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)ptr));
 		}
 	}
 
@@ -439,7 +439,7 @@ internal partial class Module1
 	/// This is an owning pointer. The flag at +4 is true only for a non-null pointer, so wrapping
 	/// null owns nothing.
 	/// </summary>
-	internal unsafe static bx* Wrap(bx* self, DInputStreamBase* p)
+	internal unsafe static InputStreamHolder* Wrap(InputStreamHolder* self, DInputStreamBase* p)
 	{
 		*(bool*)((byte*)self + 4) = false;
 		*(int*)self = (int)((ulong)((long)p));
@@ -450,7 +450,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static fr* Init(fr* self)
+	internal unsafe static StreamRoot* Init(StreamRoot* self)
 	{
 		// This allocates a handle whose target is null, so a later Assign can set Target without a
 		// new allocation. Each Init must be paired with exactly one Free.
@@ -459,7 +459,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static fr* Init(fr* self, Stream t)
+	internal unsafe static StreamRoot* Init(StreamRoot* self, Stream t)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)self = (int)intPtr.ToPointer();
@@ -470,7 +470,7 @@ internal partial class Module1
 	/// This allocates a separate handle to the same object instead of sharing r's handle, so each
 	/// wrapper frees its own handle.
 	/// </summary>
-	internal unsafe static fr* Init(fr* self, fr* r)
+	internal unsafe static StreamRoot* Init(StreamRoot* self, StreamRoot* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		GCHandle handle = (GCHandle)intPtr;
@@ -481,7 +481,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void Free(fr* self)
+	internal unsafe static void Free(StreamRoot* self)
 	{
 		// The handle slot is zeroed after freeing so the stored value no longer refers to the
 		// released handle.
@@ -495,7 +495,7 @@ internal partial class Module1
 	/// Assign replaces only the target of this wrapper's existing handle. No handle is allocated or
 	/// freed, and r keeps its own.
 	/// </summary>
-	internal unsafe static fr* Assign(fr* self, fr* r)
+	internal unsafe static StreamRoot* Assign(StreamRoot* self, StreamRoot* r)
 	{
 		Stream t = GetStream(r);
 		IntPtr intPtr = new IntPtr(*(int*)self);
@@ -505,7 +505,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Stream GetStream(fr* self)
+	internal unsafe static Stream GetStream(StreamRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -513,7 +513,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Stream GetStreamTarget(fr* self)
+	internal unsafe static Stream GetStreamTarget(StreamRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -522,14 +522,14 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static fv* Init(fv* self)
+	internal unsafe static ByteArrayRoot* Init(ByteArrayRoot* self)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)self = (int)intPtr.ToPointer();
 		return self;
 	}
 
-	internal unsafe static fv* Init(fv* self, byte[] t)
+	internal unsafe static ByteArrayRoot* Init(ByteArrayRoot* self, byte[] t)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)self = (int)intPtr.ToPointer();
@@ -538,7 +538,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void Free(fv* self)
+	internal unsafe static void Free(ByteArrayRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -548,7 +548,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static fv* Assign(fv* self, byte[] t)
+	internal unsafe static ByteArrayRoot* Assign(ByteArrayRoot* self, byte[] t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -556,7 +556,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static fv* Assign(fv* self, fv* r)
+	internal unsafe static ByteArrayRoot* Assign(ByteArrayRoot* self, ByteArrayRoot* r)
 	{
 		byte[] t = GetBytes(r);
 		IntPtr intPtr = new IntPtr(*(int*)self);
@@ -566,7 +566,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static byte[] GetBytes(fv* self)
+	internal unsafe static byte[] GetBytes(ByteArrayRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -575,21 +575,21 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static fs* Init(fs* self)
+	internal unsafe static DataSourceRoot* Init(DataSourceRoot* self)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)self = (int)intPtr.ToPointer();
 		return self;
 	}
 
-	internal unsafe static fs* Init(fs* self, DataSource t)
+	internal unsafe static DataSourceRoot* Init(DataSourceRoot* self, DataSource t)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)self = (int)intPtr.ToPointer();
 		return self;
 	}
 
-	internal unsafe static fs* Init(fs* self, fs* r)
+	internal unsafe static DataSourceRoot* Init(DataSourceRoot* self, DataSourceRoot* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		GCHandle handle = (GCHandle)intPtr;
@@ -600,7 +600,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void Free(fs* self)
+	internal unsafe static void Free(DataSourceRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -608,7 +608,7 @@ internal partial class Module1
 		*(int*)self = 0;
 	}
 
-	internal unsafe static fs* Assign(fs* self, fs* r)
+	internal unsafe static DataSourceRoot* Assign(DataSourceRoot* self, DataSourceRoot* r)
 	{
 		DataSource t = GetDataSourceTarget(r);
 		IntPtr intPtr = new IntPtr(*(int*)self);
@@ -618,7 +618,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static DataSource GetDataSource(fs* self)
+	internal unsafe static DataSource GetDataSource(DataSourceRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -627,21 +627,21 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static fu* Init(fu* self)
+	internal unsafe static IndexStatusHandlerRoot* Init(IndexStatusHandlerRoot* self)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)self = (int)intPtr.ToPointer();
 		return self;
 	}
 
-	internal unsafe static fu* Init(fu* self, IIndexStatusHandler t)
+	internal unsafe static IndexStatusHandlerRoot* Init(IndexStatusHandlerRoot* self, IIndexStatusHandler t)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)self = (int)intPtr.ToPointer();
 		return self;
 	}
 
-	internal unsafe static fu* Init(fu* self, fu* r)
+	internal unsafe static IndexStatusHandlerRoot* Init(IndexStatusHandlerRoot* self, IndexStatusHandlerRoot* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		GCHandle handle = (GCHandle)intPtr;
@@ -652,7 +652,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void Free(fu* self)
+	internal unsafe static void Free(IndexStatusHandlerRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -660,7 +660,7 @@ internal partial class Module1
 		*(int*)self = 0;
 	}
 
-	internal unsafe static fu* Assign(fu* self, fu* r)
+	internal unsafe static IndexStatusHandlerRoot* Assign(IndexStatusHandlerRoot* self, IndexStatusHandlerRoot* r)
 	{
 		IIndexStatusHandler t = GetStatusHandler(r);
 		IntPtr intPtr = new IntPtr(*(int*)self);
@@ -670,7 +670,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static IIndexStatusHandler GetStatusHandler(fu* self)
+	internal unsafe static IIndexStatusHandler GetStatusHandler(IndexStatusHandlerRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -678,7 +678,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static IIndexStatusHandler GetStatusHandlerTarget(fu* self)
+	internal unsafe static IIndexStatusHandler GetStatusHandlerTarget(IndexStatusHandlerRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -687,14 +687,14 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static fw* Init(fw* self)
+	internal unsafe static IndexProgressInfoRoot* Init(IndexProgressInfoRoot* self)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)self = (int)intPtr.ToPointer();
 		return self;
 	}
 
-	internal unsafe static fw* Init(fw* self, IndexProgressInfo t)
+	internal unsafe static IndexProgressInfoRoot* Init(IndexProgressInfoRoot* self, IndexProgressInfo t)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)self = (int)intPtr.ToPointer();
@@ -703,7 +703,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void Free(fw* self)
+	internal unsafe static void Free(IndexProgressInfoRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -713,7 +713,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static fw* Assign(fw* self, IndexProgressInfo t)
+	internal unsafe static IndexProgressInfoRoot* Assign(IndexProgressInfoRoot* self, IndexProgressInfo t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -721,7 +721,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static fw* Assign(fw* self, fw* r)
+	internal unsafe static IndexProgressInfoRoot* Assign(IndexProgressInfoRoot* self, IndexProgressInfoRoot* r)
 	{
 		IndexProgressInfo t = GetProgressInfo(r);
 		IntPtr intPtr = new IntPtr(*(int*)self);
@@ -731,7 +731,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static IndexProgressInfo GetProgressInfo(fw* self)
+	internal unsafe static IndexProgressInfo GetProgressInfo(IndexProgressInfoRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -739,7 +739,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static IndexProgressInfo GetProgressInfoTarget(fw* self)
+	internal unsafe static IndexProgressInfo GetProgressInfoTarget(IndexProgressInfoRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -748,14 +748,14 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static fx* Init(fx* self)
+	internal unsafe static IndexFileInfoRoot* Init(IndexFileInfoRoot* self)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)self = (int)intPtr.ToPointer();
 		return self;
 	}
 
-	internal unsafe static fx* Init(fx* self, IndexFileInfo t)
+	internal unsafe static IndexFileInfoRoot* Init(IndexFileInfoRoot* self, IndexFileInfo t)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)self = (int)intPtr.ToPointer();
@@ -764,7 +764,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void Free(fx* self)
+	internal unsafe static void Free(IndexFileInfoRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -774,7 +774,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static fx* Assign(fx* self, IndexFileInfo t)
+	internal unsafe static IndexFileInfoRoot* Assign(IndexFileInfoRoot* self, IndexFileInfo t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -782,7 +782,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static fx* Assign(fx* self, fx* r)
+	internal unsafe static IndexFileInfoRoot* Assign(IndexFileInfoRoot* self, IndexFileInfoRoot* r)
 	{
 		IndexFileInfo t = GetFileInfo(r);
 		IntPtr intPtr = new IntPtr(*(int*)self);
@@ -792,7 +792,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static IndexFileInfo GetFileInfo(fx* self)
+	internal unsafe static IndexFileInfo GetFileInfo(IndexFileInfoRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
@@ -802,7 +802,7 @@ internal partial class Module1
 	/// <summary>
 	/// The flag at +4 marks ownership of the job status, and it is set only for a non-null pointer.
 	/// </summary>
-	internal unsafe static fy* Init(fy* self, InternalApiIndexJob.CJobStatus* p)
+	internal unsafe static JobStatusHolder* Init(JobStatusHolder* self, InternalApiIndexJob.CJobStatus* p)
 	{
 		*(bool*)((byte*)self + 4) = false;
 		*(int*)self = (int)((ulong)((long)p));
@@ -811,7 +811,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static void Destroy(fy* self)
+	internal unsafe static void Destroy(JobStatusHolder* self)
 	{
 		// The stored pointer is cleared before the status is destroyed. Clearing at the end as
 		// well leaves the wrapper empty whether or not it owned anything.
@@ -821,7 +821,7 @@ internal partial class Module1
 			*(int*)self = 0;
 			if (ptr != null)
 			{
-				ceh(ptr);
+				DestroyJobStatus(ptr);
 				delete((void*)ptr);
 			}
 		}
@@ -829,31 +829,31 @@ internal partial class Module1
 		*(bool*)((byte*)self + 4) = false;
 	}
 
-	internal unsafe static InternalApiIndexJob.CJobStatus* GetJobStatus(fy* self)
+	internal unsafe static InternalApiIndexJob.CJobStatus* GetJobStatus(JobStatusHolder* self)
 	{
 		return (InternalApiIndexJob.CJobStatus*)(*(int*)self);
 	}
 
-	internal unsafe static InternalApiIndexJob.CJobStatus* GetJobStatusPointer(fy* self)
+	internal unsafe static InternalApiIndexJob.CJobStatus* GetJobStatusPointer(JobStatusHolder* self)
 	{
 		return (InternalApiIndexJob.CJobStatus*)(*(int*)self);
 	}
 
-	internal unsafe static void Negate(bx* self)
+	internal unsafe static void Negate(InputStreamHolder* self)
 	{
 		*(bool*)((byte*)self + 4) = false;
 		*(int*)self = 0;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static DataSource GetDataSourceTarget(fs* self)
+	internal unsafe static DataSource GetDataSourceTarget(DataSourceRoot* self)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)intPtr;
 		return (DataSource)handle.Target;
 	}
 
-	internal unsafe static void Release(fy* self)
+	internal unsafe static void Release(JobStatusHolder* self)
 	{
 		if (*(bool*)((byte*)self + 4))
 		{
@@ -861,7 +861,7 @@ internal partial class Module1
 			*(int*)self = 0;
 			if (ptr != null)
 			{
-				ceh(ptr);
+				DestroyJobStatus(ptr);
 				delete((void*)ptr);
 			}
 		}
@@ -869,7 +869,7 @@ internal partial class Module1
 		*(bool*)((byte*)self + 4) = false;
 	}
 
-	internal unsafe static InternalApiIndexJob.CJobStatus* Assign(fy* self, InternalApiIndexJob.CJobStatus* p)
+	internal unsafe static InternalApiIndexJob.CJobStatus* Assign(JobStatusHolder* self, InternalApiIndexJob.CJobStatus* p)
 	{
 		// The old owned status is destroyed before the new pointer is taken. Assigning the pointer
 		// already held changes nothing.
@@ -883,7 +883,7 @@ internal partial class Module1
 			*(int*)self = 0;
 			if (ptr != null)
 			{
-				ceh(ptr);
+				DestroyJobStatus(ptr);
 				delete((void*)ptr);
 			}
 		}
@@ -897,7 +897,7 @@ internal partial class Module1
 	/// <summary>
 	/// This drops ownership without deleting, for when the status has been handed elsewhere.
 	/// </summary>
-	internal unsafe static void Negate(fy* self)
+	internal unsafe static void Negate(JobStatusHolder* self)
 	{
 		*(bool*)((byte*)self + 4) = false;
 		*(int*)self = 0;
@@ -905,7 +905,7 @@ internal partial class Module1
 
 	internal unsafe static void* Destroy(InternalApiIndexJob.CJobStatus* self, uint flags)
 	{
-		ceh(self);
+		DestroyJobStatus(self);
 		if ((flags & 1u) != 0u)
 		{
 			delete((void*)self);
@@ -913,7 +913,7 @@ internal partial class Module1
 		return (void*)self;
 	}
 
-	internal unsafe static bw* Init(bw* self, int aSize)
+	internal unsafe static DwordArray* Init(DwordArray* self, int aSize)
 	{
 		*(int*)self = 0;
 		*(int*)((byte*)self + 4) = 0;
@@ -926,18 +926,18 @@ internal partial class Module1
 		{
 			aSize = 1;
 		}
-		aqk(self, aSize);
+		AllocBuffer(self, aSize);
 		return self;
 	}
 
-	internal unsafe static void Release(bw* self)
+	internal unsafe static void Release(DwordArray* self)
 	{
 		// The native buffer is released only if present. The two counts are reset so the object
 		// reads as empty.
 		uint num = (uint)(*(int*)((byte*)self + 8));
 		if (num != 0u)
 		{
-			cpx(num);
+			DeleteArray(num);
 			*(int*)((byte*)self + 8) = 0;
 		}
 		*(int*)self = 0;
@@ -951,11 +951,11 @@ internal partial class Module1
 	internal unsafe static int Contains(DStringSetProperty* self, sbyte* s)
 	{
 		int num = 0;
-		if (0 < bgh((DStringSet*)self))
+		if (0 < GetCount((DStringSet*)self))
 		{
 			while (true)
 			{
-				sbyte* ptr = bgr((DStringSet*)self, num);
+				sbyte* ptr = GetString((DStringSet*)self, num);
 				sbyte b = *s;
 				sbyte b2 = *ptr;
 				// Bytes are compared as signed values. A pair of strings leaves the inner loop as
@@ -983,7 +983,7 @@ internal partial class Module1
 					}
 				}
 				num++;
-				if (num >= bgh((DStringSet*)self))
+				if (num >= GetCount((DStringSet*)self))
 				{
 					break;
 				}

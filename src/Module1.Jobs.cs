@@ -37,7 +37,7 @@ internal static int HandleMessage(DJobBase* job, dtsMessage* msg) {
     void* info = (void*)*(int*)((byte*)msg + 28);
     int jobClass = *(int*)job;
     if (jobClass == JobClassNetSearchJob) {
-        cka((NetSearchJob*)job, msg);
+        OnMessage((NetSearchJob*)job, msg);
     } else if (jobClass == JobClassApiIndexJobForNet && code == dtsnIndexProgress) {
         OnIndexProgress((CApiIndexJobForNet*)job, (dtsIndexProgressInfo*)info);
     } else if (jobClass == JobClassApiIndexJobForNet && code == dtsnIndexMergeJobProgress) {
@@ -54,20 +54,20 @@ internal static int HandleMessage(DJobBase* job, dtsMessage* msg) {
 }
 
 /// <summary>
-/// Reached through cka, so the job is a NetSearchJob.
+/// Reached through OnMessage(NetSearchJob*, dtsMessage*), so the job is a NetSearchJob.
 /// </summary>
-internal static void brp(DSearchJob* job, dtsMessage* msg) {
+internal static void OnMessage(DSearchJob* job, dtsMessage* msg) {
     int* ints = (int*)((byte*)msg + 4);
     sbyte* text = (sbyte*)*(int*)((byte*)msg + 16);
     switch (*(int*)msg) {
         case dtsnSearchFound:
-            ckb((NetSearchJob*)job, ints[0], ints[1], text, ints[2], (dtsSearchResultsItem*)*(int*)((byte*)msg + 28));
+            OnFound((NetSearchJob*)job, ints[0], ints[1], text, ints[2], (dtsSearchResultsItem*)*(int*)((byte*)msg + 28));
             break;
         case dtsnSearchingFile:
-            ckc((NetSearchJob*)job, text, ints[0], ints[1]);
+            OnSearchingFile((NetSearchJob*)job, text, ints[0], ints[1]);
             break;
         case dtsnSearchingIndex:
-            ckd((NetSearchJob*)job, text);
+            OnSearchingIndex((NetSearchJob*)job, text);
             break;
         default:
             DefaultMessage((DJobBase*)job, msg);
@@ -113,7 +113,7 @@ internal static int HandleError(DJobBase* job, dtsErrorInfo* reported) {
 /// The error's texts, one a line, cut to maxLen-1 bytes.
 /// </summary>
 internal static void GetErrorText(DString* dest, dtsErrorInfo* info, int maxLen) {
-    bai(dest, (sbyte*)null);
+    Assign(dest, (sbyte*)null);
     sbyte newLine = 10;
     for (int offset = 8; offset <= 24; offset += 4) {
         sbyte* text = (sbyte*)*(int*)((byte*)info + offset);
@@ -137,10 +137,10 @@ internal static void Destroy(DJobBase* job) {
 /// <summary>
 /// DOptions keeps its dtsOptions inline at +260 and holds no other native block.
 /// </summary>
-internal static void cde(DOptions* options) {
+internal static void DestroyOptions(DOptions* options) {
 }
 
-internal static void cck(DExtractionOptions* options, dtsExtractionOptions* source) {
+internal static void CopyFrom(DExtractionOptions* options, dtsExtractionOptions* source) {
     Copy((dtsExtractionOptions*)((byte*)options + 240), source);
 }
 
@@ -170,7 +170,7 @@ internal static void UpdateRequest(DConvertPathRequest* request) {
 /// The destructor: frees the engine handle as FreeSearchResultsHandle does, and the members'
 /// buffers.
 /// </summary>
-internal static void bvv(DSearchResults* results) {
+internal static void DestroySearchResults(DSearchResults* results) {
     FreeSearchResultsHandle((dtsSearchResults*)results);
     FreeString((DString*)((byte*)results + 452));
     FreeString((DString*)((byte*)results + 496));
@@ -183,7 +183,7 @@ internal static void bvv(DSearchResults* results) {
 /// Makes item i the cached item at +44 and returns the engine's answer. When the engine refuses
 /// item i, no item is cached: +488 holds -1 and the doc-info text pointer (+207) is 0.
 /// </summary>
-internal static int brc(DSearchResults* results, int i) {
+internal static int LoadItem(DSearchResults* results, int i) {
     int result = dtsSR_GetDocInfo(*(int*)((byte*)results + 4), i, (dtsSearchResultsItem*)((byte*)results + 44));
     if (result != 0) {
         i = -1;
@@ -206,10 +206,10 @@ internal static void ParseHiddenFields(DSearchResults* results) {
     DStringSet* hidden = (DStringSet*)((byte*)results + 564);
     EnsureDocInfoParsed(results);
     Clear(hidden);
-    for (int i = 0; i + 1 < bgh(docInfo); i += 2) {
-        if (*bgr(docInfo, i) == 95) {
-            arp(hidden, bgr(docInfo, i), -1);
-            arp(hidden, bgr(docInfo, i + 1), -1);
+    for (int i = 0; i + 1 < GetCount(docInfo); i += 2) {
+        if (*GetString(docInfo, i) == 95) {
+            Add(hidden, GetString(docInfo, i), -1);
+            Add(hidden, GetString(docInfo, i + 1), -1);
         }
     }
     *((sbyte*)results + 516) = 1;
@@ -218,7 +218,7 @@ internal static void ParseHiddenFields(DSearchResults* results) {
 /// <summary>
 /// The filter spec is the search request the results were made from.
 /// </summary>
-internal static void brd(DSearchResults* results) {
+internal static void UpdateFilterSpec(DSearchResults* results) {
     AssignString((DStringProperty*)((byte*)results + 612), GetStringValue((DStringProperty*)((byte*)results + 452)));
 }
 
@@ -233,40 +233,40 @@ private static void KeepText(byte* section, int field, int room, int roomSize) {
     *(int*)(section + field) = text == null ? 0 : (int)(section + room);
 }
 
-internal static void api(InternalApiIndexJob.CIndexProgressWithBuffers* section, dtsIndexProgressInfo* info) {
+internal static void CopyInfo(InternalApiIndexJob.CIndexProgressWithBuffers* section, dtsIndexProgressInfo* info) {
     memmove(section, info, 144u);
     KeepText((byte*)section, 16, 144, 138);
     KeepText((byte*)section, 24, 282, 138);
 }
 
-internal static void aph(InternalApiIndexJob.CMergeStatusWithBuffers* section, dtsMergeStatusInfo* info) {
+internal static void CopyInfo(InternalApiIndexJob.CMergeStatusWithBuffers* section, dtsMergeStatusInfo* info) {
     memmove(section, info, 48u);
     KeepText((byte*)section, 8, 48, 84);
 }
 
-internal static void apg(InternalApiIndexJob.CVerifyStatusWithBuffers* section, dtsVerifyStatusInfo* info) {
+internal static void CopyInfo(InternalApiIndexJob.CVerifyStatusWithBuffers* section, dtsVerifyStatusInfo* info) {
     memmove(section, info, 32u);
     KeepText((byte*)section, 8, 32, 100);
 }
 
-internal static void cdy(InternalApiIndexJob.CIndexProgressWithBuffers* section) {
+internal static void ClearInfo(InternalApiIndexJob.CIndexProgressWithBuffers* section) {
     ZeroBytes((byte*)section, 420);
 }
 
-internal static void cdw(InternalApiIndexJob.CMergeStatusWithBuffers* section) {
+internal static void ClearInfo(InternalApiIndexJob.CMergeStatusWithBuffers* section) {
     ZeroBytes((byte*)section, 132);
 }
 
-internal static void cdu(InternalApiIndexJob.CVerifyStatusWithBuffers* section) {
+internal static void ClearInfo(InternalApiIndexJob.CVerifyStatusWithBuffers* section) {
     ZeroBytes((byte*)section, 132);
 }
 
-internal static void ceh(InternalApiIndexJob.CJobStatus* status) {
+internal static void DestroyJobStatus(InternalApiIndexJob.CJobStatus* status) {
     ClearContents(status);
 }
 
-internal static void cfy(CApiIndexJobForNet* job, dtsIndexProgressInfo* info) {
-    IndexProgressInfo progress = GetProgressInfo((fw*)((byte*)job + 4748));
+internal static void UpdateProgressInfo(CApiIndexJobForNet* job, dtsIndexProgressInfo* info) {
+    IndexProgressInfo progress = GetProgressInfo((IndexProgressInfoRoot*)((byte*)job + 4748));
     progress.Step = (IndexingStep)(*(int*)((byte*)info + 4));
     progress.UpdateType = (MessageCode)(*(int*)((byte*)info + 8));
     progress.PercentDone = *(int*)((byte*)info + 12);

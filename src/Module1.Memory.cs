@@ -101,7 +101,7 @@ internal static void delete(void* p) {
     MemFree(p);
 }
 
-internal static void cpx(uint p) {
+internal static void DeleteArray(uint p) {
     MemFree((void*)p);
 }
 

@@ -62,24 +62,24 @@ private static void FreeString(DString* s) {
     *(int*)((byte*)s + 12) = 0;
 }
 
-internal static void bai(DString* s, sbyte* text) {
+internal static void Assign(DString* s, sbyte* text) {
     *(int*)((byte*)s + 4) = 0;
     AppendBytes(s, text, StrLen(text));
 }
 
-internal static void bai(DString* s, DString* other) {
-    bai(s, (sbyte*)*(int*)((byte*)other + 12));
+internal static void Assign(DString* s, DString* other) {
+    Assign(s, (sbyte*)*(int*)((byte*)other + 12));
 }
 
-internal static void aoz(DString* s, int text, int count) {
+internal static void Append(DString* s, int text, int count) {
     AppendBytes(s, (sbyte*)text, count);
 }
 
-internal static string bcf(DString* s) {
-    return bcf((sbyte*)*(int*)((byte*)s + 12));
+internal static string AsString(DString* s) {
+    return AsString((sbyte*)*(int*)((byte*)s + 12));
 }
 
-internal static string bcf(sbyte* s) {
+internal static string AsString(sbyte* s) {
     return s == null ? "" : new string(s, 0, StrLen(s), Encoding.UTF8);
 }
 
@@ -87,17 +87,17 @@ internal static string bcf(sbyte* s) {
 /// A null text assigns "".
 /// </summary>
 internal static void AssignString(DStringProperty* property, sbyte* text) {
-    bai((DString*)property, text);
+    Assign((DString*)property, text);
     if (*(int*)((byte*)property + 20) != 0) {
         *(int*)*(int*)((byte*)property + 20) = *(int*)((byte*)property + 12);
     }
 }
 
-internal static void azg(DStringProperty* property, DStringProperty* other) {
+internal static void AssignString(DStringProperty* property, DStringProperty* other) {
     AssignString(property, GetStringValue(other));
 }
 
-internal static void blb(DWString* s, char c) {
+internal static void AppendChar(DWString* s, char c) {
     int length = *(int*)((byte*)s + 4);
     int capacity = *(int*)((byte*)s + 8);
     if (length + 2 > capacity) {
@@ -186,18 +186,18 @@ internal static sbyte* FileTypeDetail(int typeId) {
 /// DStringSet: +0 count, +4 capacity, +8 pointer to the array of string pointers, each string a
 /// MemAlloc block of its own.
 /// </summary>
-internal static void bfh(DStringSet* set) {
+internal static void Init(DStringSet* set) {
     ZeroBytes((byte*)set, 12);
 }
 
-internal static int bgh(DStringSet* set) {
+internal static int GetCount(DStringSet* set) {
     return *(int*)set;
 }
 
 /// <summary>
 /// The i-th string, or null when i is out of range.
 /// </summary>
-internal static sbyte* bgr(DStringSet* set, int i) {
+internal static sbyte* GetString(DStringSet* set, int i) {
     if (i < 0 || i >= *(int*)set) {
         return null;
     }
@@ -207,7 +207,7 @@ internal static sbyte* bgr(DStringSet* set, int i) {
 /// <summary>
 /// Appends len bytes of s as a new string; len -1 takes the whole string.
 /// </summary>
-internal static void arp(DStringSet* set, sbyte* s, int len) {
+internal static void Add(DStringSet* set, sbyte* s, int len) {
     if (len < 0) {
         len = StrLen(s);
     }
@@ -232,10 +232,10 @@ internal static void arp(DStringSet* set, sbyte* s, int len) {
     *(int*)set = count + 1;
 }
 
-internal static void arp(DStringSet* set, int value) {
+internal static void Add(DStringSet* set, int value) {
     sbyte* text = stackalloc sbyte[16];
     I64_to_A(value, text, 16, 10);
-    arp(set, text, -1);
+    Add(set, text, -1);
 }
 
 internal static void Clear(DStringSet* set) {
@@ -244,7 +244,7 @@ internal static void Clear(DStringSet* set) {
         MemFree((void*)items[i]);
     }
     MemFree(items);
-    bfh(set);
+    Init(set);
 }
 
 /// <summary>
@@ -270,30 +270,31 @@ internal static void SetFromString(DStringSet* set, sbyte* text, int len) {
             while (equals < end && text[equals] != 61) {
                 equals++;
             }
-            arp(set, text + start, equals - start);
-            arp(set, text + equals + (equals < end ? 1 : 0), end - equals - (equals < end ? 1 : 0));
+            Add(set, text + start, equals - start);
+            Add(set, text + equals + (equals < end ? 1 : 0), end - equals - (equals < end ? 1 : 0));
         }
         start = end + 1;
     }
 }
 
 /// <summary>
-/// k, br and bw share one layout: +0 allocated size, +4 count, +8 buffer of 4-byte elements.
+/// DIntArray, UIntArray and DwordArray share one layout: +0 allocated size, +4 count, +8 buffer
+/// of 4-byte elements.
 /// </summary>
-internal static void byl(k* array, int n) {
+internal static void AllocBuffer(DIntArray* array, int n) {
     *(int*)((byte*)array + 8) = (int)MemAlloc((uint)n * 4u);
     *(int*)array = n;
 }
 
-internal static void ciz(br* array, int n) {
-    byl((k*)array, n);
+internal static void AllocBuffer(UIntArray* array, int n) {
+    AllocBuffer((DIntArray*)array, n);
 }
 
-internal static void aqk(bw* array, int n) {
-    byl((k*)array, n);
+internal static void AllocBuffer(DwordArray* array, int n) {
+    AllocBuffer((DIntArray*)array, n);
 }
 
-internal static void bwo(DBitVector* vector, int count) {
+internal static void AllocBits(DBitVector* vector, int count) {
     *(int*)vector = (int)MemAlloc((uint)(count + 31) / 32u * 4u);
     *(int*)((byte*)vector + 4) = count;
 }

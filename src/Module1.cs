@@ -5,15 +5,15 @@ internal unsafe partial class Module1
 
 /// <summary>
 /// A holder keeps the object pointer at offset 0 and an owns flag at byte 4. The object is freed
-/// only while the flag is set. The pointer is cleared before bvv and delete run, so the holder
-/// never points at a freed object.
+/// only while the flag is set. The pointer is cleared before DestroySearchResults and delete run,
+/// so the holder never points at a freed object.
 /// </summary>
-internal static void DestroySearchResultsHolder(fe* holder) {
+internal static void DestroySearchResultsHolder(SearchResultsHolder* holder) {
     if (*((byte*)holder + 4) != 0) {
         DSearchResults* p = (DSearchResults*)*(int*)holder;
         *(int*)holder = 0;
         if (p != null) {
-            bvv(p);
+            DestroySearchResults(p);
             delete(p);
         }
     }
@@ -21,12 +21,12 @@ internal static void DestroySearchResultsHolder(fe* holder) {
     *((sbyte*)holder + 4) = 0;
 }
 
-internal static void FinalizeSearchResultsHolder(fe* holder) {
+internal static void FinalizeSearchResultsHolder(SearchResultsHolder* holder) {
     if (*((byte*)holder + 4) != 0) {
         DSearchResults* p = (DSearchResults*)*(int*)holder;
         *(int*)holder = 0;
         if (p != null) {
-            bvv(p);
+            DestroySearchResults(p);
             delete(p);
         }
     }
@@ -38,13 +38,13 @@ internal static void FinalizeSearchResultsHolder(fe* holder) {
 /// The equality check keeps a self-assignment from deleting the object and then storing the
 /// dangling pointer. The holder takes ownership of any non-null pointer it is given.
 /// </summary>
-internal static fe* AssignSearchResults(fe* holder, DSearchResults* p) {
+internal static SearchResultsHolder* AssignSearchResults(SearchResultsHolder* holder, DSearchResults* p) {
     DSearchResults* current = (DSearchResults*)*(int*)holder;
     if (p != current) {
         if (*((byte*)holder + 4) != 0) {
             *(int*)holder = 0;
             if (current != null) {
-                bvv(current);
+                DestroySearchResults(current);
                 delete(current);
             }
         }
@@ -55,11 +55,11 @@ internal static fe* AssignSearchResults(fe* holder, DSearchResults* p) {
     return holder;
 }
 
-internal static DSearchResults* GetSearchResults(fe* holder) {
+internal static DSearchResults* GetSearchResults(SearchResultsHolder* holder) {
     return (DSearchResults*)*(int*)holder;
 }
 
-internal static DSearchResults* DerefSearchResults(fe* holder) {
+internal static DSearchResults* DerefSearchResults(SearchResultsHolder* holder) {
     return (DSearchResults*)*(int*)holder;
 }
 
@@ -67,7 +67,7 @@ internal static DSearchResults* DerefSearchResults(fe* holder) {
 /// Both fields are cleared before ResetSearchFilter runs so that it does not free whatever bytes
 /// the holder held before.
 /// </summary>
-internal static ff* InitSearchFilterHolder(ff* holder, dtsSearchFilter* p) {
+internal static SearchFilterHolder* InitSearchFilterHolder(SearchFilterHolder* holder, dtsSearchFilter* p) {
     *((sbyte*)holder + 4) = 0;
     *(int*)holder = 0;
     ResetSearchFilter(holder, p);
@@ -78,7 +78,7 @@ internal static ff* InitSearchFilterHolder(ff* holder, dtsSearchFilter* p) {
 /// The engine handle is freed through dtsSF_Free before the wrapper memory is deleted, because
 /// deleting the wrapper would lose the handle.
 /// </summary>
-internal static void DestroySearchFilterHolder(ff* holder) {
+internal static void DestroySearchFilterHolder(SearchFilterHolder* holder) {
     if (*((byte*)holder + 4) != 0) {
         dtsSearchFilter* p = (dtsSearchFilter*)*(int*)holder;
         *(int*)holder = 0;
@@ -95,7 +95,7 @@ internal static void DestroySearchFilterHolder(ff* holder) {
     *((sbyte*)holder + 4) = 0;
 }
 
-internal static dtsSearchFilter* GetSearchFilter(ff* holder) {
+internal static dtsSearchFilter* GetSearchFilter(SearchFilterHolder* holder) {
     return (dtsSearchFilter*)*(int*)holder;
 }
 
@@ -103,7 +103,7 @@ internal static dtsSearchFilter* GetSearchFilter(ff* holder) {
 /// Frees the old filter's engine handle before deleting the wrapper. The handle is zeroed first so
 /// a second free sees 0 and skips the call. Passing the held pointer again changes nothing.
 /// </summary>
-internal static dtsSearchFilter* ResetSearchFilter(ff* holder, dtsSearchFilter* p) {
+internal static dtsSearchFilter* ResetSearchFilter(SearchFilterHolder* holder, dtsSearchFilter* p) {
     if (p == (dtsSearchFilter*)*(int*)holder) {
         return p;
     }
@@ -125,7 +125,7 @@ internal static dtsSearchFilter* ResetSearchFilter(ff* holder, dtsSearchFilter* 
     return p;
 }
 
-internal static fg* InitDataSourceHolder(fg* holder, DDataSourceBase* p) {
+internal static DataSourceHolder* InitDataSourceHolder(DataSourceHolder* holder, DDataSourceBase* p) {
     *((sbyte*)holder + 4) = 0;
     *(int*)holder = (int)p;
     *((sbyte*)holder + 4) = (sbyte)(p != null ? 1 : 0);
@@ -133,21 +133,21 @@ internal static fg* InitDataSourceHolder(fg* holder, DDataSourceBase* p) {
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool IsDataSourceEmpty(fg* holder) {
+internal static bool IsDataSourceEmpty(DataSourceHolder* holder) {
     return *(int*)holder == 0;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool IsDataSourceMissing(fg* holder) {
+internal static bool IsDataSourceMissing(DataSourceHolder* holder) {
     return *(int*)holder == 0;
 }
 
 /// <summary>
-/// Bit 0 of flags decides whether the memory itself is released. Without that bit only bvv runs,
-/// leaving the storage for the caller.
+/// Bit 0 of flags decides whether the memory itself is released. Without that bit only
+/// DestroySearchResults runs, leaving the storage for the caller.
 /// </summary>
 internal static void* DeleteSearchResults(DSearchResults* results, uint flags) {
-    bvv(results);
+    DestroySearchResults(results);
     if ((flags & 1u) != 0u) {
         delete(results);
     }
@@ -157,7 +157,7 @@ internal static void* DeleteSearchResults(DSearchResults* results, uint flags) {
 /// <summary>
 /// Same ownership rule as AssignSearchResults: passing the held pointer again changes nothing.
 /// </summary>
-internal static DSearchResults* ResetSearchResults(fe* holder, DSearchResults* p) {
+internal static DSearchResults* ResetSearchResults(SearchResultsHolder* holder, DSearchResults* p) {
     if (p == (DSearchResults*)*(int*)holder) {
         return p;
     }
@@ -165,7 +165,7 @@ internal static DSearchResults* ResetSearchResults(fe* holder, DSearchResults* p
         DSearchResults* old = (DSearchResults*)*(int*)holder;
         *(int*)holder = 0;
         if (old != null) {
-            bvv(old);
+            DestroySearchResults(old);
             delete(old);
         }
     }
@@ -179,12 +179,12 @@ internal static DSearchResults* ResetSearchResults(fe* holder, DSearchResults* p
 /// Drops the pointer and the ownership flag without freeing anything; the caller then owns the
 /// object.
 /// </summary>
-internal static void ClearSearchResultsHolder(fe* holder) {
+internal static void ClearSearchResultsHolder(SearchResultsHolder* holder) {
     *((sbyte*)holder + 4) = 0;
     *(int*)holder = 0;
 }
 
-internal static void FinalizeSearchFilterHolder(ff* holder) {
+internal static void FinalizeSearchFilterHolder(SearchFilterHolder* holder) {
     if (*((byte*)holder + 4) != 0) {
         dtsSearchFilter* p = (dtsSearchFilter*)*(int*)holder;
         *(int*)holder = 0;
@@ -201,12 +201,12 @@ internal static void FinalizeSearchFilterHolder(ff* holder) {
     *((sbyte*)holder + 4) = 0;
 }
 
-internal static void ClearSearchFilterHolder(ff* holder) {
+internal static void ClearSearchFilterHolder(SearchFilterHolder* holder) {
     *((sbyte*)holder + 4) = 0;
     *(int*)holder = 0;
 }
 
-internal static void ClearDataSourceHolder(fg* holder) {
+internal static void ClearDataSourceHolder(DataSourceHolder* holder) {
     *((sbyte*)holder + 4) = 0;
     *(int*)holder = 0;
 }
@@ -297,12 +297,12 @@ internal static void FreeBitVector(DBitVector* vector) {
 }
 
 /// <summary>
-/// Both fields are zeroed before bwo runs, so bwo starts from an empty vector.
+/// Both fields are zeroed before AllocBits runs, so AllocBits starts from an empty vector.
 /// </summary>
 internal static DBitVector* InitBitVector(DBitVector* vector, int count) {
     *(int*)vector = 0;
     *(int*)((byte*)vector + 4) = 0;
-    bwo(vector, count);
+    AllocBits(vector, count);
     return vector;
 }
 
@@ -322,18 +322,18 @@ internal static sbyte* GetStringValue(DStringProperty* property) {
     return (sbyte*)*(int*)((byte*)property + 12);
 }
 
-internal static int GetArrayCount(k* array) {
+internal static int GetArrayCount(DIntArray* array) {
     return *(int*)((byte*)array + 4);
 }
 
 /// <summary>
-/// Releases the buffer through cpx and zeroes the buffer pointer and both count fields, leaving the
-/// array empty.
+/// Releases the buffer through DeleteArray and zeroes the buffer pointer and both count fields,
+/// leaving the array empty.
 /// </summary>
-internal static void ClearArray(k* array) {
+internal static void ClearArray(DIntArray* array) {
     uint buffer = (uint)*(int*)((byte*)array + 8);
     if (buffer != 0u) {
-        cpx(buffer);
+        DeleteArray(buffer);
         *(int*)((byte*)array + 8) = 0;
     }
     *(int*)array = 0;
@@ -341,9 +341,9 @@ internal static void ClearArray(k* array) {
 }
 
 /// <summary>
-/// All fields are cleared before byl runs. A requested size below 1 is raised to 1.
+/// All fields are cleared before AllocBuffer runs. A requested size below 1 is raised to 1.
 /// </summary>
-internal static k* InitArray(k* array, int aSize) {
+internal static DIntArray* InitArray(DIntArray* array, int aSize) {
     *(int*)array = 0;
     *(int*)((byte*)array + 4) = 0;
     *(int*)((byte*)array + 8) = 0;
@@ -353,7 +353,7 @@ internal static k* InitArray(k* array, int aSize) {
     if (aSize < 1) {
         aSize = 1;
     }
-    byl(array, aSize);
+    AllocBuffer(array, aSize);
     return array;
 }
 
@@ -379,7 +379,7 @@ internal static void DefaultOutputFlag(DOutputBase* output, int b) {
 internal static void DefaultIndexProgress(DIndexJob* job, dtsIndexProgressInfo* info) {
 }
 
-internal static DDataSourceBase* GetDataSource(fg* holder) {
+internal static DDataSourceBase* GetDataSource(DataSourceHolder* holder) {
     return (DDataSourceBase*)*(int*)holder;
 }
 
@@ -442,13 +442,13 @@ internal static void DefaultJobCheck(DJobBase* job) {
 /// </summary>
 internal static int FindFieldIndex(DFieldSet* fieldSet, sbyte* fieldName) {
     int index = 0;
-    if (0 < bgh((DStringSet*)fieldSet)) {
+    if (0 < GetCount((DStringSet*)fieldSet)) {
         do {
-            if (_stricmp(fieldName, bgr((DStringSet*)fieldSet, index)) == 0) {
+            if (_stricmp(fieldName, GetString((DStringSet*)fieldSet, index)) == 0) {
                 return index;
             }
             index += 2;
-        } while (index < bgh((DStringSet*)fieldSet));
+        } while (index < GetCount((DStringSet*)fieldSet));
     }
     return -1;
 }
@@ -458,17 +458,17 @@ internal static int FindFieldIndex(DFieldSet* fieldSet, sbyte* fieldName) {
 /// indices.
 /// </summary>
 internal static void AddField(DFieldSet* fieldSet, sbyte* name, int value) {
-    arp((DStringSet*)fieldSet, name, -1);
-    arp((DStringSet*)fieldSet, value);
+    Add((DStringSet*)fieldSet, name, -1);
+    Add((DStringSet*)fieldSet, value);
 }
 
 internal static DFieldSet* InitFieldSet(DFieldSet* fieldSet) {
-    bfh((DStringSet*)fieldSet);
+    Init((DStringSet*)fieldSet);
     return fieldSet;
 }
 
 internal static void GetStringSetItem(DStringSetProperty* property, int i, DString* dest) {
-    bai(dest, bgr((DStringSet*)property, i));
+    Assign(dest, GetString((DStringSet*)property, i));
 }
 
 /// <summary>
@@ -476,25 +476,25 @@ internal static void GetStringSetItem(DStringSetProperty* property, int i, DStri
 /// </summary>
 internal static int FindStringSetItem(DStringSetProperty* property, sbyte* fn) {
     int index = 0;
-    if (0 < bgh((DStringSet*)property)) {
+    if (0 < GetCount((DStringSet*)property)) {
         do {
-            if (_stricmp(fn, bgr((DStringSet*)property, index)) == 0) {
+            if (_stricmp(fn, GetString((DStringSet*)property, index)) == 0) {
                 return index;
             }
             index += 2;
-        } while (index < bgh((DStringSet*)property));
+        } while (index < GetCount((DStringSet*)property));
     }
     return -1;
 }
 
-internal static void SetPendingBuffer(k* array, int* buffer) {
+internal static void SetPendingBuffer(DIntArray* array, int* buffer) {
     *(int*)((byte*)array + 20) = (int)buffer;
 }
 
-internal static void FreeArrayBuffer(k* array) {
+internal static void FreeArrayBuffer(DIntArray* array) {
     uint buffer = (uint)*(int*)((byte*)array + 8);
     if (buffer != 0u) {
-        cpx(buffer);
+        DeleteArray(buffer);
         *(int*)((byte*)array + 8) = 0;
     }
 }
@@ -503,10 +503,10 @@ internal static void FreeArrayBuffer(k* array) {
 /// The current buffer is released and the pending one adopted, then the pending slot is cleared so
 /// the same buffer cannot be adopted or freed twice. aSize becomes the new size.
 /// </summary>
-internal static void SwapInPendingBuffer(k* array, int aSize) {
+internal static void SwapInPendingBuffer(DIntArray* array, int aSize) {
     uint buffer = (uint)*(int*)((byte*)array + 8);
     if (buffer != 0u) {
-        cpx(buffer);
+        DeleteArray(buffer);
         *(int*)((byte*)array + 8) = 0;
     }
     *(int*)((byte*)array + 8) = *(int*)((byte*)array + 20);
@@ -519,7 +519,7 @@ internal static void* GetSelections(dtsSearchResults* results) {
 }
 
 internal static sbyte* GetStringSetItem(DStringSetProperty* property, int i) {
-    return bgr((DStringSet*)property, i);
+    return GetString((DStringSet*)property, i);
 }
 
 internal static int GetDocInfoStrings(dtsSearchResults* results, int item, sbyte* buffer, int bufferSize) {

@@ -34,14 +34,15 @@ internal partial class Module1
 		}
 		return *(int*)((long)a + (long)20);
 	}
-	internal static unsafe void cik(DCriticalSection* a)
+	internal static unsafe void Destroy(DCriticalSection* a)
 	{
 		DeleteCriticalSection((_RTL_CRITICAL_SECTION*)a);
 	}
 	/// <summary>
-	/// The critical section must be initialised here before use, and released with cik.
+	/// The critical section must be initialised here before use, and released with
+	/// Destroy(DCriticalSection*).
 	/// </summary>
-	internal static unsafe DCriticalSection* cil(DCriticalSection* a)
+	internal static unsafe DCriticalSection* Init(DCriticalSection* a)
 	{
 		InitializeCriticalSection((_RTL_CRITICAL_SECTION*)a);
 		return a;
@@ -54,7 +55,7 @@ internal partial class Module1
 	{
 		*(int*)((long)a + (long)292) = v;
 	}
-	internal static unsafe dtsErrorInfo* cio(DJobBase* a)
+	internal static unsafe dtsErrorInfo* GetErrorInfoPointer(DJobBase* a)
 	{
 		return (dtsErrorInfo*)((long)a + (long)8);
 	}
@@ -62,7 +63,7 @@ internal partial class Module1
 	/// The pointer at +0 is owned only while the byte at +4 is nonzero. A null p therefore leaves
 	/// the holder not owning anything.
 	/// </summary>
-	internal static unsafe gd* cip(gd* a, DOptions* p)
+	internal static unsafe OptionsHolder* InitOptionsHolder(OptionsHolder* a, DOptions* p)
 	{
 		*(sbyte*)((long)a + (long)4) = 0;
 		*(int*)a = (int)p;
@@ -73,7 +74,7 @@ internal partial class Module1
 	/// The options are destroyed and deleted only when the holder owns them. The pointer is zeroed
 	/// before deletion, so the holder never refers to freed memory.
 	/// </summary>
-	internal static unsafe void ciq(gd* a)
+	internal static unsafe void DestroyOptionsHolder(OptionsHolder* a)
 	{
 		if (*(byte*)((long)a + (long)4) != 0)
 		{
@@ -81,18 +82,18 @@ internal partial class Module1
 			*(int*)a = 0;
 			if ((long)options != 0)
 			{
-				cde(options);
+				DestroyOptions(options);
 				delete((void*)options);
 			}
 		}
 		*(int*)a = 0;
 		*(sbyte*)((long)a + (long)4) = 0;
 	}
-	internal static unsafe DOptions* cir(gd* a)
+	internal static unsafe DOptions* GetOptions(OptionsHolder* a)
 	{
 		return (DOptions*)*(int*)a;
 	}
-	internal static unsafe void cis(gd* a)
+	internal static unsafe void FinalizeOptionsHolder(OptionsHolder* a)
 	{
 		if (*(byte*)((long)a + (long)4) != 0)
 		{
@@ -100,7 +101,7 @@ internal partial class Module1
 			*(int*)a = 0;
 			if ((long)options != 0)
 			{
-				cde(options);
+				DestroyOptions(options);
 				delete((void*)options);
 			}
 		}
@@ -111,7 +112,7 @@ internal partial class Module1
 	/// The previously owned options are released before p is adopted. Passing the same pointer that
 	/// is already held changes nothing.
 	/// </summary>
-	internal static unsafe DOptions* cit(gd* a, DOptions* p)
+	internal static unsafe DOptions* ResetOptions(OptionsHolder* a, DOptions* p)
 	{
 		if (p == (DOptions*)*(int*)a)
 		{
@@ -123,7 +124,7 @@ internal partial class Module1
 			*(int*)a = 0;
 			if ((long)options != 0)
 			{
-				cde(options);
+				DestroyOptions(options);
 				delete((void*)options);
 			}
 		}
@@ -136,16 +137,16 @@ internal partial class Module1
 	/// Ownership is dropped without freeing anything. The caller becomes responsible for the
 	/// options.
 	/// </summary>
-	internal static unsafe void ciu(gd* a)
+	internal static unsafe void ClearOptionsHolder(OptionsHolder* a)
 	{
 		*(sbyte*)((long)a + (long)4) = 0;
 		*(int*)a = 0;
 	}
-	internal static unsafe uint* civ(br* a)
+	internal static unsafe uint* GetData(UIntArray* a)
 	{
 		return (uint*)*(int*)((long)a + (long)8);
 	}
-	internal static unsafe int ciw(br* a)
+	internal static unsafe int GetArrayCount(UIntArray* a)
 	{
 		return *(int*)((long)a + (long)4);
 	}
@@ -153,7 +154,7 @@ internal partial class Module1
 	/// Every field is zeroed before the buffer is sized, so the cleanup methods never see leftover
 	/// values. A requested size below 1 is raised to 1: a size of 0 or -5 both allocate for 1.
 	/// </summary>
-	internal static unsafe br* cix(br* a, int aSize)
+	internal static unsafe UIntArray* InitArray(UIntArray* a, int aSize)
 	{
 		*(int*)a = 0;
 		*(int*)((long)a + (long)4) = 0;
@@ -165,40 +166,40 @@ internal partial class Module1
 		{
 			aSize = 1;
 		}
-		ciz(a, aSize);
+		AllocBuffer(a, aSize);
 		return a;
 	}
-	internal static unsafe void ciy(br* a)
+	internal static unsafe void ClearArray(UIntArray* a)
 	{
 		uint buffer = (uint)*(int*)((long)a + 8);
 		if (buffer != 0u)
 		{
-			cpx(buffer);
+			DeleteArray(buffer);
 			*(int*)((long)a + 8) = 0;
 		}
 		*(int*)a = 0;
 		*(int*)((long)a + 4) = 0;
 	}
-	internal static unsafe void cja(br* a)
+	internal static unsafe void FreeArrayBuffer(UIntArray* a)
 	{
 		uint buffer = (uint)*(int*)((long)a + 8);
 		if (buffer != 0u)
 		{
-			cpx(buffer);
+			DeleteArray(buffer);
 			*(int*)((long)a + 8) = 0;
 		}
 	}
 	/// <summary>
-	/// The current buffer at +8 is released first. The pending pointer that cjc stored at +20 then
-	/// becomes the active buffer. The pending slot is cleared so the same memory is never adopted
-	/// twice, and aSize is recorded as the new size.
+	/// The current buffer at +8 is released first. The pending pointer that SetPendingBuffer stored
+	/// at +20 then becomes the active buffer. The pending slot is cleared so the same memory is
+	/// never adopted twice, and aSize is recorded as the new size.
 	/// </summary>
-	internal static unsafe void cjb(br* a, int aSize)
+	internal static unsafe void SwapInPendingBuffer(UIntArray* a, int aSize)
 	{
 		uint buffer = (uint)*(int*)((long)a + 8);
 		if (buffer != 0u)
 		{
-			cpx(buffer);
+			DeleteArray(buffer);
 			*(int*)((long)a + 8) = 0;
 		}
 		*(int*)((long)a + 8) = *(int*)((long)a + 20);
@@ -206,24 +207,24 @@ internal partial class Module1
 		*(int*)a = aSize;
 	}
 	/// <summary>
-	/// This only stages the pointer. It takes effect when cjb runs.
+	/// This only stages the pointer. It takes effect when SwapInPendingBuffer runs.
 	/// </summary>
-	internal static unsafe void cjc(br* a, uint* t)
+	internal static unsafe void SetPendingBuffer(UIntArray* a, uint* t)
 	{
 		*(int*)((long)a + (long)20) = (int)t;
 	}
-	internal static unsafe void* cjd(dtsSearchFilter* a, int iIndex)
+	internal static unsafe void* GetIndexPath(dtsSearchFilter* a, int iIndex)
 	{
 		return dtsSF_GetIndexPath(*(int*)a, iIndex);
 	}
-	internal static unsafe void* cje(dtsSearchFilter* a, int iIndex)
+	internal static unsafe void* GetItems(dtsSearchFilter* a, int iIndex)
 	{
 		return dtsSF_GetItems(*(int*)a, iIndex);
 	}
 	/// <summary>
 	/// Returns -1 when no native filter exists, without calling the engine.
 	/// </summary>
-	internal static unsafe int cjf(dtsSearchFilter* a, sbyte* name)
+	internal static unsafe int Write(dtsSearchFilter* a, sbyte* name)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -236,7 +237,7 @@ internal partial class Module1
 	/// Any existing filter is freed before the read. If the read fails, the slot stays null and -1
 	/// is returned.
 	/// </summary>
-	internal static unsafe int cjg(dtsSearchFilter* a, sbyte* name)
+	internal static unsafe int Read(dtsSearchFilter* a, sbyte* name)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -250,27 +251,27 @@ internal partial class Module1
 		int result = newFilter == null ? -1 : 0;
 		return result;
 	}
-	internal static unsafe int cjh(dtsSearchFilter* a, dtsSearchFilter* other)
+	internal static unsafe int EqualTo(dtsSearchFilter* a, dtsSearchFilter* other)
 	{
 		return dtsSF_Equals(*(int*)a, *(int*)other);
 	}
-	internal static unsafe void cji(dtsSearchFilter* a, dtsSearchFilter* other)
+	internal static unsafe void Or(dtsSearchFilter* a, dtsSearchFilter* other)
 	{
 		dtsSF_Or(*(int*)a, *(int*)other);
 	}
-	internal static unsafe void cjj(dtsSearchFilter* a, dtsSearchFilter* other)
+	internal static unsafe void AndNot(dtsSearchFilter* a, dtsSearchFilter* other)
 	{
 		dtsSF_AndNot(*(int*)a, *(int*)other);
 	}
-	internal static unsafe void cjk(dtsSearchFilter* a, dtsSearchFilter* other)
+	internal static unsafe void And(dtsSearchFilter* a, dtsSearchFilter* other)
 	{
 		dtsSF_And(*(int*)a, *(int*)other);
 	}
-	internal static unsafe dtsSearchJob* cjl(DSearchJob* a)
+	internal static unsafe dtsSearchJob* GetSearchJob(DSearchJob* a)
 	{
 		return (dtsSearchJob*)((long)a + (long)476);
 	}
-	internal static unsafe void cjm(dtsSearchFilter* a, int iIndex, dtsSearchJob* searchJob, int fSelected)
+	internal static unsafe void SelectItemsBySearch(dtsSearchFilter* a, int iIndex, dtsSearchJob* searchJob, int fSelected)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -282,7 +283,7 @@ internal partial class Module1
 	{
 		*(int*)((long)a + (long)3732) = v;
 	}
-	internal static unsafe void cjo(dtsSearchFilter* a, int iIndex, uint* idList, uint idCount, int fSelected)
+	internal static unsafe void SetSelections(dtsSearchFilter* a, int iIndex, uint* idList, uint idCount, int fSelected)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -290,7 +291,7 @@ internal partial class Module1
 			dtsSF_SetSelections(filter, iIndex, idList, idCount, fSelected);
 		}
 	}
-	internal static unsafe void cjp(dtsSearchFilter* a, int iIndex, uint firstId, uint lastId, int fSelected)
+	internal static unsafe void SelectItems(dtsSearchFilter* a, int iIndex, uint firstId, uint lastId, int fSelected)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -298,7 +299,7 @@ internal partial class Module1
 			dtsSF_SelectItems(filter, iIndex, firstId, lastId, fSelected);
 		}
 	}
-	internal static unsafe void cjq(dtsSearchFilter* a, int iIndex)
+	internal static unsafe void SelectNone(dtsSearchFilter* a, int iIndex)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -306,7 +307,7 @@ internal partial class Module1
 			dtsSF_SelectNone(filter, iIndex);
 		}
 	}
-	internal static unsafe void cjr(dtsSearchFilter* a, int iIndex)
+	internal static unsafe void SelectAll(dtsSearchFilter* a, int iIndex)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -318,7 +319,7 @@ internal partial class Module1
 	/// The old native filter is freed, then replaced with a copy of other. The two filters are
 	/// independent afterwards.
 	/// </summary>
-	internal static unsafe void cjs(dtsSearchFilter* a, dtsSearchFilter* other)
+	internal static unsafe void Assign(dtsSearchFilter* a, dtsSearchFilter* other)
 	{
 		uint filter = (uint)*(int*)a;
 		if (filter != 0u)
@@ -330,83 +331,84 @@ internal partial class Module1
 		*(int*)a = dtsSF_Copy(*(int*)other);
 	}
 	[SpecialName()]
-	internal static unsafe dtsSearchFilter* bxr(dtsSearchFilter* a, dtsSearchFilter* other)
+	internal static unsafe dtsSearchFilter* InitSearchFilter(dtsSearchFilter* a, dtsSearchFilter* other)
 	{
 		*(int*)a = 0;
 		*(int*)a = dtsSF_Copy(*(int*)other);
 		return a;
 	}
-	internal static unsafe int cjt(dtsSearchFilter* a)
+	internal static unsafe int GetIndexCount(dtsSearchFilter* a)
 	{
 		return dtsSF_GetIndexCount(*(int*)a);
 	}
-	internal static unsafe void* cju(dtsIndexCache* a)
+	internal static unsafe void* GetCacheHandle(dtsIndexCache* a)
 	{
 		return (void*)*(int*)((long)a + (long)4);
 	}
-	internal static unsafe void cjy(SearchJobStatus* a)
+	internal static unsafe void Destroy(SearchJobStatus* a)
 	{
 		DeleteCriticalSection((_RTL_CRITICAL_SECTION*)a);
 	}
-	internal static unsafe void cka(NetSearchJob* a, dtsMessage* msg)
+	internal static unsafe void OnMessage(NetSearchJob* a, dtsMessage* msg)
 	{
-		brp((DSearchJob*)a, msg);
+		OnMessage((DSearchJob*)a, msg);
 	}
 	/// <summary>
 	/// Stores the running file and hit totals, then gives the item to the status handler when one
 	/// is set. Any filename argument is not read here.
 	/// </summary>
-	internal static unsafe void ckb(NetSearchJob* a, int totalFiles, int totalHits, sbyte* name, int hitsInFile, dtsSearchResultsItem* item)
+	internal static unsafe void OnFound(NetSearchJob* a, int totalFiles, int totalHits, sbyte* name, int hitsInFile, dtsSearchResultsItem* item)
 	{
 		*(int*)((long)a + (long)3796) = totalFiles;
 		*(int*)((long)a + (long)3800) = totalHits;
 		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
-		if (ckl((ge*)handlerSlot) != null)
+		if (GetSearchStatusHandler((SearchStatusHandlerRoot*)handlerSlot) != null)
 		{
 			NetSearchJob* itemSlot = (NetSearchJob*)((long)a + (long)4068);
-			ckp((gg*)itemSlot, evveVan.Engine.Converters.MakeResultsItem(item));
+			Assign((SearchResultsItemRoot*)itemSlot, evveVan.Engine.Converters.MakeResultsItem(item));
 			// The veto is reset before each callback, so a veto left on a reused item cannot drop
 			// the next item.
-			ckr((gg*)itemSlot).VetoThisItem = false;
-			ckm((ge*)handlerSlot).OnFound(ckq((gg*)itemSlot));
-			// A veto sets the same byte that clk sets.
-			if (ckr((gg*)itemSlot).VetoThisItem)
+			GetResultsItemTarget((SearchResultsItemRoot*)itemSlot).VetoThisItem = false;
+			GetSearchStatusHandlerTarget((SearchStatusHandlerRoot*)handlerSlot).OnFound(GetResultsItem((SearchResultsItemRoot*)itemSlot));
+			// A veto sets the same byte that VetoItem sets.
+			if (GetResultsItemTarget((SearchResultsItemRoot*)itemSlot).VetoThisItem)
 			{
 				*(sbyte*)((long)a + (long)3768) = 1;
 			}
 		}
 	}
-	internal static unsafe void ckc(NetSearchJob* a, sbyte* @file, int toSearch, int searched)
+	internal static unsafe void OnSearchingFile(NetSearchJob* a, sbyte* @file, int toSearch, int searched)
 	{
 		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
-		if (ckl((ge*)handlerSlot) != null)
+		if (GetSearchStatusHandler((SearchStatusHandlerRoot*)handlerSlot) != null)
 		{
-			string fileName = bcf(@file);
-			ckm((ge*)handlerSlot).OnSearchingFile(fileName);
+			string fileName = AsString(@file);
+			GetSearchStatusHandlerTarget((SearchStatusHandlerRoot*)handlerSlot).OnSearchingFile(fileName);
 		}
 	}
-	internal static unsafe void ckd(NetSearchJob* a, sbyte* indexPath)
+	internal static unsafe void OnSearchingIndex(NetSearchJob* a, sbyte* indexPath)
 	{
 		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
-		if (ckl((ge*)handlerSlot) != null)
+		if (GetSearchStatusHandler((SearchStatusHandlerRoot*)handlerSlot) != null)
 		{
-			string indexName = bcf(indexPath);
-			ckm((ge*)handlerSlot).OnSearchingIndex(indexName);
+			string indexName = AsString(indexPath);
+			GetSearchStatusHandlerTarget((SearchStatusHandlerRoot*)handlerSlot).OnSearchingIndex(indexName);
 		}
 	}
 	/// <summary>
 	/// A handle is allocated even for a null target. This keeps the slot holding a valid handle,
-	/// which ckl and ckm need because they read the Target without checking.
+	/// which GetSearchStatusHandler and GetSearchStatusHandlerTarget need because they read the
+	/// Target without checking.
 	/// </summary>
 	[SecuritySafeCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe ge* cki(ge* a)
+	internal static unsafe SearchStatusHandlerRoot* Init(SearchStatusHandlerRoot* a)
 	{
 		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
-	internal static unsafe ge* cki(ge* a, evveVan.Engine.ISearchStatusHandler t)
+	internal static unsafe SearchStatusHandlerRoot* Init(SearchStatusHandlerRoot* a, evveVan.Engine.ISearchStatusHandler t)
 	{
 		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)t);
 		*(int*)a = (int)handlePtr.ToPointer();
@@ -414,10 +416,10 @@ internal partial class Module1
 	}
 	/// <summary>
 	/// Copying allocates a second handle to the same target. Each slot then owns its own handle,
-	/// and ckj can free one without affecting the other.
+	/// and Free can free one without affecting the other.
 	/// </summary>
 	[SpecialName()]
-	internal static unsafe ge* cki(ge* a, ge* r)
+	internal static unsafe SearchStatusHandlerRoot* Init(SearchStatusHandlerRoot* a, SearchStatusHandlerRoot* r)
 	{
 		System.IntPtr sourcePtr = new System.IntPtr(*(int*)r);
 		System.IntPtr handlePtr;
@@ -427,12 +429,12 @@ internal partial class Module1
 		return a;
 	}
 	/// <summary>
-	/// This frees the handle and zeroes the slot. Any later ckl, ckm or ckk on this slot is invalid
-	/// until cki runs again.
+	/// This frees the handle and zeroes the slot. Any later GetSearchStatusHandler,
+	/// GetSearchStatusHandlerTarget or Assign on this slot is invalid until Init runs again.
 	/// </summary>
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe void ckj(ge* a)
+	internal static unsafe void Free(SearchStatusHandlerRoot* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
@@ -445,7 +447,7 @@ internal partial class Module1
 	/// </summary>
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe ge* ckk(ge* a, evveVan.Engine.ISearchStatusHandler t)
+	internal static unsafe SearchStatusHandlerRoot* Assign(SearchStatusHandlerRoot* a, evveVan.Engine.ISearchStatusHandler t)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
@@ -455,35 +457,35 @@ internal partial class Module1
 	/// <summary>
 	/// Assignment copies only the target of r. Each slot keeps its own handle.
 	/// </summary>
-	internal static unsafe ge* ckk(ge* a, ge* r)
+	internal static unsafe SearchStatusHandlerRoot* Assign(SearchStatusHandlerRoot* a, SearchStatusHandlerRoot* r)
 	{
-		evveVan.Engine.ISearchStatusHandler handler = ckl(r);
+		evveVan.Engine.ISearchStatusHandler handler = GetSearchStatusHandler(r);
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		handle.Target = (object)handler;
 		return a;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler ckl(ge* a)
+	internal static unsafe evveVan.Engine.ISearchStatusHandler GetSearchStatusHandler(SearchStatusHandlerRoot* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		return (evveVan.Engine.ISearchStatusHandler)handle.Target;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler ckm(ge* a)
+	internal static unsafe evveVan.Engine.ISearchStatusHandler GetSearchStatusHandlerTarget(SearchStatusHandlerRoot* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		return (evveVan.Engine.ISearchStatusHandler)handle.Target;
 	}
 	/// <summary>
-	/// Same handle pattern as the status-handler slot: cko frees the handle, and ckp or ckq use it
-	/// in between.
+	/// Same handle pattern as the status-handler slot: Free frees the handle, and Assign or
+	/// GetResultsItem use it in between.
 	/// </summary>
 	[SecuritySafeCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe gg* ckn(gg* a)
+	internal static unsafe SearchResultsItemRoot* Init(SearchResultsItemRoot* a)
 	{
 		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
 		*(int*)a = (int)handlePtr.ToPointer();
@@ -491,7 +493,7 @@ internal partial class Module1
 	}
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe void cko(gg* a)
+	internal static unsafe void Free(SearchResultsItemRoot* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
@@ -500,7 +502,7 @@ internal partial class Module1
 	}
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe gg* ckp(gg* a, evveVan.Engine.SearchResultsItem t)
+	internal static unsafe SearchResultsItemRoot* Assign(SearchResultsItemRoot* a, evveVan.Engine.SearchResultsItem t)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
@@ -508,14 +510,14 @@ internal partial class Module1
 		return a;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.SearchResultsItem ckq(gg* a)
+	internal static unsafe evveVan.Engine.SearchResultsItem GetResultsItem(SearchResultsItemRoot* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		return (evveVan.Engine.SearchResultsItem)handle.Target;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.SearchResultsItem ckr(gg* a)
+	internal static unsafe evveVan.Engine.SearchResultsItem GetResultsItemTarget(SearchResultsItemRoot* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
@@ -523,13 +525,13 @@ internal partial class Module1
 	}
 	[SecuritySafeCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe gf* cks(gf* a)
+	internal static unsafe SearchStatusHandler2Root* Init(SearchStatusHandler2Root* a)
 	{
 		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
-	internal static unsafe gf* cks(gf* a, evveVan.Engine.ISearchStatusHandler2 t)
+	internal static unsafe SearchStatusHandler2Root* Init(SearchStatusHandler2Root* a, evveVan.Engine.ISearchStatusHandler2 t)
 	{
 		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)t);
 		*(int*)a = (int)handlePtr.ToPointer();
@@ -539,7 +541,7 @@ internal partial class Module1
 	/// Copy gives this slot a handle of its own, as the ISearchStatusHandler copy does.
 	/// </summary>
 	[SpecialName()]
-	internal static unsafe gf* cks(gf* a, gf* r)
+	internal static unsafe SearchStatusHandler2Root* Init(SearchStatusHandler2Root* a, SearchStatusHandler2Root* r)
 	{
 		System.IntPtr sourcePtr = new System.IntPtr(*(int*)r);
 		System.IntPtr handlePtr;
@@ -550,7 +552,7 @@ internal partial class Module1
 	}
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe void ckt(gf* a)
+	internal static unsafe void Free(SearchStatusHandler2Root* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
@@ -559,40 +561,40 @@ internal partial class Module1
 	}
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe gf* cku(gf* a, evveVan.Engine.ISearchStatusHandler2 t)
+	internal static unsafe SearchStatusHandler2Root* Assign(SearchStatusHandler2Root* a, evveVan.Engine.ISearchStatusHandler2 t)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		handle.Target = (object)t;
 		return a;
 	}
-	internal static unsafe gf* cku(gf* a, gf* r)
+	internal static unsafe SearchStatusHandler2Root* Assign(SearchStatusHandler2Root* a, SearchStatusHandler2Root* r)
 	{
-		evveVan.Engine.ISearchStatusHandler2 handler = ckv(r);
+		evveVan.Engine.ISearchStatusHandler2 handler = GetSearchStatusHandler2(r);
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		handle.Target = (object)handler;
 		return a;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler2 ckv(gf* a)
+	internal static unsafe evveVan.Engine.ISearchStatusHandler2 GetSearchStatusHandler2(SearchStatusHandler2Root* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		return (evveVan.Engine.ISearchStatusHandler2)handle.Target;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler2 ckw(gf* a)
+	internal static unsafe evveVan.Engine.ISearchStatusHandler2 GetSearchStatusHandler2Target(SearchStatusHandler2Root* a)
 	{
 		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		return (evveVan.Engine.ISearchStatusHandler2)handle.Target;
 	}
-	internal static unsafe void ckx(DSearchJob* a, void* hCache)
+	internal static unsafe void SetIndexCache(DSearchJob* a, void* hCache)
 	{
 		*(int*)((long)a + (long)3718) = (int)hCache;
 	}
-	internal static unsafe void cky(DSearchJob* a, void* hFilter)
+	internal static unsafe void SetFilterHandle(DSearchJob* a, void* hFilter)
 	{
 		*(int*)((long)a + (long)3686) = (int)hFilter;
 	}
@@ -612,7 +614,7 @@ internal partial class Module1
 	/// Ownership moves to the caller. The slot and its owned flag are cleared, so this holder will
 	/// not free the filter.
 	/// </summary>
-	internal static unsafe dtsSearchFilter* clc(ff* a)
+	internal static unsafe dtsSearchFilter* DetachSearchFilter(SearchFilterHolder* a)
 	{
 		int filter = *(int*)a;
 		*(int*)a = 0;
@@ -622,7 +624,7 @@ internal partial class Module1
 	/// <summary>
 	/// Hands the filter held at +3760 to the caller, and clears its pointer and owned byte.
 	/// </summary>
-	internal static unsafe dtsSearchFilter* cld(DSearchJob* a)
+	internal static unsafe dtsSearchFilter* DetachSearchFilter(DSearchJob* a)
 	{
 		int filter = *(int*)((long)a + (long)3760);
 		*(int*)((long)a + (long)3760) = 0;
@@ -634,7 +636,7 @@ internal partial class Module1
 	/// After that the stored value at +16 is returned without a native call. Any method that
 	/// changes the result set must clear or refresh that flag.
 	/// </summary>
-	internal static unsafe int cle(dtsSearchResults* a)
+	internal static unsafe int GetHitCount(dtsSearchResults* a)
 	{
 		int results = *(int*)((long)a + (long)4);
 		if (*(int*)((long)a + (long)24) == (long)0)
@@ -648,7 +650,7 @@ internal partial class Module1
 	/// <summary>
 	/// Ownership of the results moves to the caller, and the holder is left empty.
 	/// </summary>
-	internal static unsafe DSearchResults* clf(fe* a)
+	internal static unsafe DSearchResults* DetachSearchResults(SearchResultsHolder* a)
 	{
 		int results = *(int*)a;
 		*(int*)a = 0;
@@ -658,14 +660,14 @@ internal partial class Module1
 	/// <summary>
 	/// Takes the results at +3744 out of the job. The job no longer owns them.
 	/// </summary>
-	internal static unsafe DSearchResults* clg(DSearchJob* a)
+	internal static unsafe DSearchResults* DetachSearchResults(DSearchJob* a)
 	{
 		int results = *(int*)((long)a + (long)3744);
 		*(int*)((long)a + (long)3744) = 0;
 		*(sbyte*)((long)a + (long)3744 + (long)4) = 0;
 		return (DSearchResults*)results;
 	}
-	internal static unsafe DSearchResults* clh(DSearchJob* a)
+	internal static unsafe DSearchResults* TakeSearchResults(DSearchJob* a)
 	{
 		int results = *(int*)((long)a + (long)3744);
 		*(int*)((long)a + (long)3744) = 0;
@@ -676,7 +678,7 @@ internal partial class Module1
     /// A negative index count from the engine means the filter is not usable.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cli(dtsSearchFilter* a)
+	internal static unsafe bool IsValid(dtsSearchFilter* a)
 	{
 bool valid = dtsSF_GetIndexCount(*(int*)a) >= (long)0;
     return valid;
@@ -684,7 +686,7 @@ bool valid = dtsSF_GetIndexCount(*(int*)a) >= (long)0;
 	/// <summary>
 	/// Returns 1 when a native filter handle is present, 0 otherwise.
 	/// </summary>
-	internal static unsafe int clj(dtsSearchFilter* a)
+	internal static unsafe int HasHandle(dtsSearchFilter* a)
 	{
 		int hasFilter;
 		if (*(int*)a == (long)0)
@@ -697,15 +699,15 @@ bool valid = dtsSF_GetIndexCount(*(int*)a) >= (long)0;
 		}
 		return (int)(sbyte)hasFilter;
 	}
-	internal static unsafe void clk(DSearchJob* a)
+	internal static unsafe void VetoItem(DSearchJob* a)
 	{
 		*(sbyte*)((long)a + (long)3768) = 1;
 	}
-	internal static unsafe void cll(DSearchReportJob* a, int v)
+	internal static unsafe void SetFlags(DSearchReportJob* a, int v)
 	{
 		*(int*)((long)a + (long)712) = v;
 	}
-	internal static unsafe int clm(DSearchReportJob* a)
+	internal static unsafe int GetFlags(DSearchReportJob* a)
 	{
 		return *(int*)((long)a + (long)712);
 	}
@@ -718,10 +720,10 @@ bool valid = dtsSF_GetIndexCount(*(int*)a) >= (long)0;
 		*(int*)((long)a + (long)744) = n;
 	}
 	/// <summary>
-	/// After the union, counts and flags are read again and the cache is marked valid, so cle
-	/// reports the merged totals.
+	/// After the union, counts and flags are read again and the cache is marked valid, so
+	/// GetHitCount reports the merged totals.
 	/// </summary>
-	internal static unsafe void clp(dtsSearchResults* a, dtsSearchResults* other)
+	internal static unsafe void UnionWith(dtsSearchResults* a, dtsSearchResults* other)
 	{
 		dtsSR_UnionWith(*(int*)((long)a + (long)4), *(int*)((long)other + (long)4));
 dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
@@ -732,34 +734,34 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// The intersection of A and B is written into this result set, and its cached counts are then
 	/// refreshed.
 	/// </summary>
-	internal static unsafe void clq(dtsSearchResults* a, dtsSearchResults* A, dtsSearchResults* B)
+	internal static unsafe void IntersectionOf(dtsSearchResults* a, dtsSearchResults* A, dtsSearchResults* B)
 	{
 		dtsSR_IntersectionOf(*(int*)((long)a + (long)4), *(int*)((long)A + (long)4), *(int*)((long)B + (long)4));
 dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
 dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (int*)((long)a + (long)40));
 		*(int*)((long)a + (long)24) = 1;
 	}
-	internal static unsafe DWString* bdq(DWString* a, sbyte c)
+	internal static unsafe DWString* Append(DWString* a, sbyte c)
 	{
-		blb(a, (char)c);
+		AppendChar(a, (char)c);
 		return a;
 	}
-	internal static unsafe int clr(DSearchResults* a, int i)
+	internal static unsafe int SelectItem(DSearchResults* a, int i)
 	{
-		return brc(a, i);
+		return LoadItem(a, i);
 	}
-	internal static unsafe void cls(dtsSearchResults* a, int iItem, sbyte* fn, sbyte* tempFilename)
+	internal static unsafe void MakePdfHighlightFile(dtsSearchResults* a, int iItem, sbyte* fn, sbyte* tempFilename)
 	{
 		dtsSR_MakePdfHighlightFile(*(int*)((long)a + (long)4), iItem, fn, tempFilename);
 	}
-	internal static unsafe int bwr(dtsSearchResults* a, int iItem, sbyte* dest, int maxLen)
+	internal static unsafe int UrlEncodeItem(dtsSearchResults* a, int iItem, sbyte* dest, int maxLen)
 	{
 		return dtsSR_UrlEncodeItem(*(int*)((long)a + (long)4), iItem, dest, maxLen);
 	}
 	/// <summary>
 	/// Decoding replaces the contents, so the counts are reloaded before the result is returned.
 	/// </summary>
-	internal static unsafe int clt(dtsSearchResults* a, sbyte* str)
+	internal static unsafe int UrlDecodeItem(dtsSearchResults* a, sbyte* str)
 	{
 		int result = dtsSR_UrlDecodeItem(*(int*)((long)a + (long)4), str);
 dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
@@ -767,28 +769,29 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		*(int*)((long)a + (long)24) = 1;
 		return result;
 	}
-	internal static unsafe void* clu(dtsSearchResults* a, int iItem)
+	internal static unsafe void* SerializeAsXml(dtsSearchResults* a, int iItem)
 	{
 		return dtsSR_SerializeAsXml(*(int*)((long)a + (long)4), iItem);
 	}
 	/// <summary>
-	/// The cache flag is cleared so the next cle call re-reads counts for the loaded XML.
+	/// The cache flag is cleared so the next GetHitCount call re-reads counts for the loaded XML.
 	/// </summary>
-	internal static unsafe void clv(dtsSearchResults* a, sbyte* s)
+	internal static unsafe void SerializeFromXml(dtsSearchResults* a, sbyte* s)
 	{
 		dtsSR_SerializeFromXml(*(int*)((long)a + (long)4), s);
 		*(int*)((long)a + (long)24) = 0;
 	}
 	/// <summary>
-	/// Like clv, but this version also calls UpdateCounts after loading.
+	/// Like SerializeFromXml(dtsSearchResults*, sbyte*), but this version also calls UpdateCounts
+	/// after loading.
 	/// </summary>
-	internal static unsafe void clw(DSearchResults* a, sbyte* s)
+	internal static unsafe void SerializeFromXml(DSearchResults* a, sbyte* s)
 	{
 		dtsSR_SerializeFromXml(*(int*)((long)a + (long)4), s);
 		*(int*)((long)a + (long)24) = 0;
 		UpdateCounts(a);
 	}
-	internal static unsafe void clx(dtsSearchResults* a, int iItem, sbyte* key)
+	internal static unsafe void SetSortKey(dtsSearchResults* a, int iItem, sbyte* key)
 	{
 		dtsSR_SetSortKey(*(int*)((long)a + (long)4), iItem, key);
 	}
@@ -796,12 +799,12 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// The cache is invalidated before the items are added, so the counts are reloaded even if the
 	/// add fails.
 	/// </summary>
-	internal static unsafe int cly(dtsSearchResults* a, sbyte* indexRetrievedFrom, int count, int* docIds)
+	internal static unsafe int AddItems(dtsSearchResults* a, sbyte* indexRetrievedFrom, int count, int* docIds)
 	{
 		*(int*)((long)a + (long)24) = 0;
 		return dtsSR_AddItems(*(int*)((long)a + (long)4), indexRetrievedFrom, count, docIds);
 	}
-	internal static unsafe int clz(dtsSearchResults* a, sbyte* indexRetrievedFrom, int docId, int hitCount, int* hits)
+	internal static unsafe int AddItem(dtsSearchResults* a, sbyte* indexRetrievedFrom, int docId, int hitCount, int* hits)
 	{
 		*(int*)((long)a + (long)24) = 0;
 		return dtsSR_AddItem(*(int*)((long)a + (long)4), indexRetrievedFrom, docId, hitCount, hits);
@@ -816,7 +819,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 			dtssAddToLog(s);
 		}
 	}	
-	internal static unsafe void cmd(dtsJobOptions* a)
+	internal static unsafe void Free(dtsJobOptions* a)
 	{
 		uint jobOptions = (uint)*(int*)a;
 		if (jobOptions != 0u)
@@ -829,7 +832,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// An existing options handle is freed before a new one is created, so only one is held at a
 	/// time.
 	/// </summary>
-	internal static unsafe void cme(dtsJobOptions* a, dtsOptions* options)
+	internal static unsafe void Create(dtsJobOptions* a, dtsOptions* options)
 	{
 		uint jobOptions = (uint)*(int*)a;
 		if (jobOptions != 0u)
@@ -842,7 +845,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// <summary>
 	/// Does nothing when no job options exist, and options is then left unchanged.
 	/// </summary>
-	internal static unsafe void cmf(dtsJobOptions* a, dtsOptions* options)
+	internal static unsafe void GetOptions(dtsJobOptions* a, dtsOptions* options)
 	{
 		uint jobOptions = (uint)*(int*)a;
 		if (jobOptions != 0u)
@@ -851,17 +854,17 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		}
 	}
 	[SpecialName()]
-	internal static unsafe DAllocHandler* bjq(DAllocHandler* a, DAllocHandler* other)
+	internal static unsafe DAllocHandler* op_Assign(DAllocHandler* a, DAllocHandler* other)
 	{
 		*(sbyte*)a = *(sbyte*)other;
 		return a;
 	}
-	internal static unsafe void cmg(DAllocHandler* a, DAllocHandler* other)
+	internal static unsafe void CopyFrom(DAllocHandler* a, DAllocHandler* other)
 	{
 		*(sbyte*)a = *(sbyte*)other;
 	}
 	[SpecialName()]
-	internal static unsafe std._Exception_ptr* cmh(std._Exception_ptr* a, std._Exception_ptr* _Rhs)
+	internal static unsafe std._Exception_ptr* op_Assign(std._Exception_ptr* a, std._Exception_ptr* _Rhs)
 	{
 		__ExceptionPtrCopy((void*)a, (void*)_Rhs);
 		return a;
@@ -869,7 +872,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// <summary>
 	/// A null parent leaves the iterator unchanged.
 	/// </summary>
-	internal static unsafe void cmk(std._Iterator_base12* a, std._Container_base12* _Parent)
+	internal static unsafe void Adopt(std._Iterator_base12* a, std._Container_base12* _Parent)
 	{
 	if(_Parent != null)
 		{
@@ -877,7 +880,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		}
 	}
 	[SpecialName()]
-	internal static unsafe std.hd* cml(std.hd* a, std.hd* b)
+	internal static unsafe std.hd* op_Assign(std.hd* a, std.hd* b)
 	{
 		return a;
 	}
@@ -885,13 +888,13 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// The message copy is bounded to 1024 bytes.
 	/// </summary>
 	[SpecialName()]
-	internal static unsafe DFileException* cmm(DFileException* a, DFileException* other)
+	internal static unsafe DFileException* op_Assign(DFileException* a, DFileException* other)
 	{
 		*(long*)a = *(long*)other;
 		SafeCopyString((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024);
 		return a;
 	}
-	internal static unsafe void cmn(DFileException* a, DFileException* other)
+	internal static unsafe void CopyFrom(DFileException* a, DFileException* other)
 	{
 		*(long*)a = *(long*)other;
 		SafeCopyString((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024);
@@ -900,7 +903,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// The size field at +4 is always set to 452, whatever the source holds. The name and string
 	/// fields are copied with bounded lengths of 40 and 32.
 	/// </summary>
-	internal static unsafe void cmo(DIndexInfo* a, DIndexInfo* other)
+	internal static unsafe void CopyFrom(DIndexInfo* a, DIndexInfo* other)
 	{
 		*(int*)((long)a + (long)4) = 452;
 		*(int*)((long)a + (long)8) = *(int*)((long)other + (long)8);
@@ -932,15 +935,15 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		*(int*)((long)a + (long)92) = *(int*)((long)other + (long)92);
 		*(long*)((long)a + (long)128) = *(long*)((long)other + (long)128);
 		SafeCopyString((sbyte*)((long)a + (long)96), (sbyte*)((long)other + (long)96), 32);
-		azg((DStringProperty*)((long)a + (long)456), (DStringProperty*)((long)other + (long)456));
+		AssignString((DStringProperty*)((long)a + (long)456), (DStringProperty*)((long)other + (long)456));
 	}
 	[SpecialName()]
-	internal static unsafe std.ie* cmp(std.ie* a, std.ie* b)
+	internal static unsafe std.ie* op_Assign(std.ie* a, std.ie* b)
 	{
 		return a;
 	}
 	[SpecialName()]
-	internal static unsafe std.ik* cmq(std.ik* a, std.ik* b)
+	internal static unsafe std.ik* op_Assign(std.ik* a, std.ik* b)
 	{
 		return a;
 	}
@@ -948,7 +951,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// The native builder is always freed. The wrapper itself is deleted only when bit 0 of b is
 	/// set, for example b = 1 deletes it and b = 0 keeps it.
 	/// </summary>
-	internal static unsafe void* cmx(dtsWordListBuilder* a, uint b)
+	internal static unsafe void* Destroy(dtsWordListBuilder* a, uint b)
 	{
 		dtsWLB_Free(*(int*)a);
 		if ((b & (long)1u) != (long)0u)
@@ -957,15 +960,15 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		}
 		return (void*)a;
 	}
-	internal static unsafe void cmy(dtsWordListBuilder* a, int wordListBuilderFlags)
+	internal static unsafe void SetFlags(dtsWordListBuilder* a, int wordListBuilderFlags)
 	{
 		dtsWLB_SetFlags(*(int*)a, wordListBuilderFlags);
 	}
-	internal static unsafe void cmz(dtsWordListBuilder* a, int iWord, sbyte* buf, int bufSize)
+	internal static unsafe void GetField(dtsWordListBuilder* a, int iWord, sbyte* buf, int bufSize)
 	{
 		dtsWLB_GetField(*(int*)a, iWord, buf, bufSize);
 	}
-	internal static unsafe void cna(dtsWordListBuilder* a, int iWord, sbyte* buf, int bufSize, int* count, int* docCount)
+	internal static unsafe void GetWord(dtsWordListBuilder* a, int iWord, sbyte* buf, int bufSize, int* count, int* docCount)
 	{
 		dtsWLB_GetWord2(*(int*)a, iWord, buf, bufSize, count, docCount);
 	}

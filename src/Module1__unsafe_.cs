@@ -597,7 +597,7 @@ internal partial class Module1
             {
                 // The set alternates names and values, so the value sits at index + 1. Returns 0
                 // when found and -1 otherwise.
-                bai(dest, bgr((DStringSet*)((byte*)(results) + 564), index + 1));
+                Assign(dest, GetString((DStringSet*)((byte*)(results) + 564), index + 1));
                 return 0;
             }
             return -1;
@@ -608,7 +608,7 @@ internal partial class Module1
         index = FindFieldIndex((DFieldSet*)docInfo, fieldName);
         if (index > -1)
         {
-            bai(dest, bgr(docInfo, index + 1));
+            Assign(dest, GetString(docInfo, index + 1));
             return 0;
         }
         return -1;

@@ -109,13 +109,13 @@ internal struct NumImage { }
 internal struct SearchJobStatus { }
 
 [StructLayout(LayoutKind.Sequential, Size = 28)]
-internal struct br { }
+internal struct UIntArray { }
 
 [StructLayout(LayoutKind.Sequential, Size = 28)]
-internal struct bw { }
+internal struct DwordArray { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct bx { }
+internal struct InputStreamHolder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 21)]
 internal struct dtsBookMark { }
@@ -235,49 +235,46 @@ internal struct dtsViewerInfo { }
 internal struct dtsWordListBuilder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct fe { }
+internal struct SearchResultsHolder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct ff { }
+internal struct SearchFilterHolder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct fg { }
+internal struct DataSourceHolder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fr { }
+internal struct StreamRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fs { }
+internal struct DataSourceRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fu { }
+internal struct IndexStatusHandlerRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fv { }
+internal struct ByteArrayRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fw { }
+internal struct IndexProgressInfoRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fx { }
+internal struct IndexFileInfoRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct fy { }
+internal struct JobStatusHolder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct gd { }
+internal struct OptionsHolder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ge { }
+internal struct SearchStatusHandlerRoot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct gf { }
+internal struct SearchStatusHandler2Root { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct gg { }
-
-[StructLayout(LayoutKind.Sequential, Size = 28)]
-internal struct k { }
+internal struct SearchResultsItemRoot { }
 
 namespace std
 {

@@ -67,9 +67,9 @@ private static void* Own(EngineObject o, string kind, void* p) {
     return p;
 }
 
-// Like bcf, but null stays null.
+// Like AsString, but null stays null.
 private static string FromNative(sbyte* p) {
-    return p == null ? null : bcf(p);
+    return p == null ? null : AsString(p);
 }
 
 // A NUL-terminated UTF-8 copy from MemAlloc, or null when MemAlloc fails.

@@ -32,8 +32,8 @@ public unsafe class CallbackTests : IIndexStatusHandler, ISearchStatusHandler
 	byte* SearchJob( int tag )
 	{
 		byte* j = Block<NetSearchJob>(0, Module1.JobClassNetSearchJob, 4, tag);
-		Module1.cki((ge*)(j + 4064), this);
-		Module1.ckn((gg*)(j + 4068));
+		Module1.Init((SearchStatusHandlerRoot*)(j + 4064), this);
+		Module1.Init((SearchResultsItemRoot*)(j + 4068));
 		return j;
 	}
 
@@ -41,9 +41,9 @@ public unsafe class CallbackTests : IIndexStatusHandler, ISearchStatusHandler
 	public void IndexProgressReachesTheHandlerOnlyWhenSet()
 	{
 		byte* j = Block<CApiIndexJobForNet>(0, Module1.JobClassApiIndexJobForNet, 4, 1126240820);
-		Module1.Init((fu*)(j + 4740));
+		Module1.Init((IndexStatusHandlerRoot*)(j + 4740));
 		IndexProgressInfo progress = new IndexProgressInfo();
-		Module1.Init((fw*)(j + 4748), progress);
+		Module1.Init((IndexProgressInfoRoot*)(j + 4748), progress);
 		int[] info = { (int)Block<dtsIndexProgressInfo>(4, 3, 8, 4, 12, 25), (int)Block<dtsMergeStatusInfo>(44, 50), (int)Block<dtsVerifyStatusInfo>(28, 75) };
 		for (int code = 4; code <= 6; code++)
 		{
@@ -51,8 +51,8 @@ public unsafe class CallbackTests : IIndexStatusHandler, ISearchStatusHandler
 		}
 		Assert.Empty(seen);
 		Assert.Equal(0, progress.PercentDone);
-		Module1.Free((fu*)(j + 4740));
-		Module1.Init((fu*)(j + 4740), this);
+		Module1.Free((IndexStatusHandlerRoot*)(j + 4740));
+		Module1.Init((IndexStatusHandlerRoot*)(j + 4740), this);
 		for (int code = 4; code <= 6; code++)
 		{
 			Assert.Equal(1, Send(j, 0, code, 28, info[code - 4]));

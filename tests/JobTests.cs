@@ -64,20 +64,20 @@ public unsafe class JobTests
 		Module1.ClearSearchFlags(j);
 		Assert.Equal(new[] { 0, 0 }, new[] { I(j, 3682), S(j, 3674) });
 		Module1.cjn(j, 11);
-		Module1.ckx(j, (void*)12);
-		Module1.cky(j, (void*)13);
+		Module1.SetIndexCache(j, (void*)12);
+		Module1.SetFilterHandle(j, (void*)13);
 		Module1.ckz(j, 14);
 		Module1.cla(j, 15);
 		Module1.clb(j, 16);
-		Module1.clk(j);
+		Module1.VetoItem(j);
 		Assert.Equal(new[] { 11, 12, 13, 14, 15, 16, 1 }, new[] { I(j, 3732), I(j, 3718), I(j, 3686), I(j, 3756), I(j, 3678), S(j, 3672), ((byte*)j)[3768] });
-		Assert.Equal((int)j + 476, (int)Module1.cjl(j));
+		Assert.Equal((int)j + 476, (int)Module1.GetSearchJob(j));
 		Set(j, 3744, 77, 3748, 1, 3760, 88, 3764, 1);
-		Assert.Equal(77, (int)Module1.clg(j));
-		Assert.Equal(88, (int)Module1.cld(j));
+		Assert.Equal(77, (int)Module1.DetachSearchResults(j));
+		Assert.Equal(88, (int)Module1.DetachSearchFilter(j));
 		Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { I(j, 3744), I(j, 3748), I(j, 3760), I(j, 3764) });
 		Set(j, 3744, 78, 3748, 1);
-		Assert.Equal(78, (int)Module1.clh(j));
+		Assert.Equal(78, (int)Module1.TakeSearchResults(j));
 		Assert.Equal(new[] { 0, 0 }, new[] { I(j, 3744), I(j, 3748) });
 		Module1.SetMaxFilesToRetrieve(j, 500);
 		Assert.Equal(new[] { 500, 500, 500 }, new[] { S(j, 3670), I(j, 3694), Module1.GetMaxFilesToRetrieve(j) });
@@ -144,10 +144,10 @@ public unsafe class JobTests
 		Assert.Equal(new[] { 2, (int)r + 368 }, new[] { I(r, 372), I(r, 708) });
 		Assert.True(Module1.OutputFromPointer(r) == o);
 		Assert.True(Module1.OutputFromPointer(Native.New<DOutputBase>()) == null);
-		Module1.cll(r, 6);
+		Module1.SetFlags(r, 6);
 		Module1.cln(r, 7);
 		Module1.clo(r, 8);
-		Assert.Equal(new[] { 6, 7, 8 }, new[] { Module1.clm(r), I(r, 748), I(r, 744) });
+		Assert.Equal(new[] { 6, 7, 8 }, new[] { Module1.GetFlags(r), I(r, 748), I(r, 744) });
 		Module1.MakeReport(Native.Results<dtsSearchResults>(), (dtsSearchReportJob*)((byte*)r + 600));
 		Set(r, 380, (int)Native.Text("report"), 16, (int)Native.Text("err"), 20, (int)Native.Text("more"));
 		Module1.Destroy(o);
@@ -160,19 +160,19 @@ public unsafe class JobTests
 		DSearchReportJob* r = Native.New<DSearchReportJob>();
 		Module1.SetIncludeAll(r);
 		Module1.SetWordsOfContext(r, 3, 1);
-		Assert.Equal(new[] { 4 | 2 | 16, 3 }, new[] { Module1.clm(r), I(r, 716) });
+		Assert.Equal(new[] { 4 | 2 | 16, 3 }, new[] { Module1.GetFlags(r), I(r, 716) });
 		Module1.SetParagraphsOfContext(r, 2);
-		Assert.Equal(new[] { 4 | 1, 2 }, new[] { Module1.clm(r) & 15, I(r, 716) });
+		Assert.Equal(new[] { 4 | 1, 2 }, new[] { Module1.GetFlags(r) & 15, I(r, 716) });
 		Module1.SetWholeFile(r);
-		int a = Module1.clm(r) & 15;
+		int a = Module1.GetFlags(r) & 15;
 		Module1.SetWordsOfContext(r, 1, 0);
-		int b = Module1.clm(r) & 15;
+		int b = Module1.GetFlags(r) & 15;
 		Module1.SetWholeFile(r);
-		int c = Module1.clm(r) & 15;
+		int c = Module1.GetFlags(r) & 15;
 		Module1.SetParagraphsOfContext(r, 1);
-		int d = Module1.clm(r) & 15;
+		int d = Module1.GetFlags(r) & 15;
 		Module1.SetWordsOfContext(r, 1, 0);
-		Assert.Equal(new[] { 12, 6, 12, 5, 6 }, new[] { a, b, c, d, Module1.clm(r) & 15 });
+		Assert.Equal(new[] { 12, 6, 12, 5, 6 }, new[] { a, b, c, d, Module1.GetFlags(r) & 15 });
 	}
 
 	[Fact]

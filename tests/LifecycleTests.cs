@@ -56,7 +56,7 @@ public unsafe class LifecycleTests
 	public void ErrorInfoCountsFailsClearsAndDestroys()
 	{
 		DJobBase* j = New<DJobBase>();
-		dtsErrorInfo* e = cio(j);
+		dtsErrorInfo* e = GetErrorInfoPointer(j);
 		Assert.True(e == GetErrorInfo(j) && (byte*)e == (byte*)j + 8);
 		SetInt(e, 36, 3);
 		SetInt(e, 44, 9);
@@ -109,14 +109,14 @@ public unsafe class LifecycleTests
 		dtsJobOptions* a = New<dtsJobOptions>();
 		dtsOptions* o = New<dtsOptions>(), back = New<dtsOptions>(), none = New<dtsOptions>();
 		SetInt(o, 8, 77);
-		cme(a, o);
+		Create(a, o);
 		int old = Int(a, 0);
-		cme(a, o);
-		cmf(a, back);
-		cmf((dtsJobOptions*)&old, none);
+		Create(a, o);
+		GetOptions(a, back);
+		GetOptions((dtsJobOptions*)&old, none);
 		Assert.True(Int(back, 8) == 77 && Int(none, 8) == 0);
-		cmd(a);
-		cmf(a, none);
+		Free(a);
+		GetOptions(a, none);
 		Assert.True(Int(a, 0) == 0 && Int(none, 8) == 0);
 		DOptions* d = New<DOptions>();
 		SetFlags(d, 6);
@@ -128,15 +128,15 @@ public unsafe class LifecycleTests
 	{
 		dtsWordListBuilder* w = (dtsWordListBuilder*)MemAlloc(9232), k = (dtsWordListBuilder*)MemAlloc(9248);
 		SetInt(w, 0, dtsWLB_Alloc());
-		cmy(w, 1);
+		SetFlags(w, 1);
 		sbyte* buf = Text("abc");
 		int count = 5, docs = 5;
-		cna(w, 0, buf, 4, &count, &docs);
+		GetWord(w, 0, buf, 4, &count, &docs);
 		Assert.True(Str(buf) == "" && count == 0 && docs == 0);
 		buf[0] = 65;
-		cmz(w, 0, buf, 4);
+		GetField(w, 0, buf, 4);
 		Assert.Equal("", Str(buf));
-		Assert.True(cmx(k, 0) == k && cmx(w, 1) == w && MemAlloc(9248) != k && MemAlloc(9232) == w);
+		Assert.True(Destroy(k, 0) == k && Destroy(w, 1) == w && MemAlloc(9248) != k && MemAlloc(9232) == w);
 	}
 
 	[Fact]
@@ -186,26 +186,26 @@ public unsafe class LifecycleTests
 		Put(b, 28, "idx");
 		Put(b, 96, new string('y', 40));
 		AssignString((DStringProperty*)((byte*)b + 456), Text("p"));
-		cmo(a, b);
+		CopyFrom(a, b);
 		Assert.True(Int(a, 4) == 452 && Int(a, 8) == 5 && Str((byte*)a + 28) == "idx");
 		Assert.True(Str((byte*)a + 96) == new string('y', 31) && AsString((DStringProperty*)((byte*)a + 456)) == "p");
 		DFileException* x = New<DFileException>(), y = New<DFileException>(), z = New<DFileException>();
 		SetInt(x, 4, 7);
 		Put(x, 8, "err");
-		Assert.True(cmm(y, x) == y && Int(y, 4) == 7 && Str((byte*)y + 8) == "err");
-		cmn(z, x);
+		Assert.True(op_Assign(y, x) == y && Int(y, 4) == 7 && Str((byte*)y + 8) == "err");
+		CopyFrom(z, x);
 		Assert.True(Int(z, 4) == 7 && Str((byte*)z + 8) == "err");
 		int* p = (int*)MemAlloc(32);
 		p[0] = 3;
 		p[1] = 4;
-		Assert.True(cmh((std._Exception_ptr*)(p + 2), (std._Exception_ptr*)p) == p + 2 && p[3] == 4);
-		Assert.True(bjq((DAllocHandler*)(p + 4), (DAllocHandler*)p) == p + 4 && p[4] == 3);
+		Assert.True(op_Assign((std._Exception_ptr*)(p + 2), (std._Exception_ptr*)p) == p + 2 && p[3] == 4);
+		Assert.True(op_Assign((DAllocHandler*)(p + 4), (DAllocHandler*)p) == p + 4 && p[4] == 3);
 		p[0] = 9;
-		cmg((DAllocHandler*)(p + 4), (DAllocHandler*)p);
-		cmk((std._Iterator_base12*)(p + 5), (std._Container_base12*)p);
-		cmk((std._Iterator_base12*)(p + 5), null);
+		CopyFrom((DAllocHandler*)(p + 4), (DAllocHandler*)p);
+		Adopt((std._Iterator_base12*)(p + 5), (std._Container_base12*)p);
+		Adopt((std._Iterator_base12*)(p + 5), null);
 		Assert.True(p[4] == 9 && p[5] == 9);
-		Assert.True(cml((std.hd*)p, null) == p && cmp((std.ie*)p, null) == p && cmq((std.ik*)p, null) == p);
+		Assert.True(op_Assign((std.hd*)p, null) == p && op_Assign((std.ie*)p, null) == p && op_Assign((std.ik*)p, null) == p);
 	}
 
 	[Fact]
@@ -213,24 +213,24 @@ public unsafe class LifecycleTests
 	{
 		DCriticalSection* cs = New<DCriticalSection>();
 		SearchJobStatus* js = New<SearchJobStatus>();
-		Assert.True(cil(cs) == cs && Int(cs, 0) != 0);
-		cil((DCriticalSection*)js);
-		cik(cs);
-		cjy(js);
+		Assert.True(Init(cs) == cs && Int(cs, 0) != 0);
+		Init((DCriticalSection*)js);
+		Destroy(cs);
+		Destroy(js);
 		Assert.True(Int(cs, 0) == 0 && Int(js, 0) == 0);
 		CNetDataSource* n = New<CNetDataSource>();
 		CApiIndexJobForNet* j = New<CApiIndexJobForNet>();
 		DString* d = New<DString>();
-		bai((DString*)((byte*)n + 228), Text("ab"));
-		bai((DString*)((byte*)j + 4984), Text("cd"));
+		Assign((DString*)((byte*)n + 228), Text("ab"));
+		Assign((DString*)((byte*)j + 4984), Text("cd"));
 		Assert.False(AppendIfSet(n, d) || AppendIfSet(j, d));
 		((byte*)n)[226] = 1;
 		((byte*)j)[4982] = 1;
-		Assert.True(AppendIfSet(n, d) && AppendIfSet(j, d) && bcf(d) == "abcd");
+		Assert.True(AppendIfSet(n, d) && AppendIfSet(j, d) && AsString(d) == "abcd");
 		CInputStreamMaker* m = New<CInputStreamMaker>();
 		SetInt(m, 1784, 44);
 		Assert.True(GetInfo(m) == (void*)44);
-		fg* h = New<fg>();
+		DataSourceHolder* h = New<DataSourceHolder>();
 		DDataSourceBase* s = New<DDataSourceBase>();
 		Assert.True(InitDataSourceHolder(h, s) == h && GetDataSource(h) == s && ((byte*)h)[4] == 1);
 		Assert.False(IsDataSourceEmpty(h) || IsDataSourceMissing(h));

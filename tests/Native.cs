@@ -22,7 +22,7 @@ internal static unsafe class Native
 
 	public static string Str( void* p )
 	{
-		return Module1.bcf((sbyte*)p);
+		return Module1.AsString((sbyte*)p);
 	}
 
 	public static int Int( void* p, int offset )

@@ -10,7 +10,7 @@ public unsafe class SearchFilterTests
 
 	static int[] Items( dtsSearchFilter* f )
 	{
-		int* p = (int*)Module1.cje(f, 0);
+		int* p = (int*)Module1.GetItems(f, 0);
 		int[] items = new int[p[0] + 1];
 		for (int i = 0; i < items.Length; i++)
 		{
@@ -24,46 +24,46 @@ public unsafe class SearchFilterTests
 	{
 		string file = Path.GetTempFileName();
 		dtsSearchFilter* a = F(), b = F(), c = F(), d = F(), e = F();
-		Assert.Equal(0, Module1.clj(a));
-		Assert.False(Module1.cli(a));
-		Assert.Equal(-1, Module1.cjf(a, Native.Text(file)));
+		Assert.Equal(0, Module1.HasHandle(a));
+		Assert.False(Module1.IsValid(a));
+		Assert.Equal(-1, Module1.Write(a, Native.Text(file)));
 		Assert.Equal(0, Module1.AddIndexToFilter(a, Native.Text("X")));
-		Assert.Equal(1, Module1.clj(a));
+		Assert.Equal(1, Module1.HasHandle(a));
 		Assert.True(Module1.GetFilterHandle(a) != null);
-		Module1.cjp(a, 0, 1, 5, 1);
-		Module1.cjp(a, 0, 2, 3, 0);
+		Module1.SelectItems(a, 0, 1, 5, 1);
+		Module1.SelectItems(a, 0, 2, 3, 0);
 		uint* ids = (uint*)Module1.MemAlloc(8);
 		ids[0] = 9;
 		ids[1] = 5;
-		Module1.cjo(a, 0, ids, 2, 1);
-		Module1.cjo(a, 0, ids + 1, 1, 0);
-		Module1.cjr(a, 0);
-		Module1.cjm(a, 0, Native.New<dtsSearchJob>(), 1);
+		Module1.SetSelections(a, 0, ids, 2, 1);
+		Module1.SetSelections(a, 0, ids + 1, 1, 0);
+		Module1.SelectAll(a, 0);
+		Module1.SelectItemsBySearch(a, 0, Native.New<dtsSearchJob>(), 1);
 		Assert.Equal(new[] { 3, 1, 4, 9 }, Items(a));
-		Assert.Equal("X", Native.Str(Module1.cjd(a, 0)));
-		Module1.bxr(b, a);
-		Assert.Equal(1, Module1.cjh(b, a));
-		Module1.cjq(b, 0);
-		Assert.Equal(0, Module1.cjh(b, a));
-		Module1.cjp(b, 0, 4, 6, 1);
+		Assert.Equal("X", Native.Str(Module1.GetIndexPath(a, 0)));
+		Module1.InitSearchFilter(b, a);
+		Assert.Equal(1, Module1.EqualTo(b, a));
+		Module1.SelectNone(b, 0);
+		Assert.Equal(0, Module1.EqualTo(b, a));
+		Module1.SelectItems(b, 0, 4, 6, 1);
 		Module1.InitSearchFilter(c);
-		Module1.cjs(c, a);
-		Module1.cji(c, b);
-		Module1.bxr(d, a);
-		Module1.cjj(d, b);
-		Module1.cjk(a, b);
+		Module1.Assign(c, a);
+		Module1.Or(c, b);
+		Module1.InitSearchFilter(d, a);
+		Module1.AndNot(d, b);
+		Module1.And(a, b);
 		Assert.Equal(new[] { 5, 1, 4, 5, 6, 9 }, Items(c));
 		Assert.Equal(new[] { 2, 1, 9 }, Items(d));
 		Assert.Equal(new[] { 1, 4 }, Items(a));
-		Assert.Equal(0, Module1.cjf(d, Native.Text(file)));
+		Assert.Equal(0, Module1.Write(d, Native.Text(file)));
 		Module1.AddIndexToFilter(e, Native.Text("Y"));
 		int old = *(int*)e;
-		Assert.Equal(0, Module1.cjg(e, Native.Text(file)));
-		Assert.Equal(1, Module1.cjh(e, d));
-		Assert.Equal(-1, Module1.cjg(e, Native.Text(file + ".missing")));
-		Assert.Equal(0, Module1.clj(e));
+		Assert.Equal(0, Module1.Read(e, Native.Text(file)));
+		Assert.Equal(1, Module1.EqualTo(e, d));
+		Assert.Equal(-1, Module1.Read(e, Native.Text(file + ".missing")));
+		Assert.Equal(0, Module1.HasHandle(e));
 		*(int*)e = old;
-		Assert.False(Module1.cli(e));
+		Assert.False(Module1.IsValid(e));
 		Module1.FreeSearchFilter(a);
 		Module1.DestroySearchFilter(b);
 		Assert.Equal(0, *(int*)a + *(int*)b);
@@ -83,7 +83,7 @@ public unsafe class SearchFilterTests
 		Assert.Equal("", Native.Str(Module1.GetIndexListClone(cache)));
 		Assert.False(Module1.CloseIndex(cache, Native.Text("*")));
 		Module1.Release(cache);
-		Assert.True(Module1.cju(cache) == null);
+		Assert.True(Module1.GetCacheHandle(cache) == null);
 		Assert.Equal(0, Status(cache, handle));
 		handle = Attach(cache, 0, options);
 		Module1.Destroy(cache);

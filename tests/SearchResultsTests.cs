@@ -36,27 +36,27 @@ public unsafe class SearchResultsTests
 		dtsSearchResults* a = R(), b = R(), c = R(), view = Native.New<dtsSearchResults>();
 		Native.SetInt(view, 4, Native.Int(a, 4));
 		Assert.Equal(0, Module1.GetDocCount(view));
-		Assert.Equal(0, Module1.cly(a, X, 2, Ints(1, 2)));
-		Assert.Equal(0, Module1.clz(a, X, 3, 2, Ints(5, 6)));
-		Assert.Equal(-1, Module1.clz(a, null, 4, 0, null));
-		Assert.Equal(new[] { 3, 2 }, new[] { Module1.GetDocCount(a), Module1.cle(a) });
+		Assert.Equal(0, Module1.AddItems(a, X, 2, Ints(1, 2)));
+		Assert.Equal(0, Module1.AddItem(a, X, 3, 2, Ints(5, 6)));
+		Assert.Equal(-1, Module1.AddItem(a, null, 4, 0, null));
+		Assert.Equal(new[] { 3, 2 }, new[] { Module1.GetDocCount(a), Module1.GetHitCount(a) });
 		Native.SetInt(a, 20, 99);
 		Assert.Equal(99, Module1.GetTotalDocCount(a));
 		Module1.UpdateCounts(view, 0);
 		Assert.Equal(0, Module1.GetDocCount(view));
 		Module1.UpdateCounts(view, 1);
-		Assert.Equal(new[] { 3, 2, 3 }, new[] { Module1.GetDocCount(view), Module1.cle(view), Module1.GetTotalDocCount(view) });
-		Module1.clz(b, X, 2, 0, null);
-		Module1.clz(b, X, 7, 0, null);
-		Module1.clp(a, b);
+		Assert.Equal(new[] { 3, 2, 3 }, new[] { Module1.GetDocCount(view), Module1.GetHitCount(view), Module1.GetTotalDocCount(view) });
+		Module1.AddItem(b, X, 2, 0, null);
+		Module1.AddItem(b, X, 7, 0, null);
+		Module1.UnionWith(a, b);
 		Assert.Equal(4, Module1.GetDocCount(a));
 		Assert.Equal(0, Module1.GetDocCount(c));
-		Module1.clq(c, a, b);
+		Module1.IntersectionOf(c, a, b);
 		Assert.Equal(2, Module1.GetDocCount(c));
 		string[] keys = { "c", "a", "b", "d" };
 		for (int i = 0; i < 4; i++)
 		{
-			Module1.clx(a, i, Native.Text(keys[i]));
+			Module1.SetSortKey(a, i, Native.Text(keys[i]));
 		}
 		Module1.SortResults(a, 0, null);
 		Assert.Equal(new[] { 2, 3, 1, 7 }, new[] { DocId(a, 0), DocId(a, 1), DocId(a, 2), DocId(a, 3) });
@@ -77,13 +77,13 @@ public unsafe class SearchResultsTests
 		dtsSearchResultsItem* item = Native.New<dtsSearchResultsItem>();
 		sbyte* buf = (sbyte*)Module1.MemAlloc(1000);
 		Assert.Equal(0, Module1.GetDocCount(r));
-		Module1.clv(r, Native.Text(Xml));
+		Module1.SerializeFromXml(r, Native.Text(Xml));
 		Assert.Equal(2, Module1.GetDocCount(r));
 		Module1.GetSearchRequest(r, buf, 64);
 		Assert.Equal("cat", Native.Str(buf));
-		Assert.True(Module1.clu(r, 2) == null);
+		Assert.True(Module1.SerializeAsXml(r, 2) == null);
 		DSearchResults* d = Native.Results<DSearchResults>();
-		Module1.clw(d, (sbyte*)Module1.clu(r, 0));
+		Module1.SerializeFromXml(d, (sbyte*)Module1.SerializeAsXml(r, 0));
 		Assert.Equal(1, Native.Int(d, 12));
 		Assert.Equal(0, Module1.GetDocInfo((dtsSearchResults*)d, 0, item));
 		Assert.Equal(new object[] { 5, "C:\\d\\a.pdf", "T", 227 }, new object[] { Native.Int(item, 4), Native.Str((void*)Native.Int(item, 8)), Native.Str((void*)Native.Int(item, 12)), Native.Int(item, 67) });
@@ -91,27 +91,27 @@ public unsafe class SearchResultsTests
 		Assert.Equal("Author=Ann\n_key=k5\n", Native.Str(buf));
 		Assert.Equal(new[] { -1, -1 }, new[] { Module1.GetDocInfo(r, 2, item), Module1.GetDocInfoStrings(r, 2, buf, 64) });
 		sbyte* url = (sbyte*)Module1.UrlEncodeItem(r, 1, 1000, 0);
-		Assert.Equal(Native.Str(url).Length, Module1.bwr(r, 1, buf, 1000));
+		Assert.Equal(Native.Str(url).Length, Module1.UrlEncodeItem(r, 1, buf, 1000));
 		Assert.Equal(Native.Str(url), Native.Str(buf));
-		Assert.Equal(-1, Module1.bwr(r, 1, buf, 5));
+		Assert.Equal(-1, Module1.UrlEncodeItem(r, 1, buf, 5));
 		Assert.True(Module1.UrlEncodeItem(r, 2, 1000, 0) == null);
 		Assert.Equal(0, Module1.GetDocCount(u));
-		Assert.Equal(0, Module1.clt(u, url));
+		Assert.Equal(0, Module1.UrlDecodeItem(u, url));
 		Assert.Equal(new[] { 1, 6 }, new[] { Native.Int(u, 12), DocId(u, 0) });
-		Assert.Equal(-1, Module1.clt(u, Native.Text("bad")));
+		Assert.Equal(-1, Module1.UrlDecodeItem(u, Native.Text("bad")));
 		dtsSearchFilter* f = Native.New<dtsSearchFilter>();
 		*(int*)f = (int)Module1.GetSelections(r);
-		Assert.Equal("X", Native.Str(Module1.cjd(f, 0)));
-		Assert.Equal(new[] { 2, 5, 6 }, new[] { Native.Int(Module1.cje(f, 0), 0), Native.Int(Module1.cje(f, 0), 4), Native.Int(Module1.cje(f, 0), 8) });
+		Assert.Equal("X", Native.Str(Module1.GetIndexPath(f, 0)));
+		Assert.Equal(new[] { 2, 5, 6 }, new[] { Native.Int(Module1.GetItems(f, 0), 0), Native.Int(Module1.GetItems(f, 0), 4), Native.Int(Module1.GetItems(f, 0), 8) });
 		Module1.MakeReport(r, Native.New<dtsSearchReportJob>());
-		Module1.cls(r, 0, Native.Text("a.pdf"), Native.Text("t.pdf"));
+		Module1.MakePdfHighlightFile(r, 0, Native.Text("a.pdf"), Native.Text("t.pdf"));
 		Assert.True(Module1.MakePdfWebHighlightFile(r, 0, Native.Text("t.pdf")) == null);
 	}
 
 	static string Info( DSearchResults* r, string name )
 	{
 		DString* s = Native.New<DString>();
-		return Module1.GetDocInfoItem(r, Native.Text(name), s) == 0 ? Module1.bcf(s) : null;
+		return Module1.GetDocInfoItem(r, Native.Text(name), s) == 0 ? Module1.AsString(s) : null;
 	}
 
 	[Fact]
@@ -120,21 +120,21 @@ public unsafe class SearchResultsTests
 		DSearchResults* r = Native.Results<DSearchResults>(), copy = Native.Results<DSearchResults>();
 		Native.SetInt(r, 504, 64);
 		Native.SetInt(r, 508, (int)Module1.MemAlloc(64));
-		Module1.clw(r, Native.Text(Xml));
+		Module1.SerializeFromXml(r, Native.Text(Xml));
 		Assert.Equal("cat", Module1.AsString((DStringProperty*)((byte*)r + 452)));
 		Assert.Equal(-1, Module1.GetCachedItemIndex(r));
 		Assert.True(Module1.GetRequestFlagsPtr(r) == null);
-		Assert.Equal(0, Module1.clr(r, 1));
+		Assert.Equal(0, Module1.SelectItem(r, 1));
 		Assert.Equal(new[] { 1, 3 }, new[] { Module1.GetCachedItemIndex(r), *Module1.GetRequestFlagsPtr(r) });
 		Assert.Equal(new[] { "Bo", "k6" }, new[] { Info(r, "Author"), Info(r, "_key") });
 		Module1.SortSearchResults(r, Module1.SortByHitCount, null);
 		Assert.True(Module1.GetRequestFlagsPtr(r) == null);
-		Assert.Equal(0, Module1.brc(r, 1));
+		Assert.Equal(0, Module1.LoadItem(r, 1));
 		Assert.Equal(new[] { 5, 1 }, new[] { Native.Int(r, 48), Module1.GetCachedItemIndex(r) });
 		Assert.Equal(new[] { "Ann", "k5", null, null }, new[] { Info(r, "Author"), Info(r, "_key"), Info(r, "_Author"), Info(r, "Missing") });
-		Assert.Equal(-1, Module1.clr(r, 3));
+		Assert.Equal(-1, Module1.SelectItem(r, 3));
 		Assert.True(Module1.GetCachedItemIndex(r) == -1 && Module1.GetRequestFlagsPtr(r) == null && Info(r, "Author") == null);
-		Module1.brc(r, 0);
+		Module1.LoadItem(r, 0);
 		Module1.EnsureDocInfoParsed(r);
 		Assert.Equal(new[] { 1, 4 }, new[] { (int)*((byte*)r + 517), Native.Int(r, 520) });
 		Assert.Equal("cat", Module1.AsString(Module1.filterSpec(r)));
@@ -142,7 +142,7 @@ public unsafe class SearchResultsTests
 		Module1.ClearHitLongPaths(r);
 		Assert.Equal(new[] { -1, 0, 0 }, new[] { Module1.GetCachedItemIndex(r), *((byte*)r + 516), *((byte*)r + 517) });
 		Module1.Assign(copy, r);
-		Module1.cly((dtsSearchResults*)r, X, 1, Ints(9));
+		Module1.AddItems((dtsSearchResults*)r, X, 1, Ints(9));
 		Module1.UpdateCounts((dtsSearchResults*)copy, 1);
 		Assert.Equal(new[] { 2, -1, 6 }, new[] { Native.Int(copy, 12), Module1.GetCachedItemIndex(copy), DocId(copy, 0) });
 	}

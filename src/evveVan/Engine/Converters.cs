@@ -6,8 +6,8 @@ namespace evveVan.Engine
 		internal static unsafe SearchResultsItem MakeResultsItem( dtsSearchResultsItem* item )
 		{
 			SearchResultsItem result = new SearchResultsItem();
-			result.FileName = Module1.bcf((sbyte*)*(int*)((byte*)item + 8));
-			result.Title = Module1.bcf((sbyte*)*(int*)((byte*)item + 12));
+			result.FileName = Module1.AsString((sbyte*)*(int*)((byte*)item + 8));
+			result.Title = Module1.AsString((sbyte*)*(int*)((byte*)item + 12));
 			result.TypeId = (TypeId)(*(int*)((byte*)item + 67));
 			return result;
 		}
