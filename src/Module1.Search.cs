@@ -10,29 +10,29 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void cia(DIndexJob* a, int v)
 	{
-		*(short*)((long)a + (long)1148) = (short)(v == 0 ? 0 : 1);
+		*(short*)((byte*)a + 1148) = (short)(v == 0 ? 0 : 1);
 	}
 	/// <summary>
 	/// Nonzero values are normalised to 1.
 	/// </summary>
 	internal static unsafe void cib(DIndexJob* a, int v)
 	{
-		*(short*)((long)a + (long)1146) = (short)(v == 0 ? 0 : 1);
+		*(short*)((byte*)a + 1146) = (short)(v == 0 ? 0 : 1);
 	}
 	internal static unsafe void cic(DIndexJob* a, int v)
 	{
-		*(int*)((long)a + (long)3260) = v;
+		*(int*)((byte*)a + 3260) = v;
 	}
 	/// <summary>
 	/// When the value at +4 is 7, the count is taken from +140 instead of +20.
 	/// </summary>
 	internal static unsafe int cij(dtsIndexProgressInfo* a)
 	{
-		if (*(int*)((long)a + (long)4) == 7)
+		if (*(int*)((byte*)a + 4) == 7)
 		{
-			return *(int*)((long)a + (long)140);
+			return *(int*)((byte*)a + 140);
 		}
-		return *(int*)((long)a + (long)20);
+		return *(int*)((byte*)a + 20);
 	}
 	internal static unsafe void Destroy(DCriticalSection* a)
 	{
@@ -49,15 +49,15 @@ internal partial class Module1
 	}
 	internal static unsafe void cim(DListIndexJob* a, int v)
 	{
-		*(int*)((long)a + (long)288) = v;
+		*(int*)((byte*)a + 288) = v;
 	}
 	internal static unsafe void cin(DListIndexJob* a, int v)
 	{
-		*(int*)((long)a + (long)292) = v;
+		*(int*)((byte*)a + 292) = v;
 	}
 	internal static unsafe dtsErrorInfo* GetErrorInfoPointer(DJobBase* a)
 	{
-		return (dtsErrorInfo*)((long)a + (long)8);
+		return (dtsErrorInfo*)((byte*)a + 8);
 	}
 	/// <summary>
 	/// The pointer at +0 is owned only while the byte at +4 is nonzero. A null p therefore leaves
@@ -65,9 +65,9 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe OptionsHolder* InitOptionsHolder(OptionsHolder* a, DOptions* p)
 	{
-		*(sbyte*)((long)a + (long)4) = 0;
+		*(sbyte*)((byte*)a + 4) = 0;
 		*(int*)a = (int)p;
-		*(sbyte*)((long)a + (long)4) = (sbyte)(p == null ? 0 : 1);
+		*(sbyte*)((byte*)a + 4) = (sbyte)(p == null ? 0 : 1);
 		return a;
 	}
 	/// <summary>
@@ -76,18 +76,18 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void DestroyOptionsHolder(OptionsHolder* a)
 	{
-		if (*(byte*)((long)a + (long)4) != 0)
+		if (*(byte*)((byte*)a + 4) != 0)
 		{
 			DOptions* options = (DOptions*)*(int*)a;
 			*(int*)a = 0;
-			if ((long)options != 0)
+			if (options != null)
 			{
 				DestroyOptions(options);
 				delete((void*)options);
 			}
 		}
 		*(int*)a = 0;
-		*(sbyte*)((long)a + (long)4) = 0;
+		*(sbyte*)((byte*)a + 4) = 0;
 	}
 	internal static unsafe DOptions* GetOptions(OptionsHolder* a)
 	{
@@ -95,18 +95,18 @@ internal partial class Module1
 	}
 	internal static unsafe void FinalizeOptionsHolder(OptionsHolder* a)
 	{
-		if (*(byte*)((long)a + (long)4) != 0)
+		if (*(byte*)((byte*)a + 4) != 0)
 		{
 			DOptions* options = (DOptions*)*(int*)a;
 			*(int*)a = 0;
-			if ((long)options != 0)
+			if (options != null)
 			{
 				DestroyOptions(options);
 				delete((void*)options);
 			}
 		}
 		*(int*)a = 0;
-		*(sbyte*)((long)a + (long)4) = 0;
+		*(sbyte*)((byte*)a + 4) = 0;
 	}
 	/// <summary>
 	/// The previously owned options are released before p is adopted. Passing the same pointer that
@@ -118,19 +118,19 @@ internal partial class Module1
 		{
 			return p;
 		}
-		if (*(byte*)((long)a + (long)4) != 0)
+		if (*(byte*)((byte*)a + 4) != 0)
 		{
 			DOptions* options = (DOptions*)*(int*)a;
 			*(int*)a = 0;
-			if ((long)options != 0)
+			if (options != null)
 			{
 				DestroyOptions(options);
 				delete((void*)options);
 			}
 		}
-		*(sbyte*)((long)a + (long)4) = 0;
+		*(sbyte*)((byte*)a + 4) = 0;
 		*(int*)a = (int)p;
-		*(sbyte*)((long)a + (long)4) = (sbyte)(p == null ? 0 : 1);
+		*(sbyte*)((byte*)a + 4) = (sbyte)(p == null ? 0 : 1);
 		return p;
 	}
 	/// <summary>
@@ -139,16 +139,16 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void ClearOptionsHolder(OptionsHolder* a)
 	{
-		*(sbyte*)((long)a + (long)4) = 0;
+		*(sbyte*)((byte*)a + 4) = 0;
 		*(int*)a = 0;
 	}
 	internal static unsafe uint* GetData(UIntArray* a)
 	{
-		return (uint*)*(int*)((long)a + (long)8);
+		return (uint*)*(int*)((byte*)a + 8);
 	}
 	internal static unsafe int GetArrayCount(UIntArray* a)
 	{
-		return *(int*)((long)a + (long)4);
+		return *(int*)((byte*)a + 4);
 	}
 	/// <summary>
 	/// Every field is zeroed before the buffer is sized, so the cleanup methods never see leftover
@@ -157,12 +157,12 @@ internal partial class Module1
 	internal static unsafe UIntArray* InitArray(UIntArray* a, int aSize)
 	{
 		*(int*)a = 0;
-		*(int*)((long)a + (long)4) = 0;
-		*(int*)((long)a + (long)8) = 0;
-		*(int*)((long)a + (long)16) = 0;
-		*(int*)((long)a + (long)20) = 0;
-		*(sbyte*)((long)a + (long)24) = 0;
-		if (aSize < (long)1)
+		*(int*)((byte*)a + 4) = 0;
+		*(int*)((byte*)a + 8) = 0;
+		*(int*)((byte*)a + 16) = 0;
+		*(int*)((byte*)a + 20) = 0;
+		*(sbyte*)((byte*)a + 24) = 0;
+		if (aSize < 1)
 		{
 			aSize = 1;
 		}
@@ -171,22 +171,22 @@ internal partial class Module1
 	}
 	internal static unsafe void ClearArray(UIntArray* a)
 	{
-		uint buffer = (uint)*(int*)((long)a + 8);
+		uint buffer = (uint)*(int*)((byte*)a + 8);
 		if (buffer != 0u)
 		{
 			DeleteArray(buffer);
-			*(int*)((long)a + 8) = 0;
+			*(int*)((byte*)a + 8) = 0;
 		}
 		*(int*)a = 0;
-		*(int*)((long)a + 4) = 0;
+		*(int*)((byte*)a + 4) = 0;
 	}
 	internal static unsafe void FreeArrayBuffer(UIntArray* a)
 	{
-		uint buffer = (uint)*(int*)((long)a + 8);
+		uint buffer = (uint)*(int*)((byte*)a + 8);
 		if (buffer != 0u)
 		{
 			DeleteArray(buffer);
-			*(int*)((long)a + 8) = 0;
+			*(int*)((byte*)a + 8) = 0;
 		}
 	}
 	/// <summary>
@@ -196,14 +196,14 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void SwapInPendingBuffer(UIntArray* a, int aSize)
 	{
-		uint buffer = (uint)*(int*)((long)a + 8);
+		uint buffer = (uint)*(int*)((byte*)a + 8);
 		if (buffer != 0u)
 		{
 			DeleteArray(buffer);
-			*(int*)((long)a + 8) = 0;
+			*(int*)((byte*)a + 8) = 0;
 		}
-		*(int*)((long)a + 8) = *(int*)((long)a + 20);
-		*(int*)((long)a + 20) = 0;
+		*(int*)((byte*)a + 8) = *(int*)((byte*)a + 20);
+		*(int*)((byte*)a + 20) = 0;
 		*(int*)a = aSize;
 	}
 	/// <summary>
@@ -211,7 +211,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void SetPendingBuffer(UIntArray* a, uint* t)
 	{
-		*(int*)((long)a + (long)20) = (int)t;
+		*(int*)((byte*)a + 20) = (int)t;
 	}
 	internal static unsafe void* GetIndexPath(dtsSearchFilter* a, int iIndex)
 	{
@@ -269,7 +269,7 @@ internal partial class Module1
 	}
 	internal static unsafe dtsSearchJob* GetSearchJob(DSearchJob* a)
 	{
-		return (dtsSearchJob*)((long)a + (long)476);
+		return (dtsSearchJob*)((byte*)a + 476);
 	}
 	internal static unsafe void SelectItemsBySearch(dtsSearchFilter* a, int iIndex, dtsSearchJob* searchJob, int fSelected)
 	{
@@ -281,7 +281,7 @@ internal partial class Module1
 	}
 	internal static unsafe void cjn(DSearchJob* a, int v)
 	{
-		*(int*)((long)a + (long)3732) = v;
+		*(int*)((byte*)a + 3732) = v;
 	}
 	internal static unsafe void SetSelections(dtsSearchFilter* a, int iIndex, uint* idList, uint idCount, int fSelected)
 	{
@@ -343,7 +343,7 @@ internal partial class Module1
 	}
 	internal static unsafe void* GetCacheHandle(dtsIndexCache* a)
 	{
-		return (void*)*(int*)((long)a + (long)4);
+		return (void*)*(int*)((byte*)a + 4);
 	}
 	internal static unsafe void Destroy(SearchJobStatus* a)
 	{
@@ -359,12 +359,12 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void OnFound(NetSearchJob* a, int totalFiles, int totalHits, sbyte* name, int hitsInFile, dtsSearchResultsItem* item)
 	{
-		*(int*)((long)a + (long)3796) = totalFiles;
-		*(int*)((long)a + (long)3800) = totalHits;
-		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
+		*(int*)((byte*)a + 3796) = totalFiles;
+		*(int*)((byte*)a + 3800) = totalHits;
+		NetSearchJob* handlerSlot = (NetSearchJob*)((byte*)a + 4064);
 		if (GetSearchStatusHandler((SearchStatusHandlerRoot*)handlerSlot) != null)
 		{
-			NetSearchJob* itemSlot = (NetSearchJob*)((long)a + (long)4068);
+			NetSearchJob* itemSlot = (NetSearchJob*)((byte*)a + 4068);
 			Assign((SearchResultsItemRoot*)itemSlot, evveVan.Engine.Converters.MakeResultsItem(item));
 			// The veto is reset before each callback, so a veto left on a reused item cannot drop
 			// the next item.
@@ -373,13 +373,13 @@ internal partial class Module1
 			// A veto sets the same byte that VetoItem sets.
 			if (GetResultsItemTarget((SearchResultsItemRoot*)itemSlot).VetoThisItem)
 			{
-				*(sbyte*)((long)a + (long)3768) = 1;
+				*(sbyte*)((byte*)a + 3768) = 1;
 			}
 		}
 	}
 	internal static unsafe void OnSearchingFile(NetSearchJob* a, sbyte* @file, int toSearch, int searched)
 	{
-		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
+		NetSearchJob* handlerSlot = (NetSearchJob*)((byte*)a + 4064);
 		if (GetSearchStatusHandler((SearchStatusHandlerRoot*)handlerSlot) != null)
 		{
 			string fileName = AsString(@file);
@@ -388,7 +388,7 @@ internal partial class Module1
 	}
 	internal static unsafe void OnSearchingIndex(NetSearchJob* a, sbyte* indexPath)
 	{
-		NetSearchJob* handlerSlot = (NetSearchJob*)((long)a + (long)4064);
+		NetSearchJob* handlerSlot = (NetSearchJob*)((byte*)a + 4064);
 		if (GetSearchStatusHandler((SearchStatusHandlerRoot*)handlerSlot) != null)
 		{
 			string indexName = AsString(indexPath);
@@ -592,23 +592,23 @@ internal partial class Module1
 	}
 	internal static unsafe void SetIndexCache(DSearchJob* a, void* hCache)
 	{
-		*(int*)((long)a + (long)3718) = (int)hCache;
+		*(int*)((byte*)a + 3718) = (int)hCache;
 	}
 	internal static unsafe void SetFilterHandle(DSearchJob* a, void* hFilter)
 	{
-		*(int*)((long)a + (long)3686) = (int)hFilter;
+		*(int*)((byte*)a + 3686) = (int)hFilter;
 	}
 	internal static unsafe void ckz(DSearchJob* a, int v)
 	{
-		*(int*)((long)a + (long)3756) = v;
+		*(int*)((byte*)a + 3756) = v;
 	}
 	internal static unsafe void cla(DSearchJob* a, int v)
 	{
-		*(int*)((long)a + (long)3678) = v;
+		*(int*)((byte*)a + 3678) = v;
 	}
 	internal static unsafe void clb(DSearchJob* a, short v)
 	{
-		*(short*)((long)a + (long)3672) = v;
+		*(short*)((byte*)a + 3672) = v;
 	}
 	/// <summary>
 	/// Ownership moves to the caller. The slot and its owned flag are cleared, so this holder will
@@ -618,7 +618,7 @@ internal partial class Module1
 	{
 		int filter = *(int*)a;
 		*(int*)a = 0;
-		*(sbyte*)((long)a + (long)4) = 0;
+		*(sbyte*)((byte*)a + 4) = 0;
 		return (dtsSearchFilter*)filter;
 	}
 	/// <summary>
@@ -626,9 +626,9 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe dtsSearchFilter* DetachSearchFilter(DSearchJob* a)
 	{
-		int filter = *(int*)((long)a + (long)3760);
-		*(int*)((long)a + (long)3760) = 0;
-		*(sbyte*)((long)a + (long)3760 + (long)4) = 0;
+		int filter = *(int*)((byte*)a + 3760);
+		*(int*)((byte*)a + 3760) = 0;
+		*(sbyte*)((byte*)a + 3760 + 4) = 0;
 		return (dtsSearchFilter*)filter;
 	}
 	/// <summary>
@@ -638,14 +638,14 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int GetHitCount(dtsSearchResults* a)
 	{
-		int results = *(int*)((long)a + (long)4);
-		if (*(int*)((long)a + (long)24) == (long)0)
+		int results = *(int*)((byte*)a + 4);
+		if (*(int*)((byte*)a + 24) == 0)
 		{
-			dtsSR_GetCounts(results, (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
-			dtsSR_GetSearchFlags(results, (int*)((long)a + (long)36), (int*)((long)a + (long)40));
+			dtsSR_GetCounts(results, (int*)((byte*)a + 12), (int*)((byte*)a + 16), (int*)((byte*)a + 20));
+			dtsSR_GetSearchFlags(results, (int*)((byte*)a + 36), (int*)((byte*)a + 40));
 		}
-		*(int*)((long)a + (long)24) = 1;
-		return *(int*)((long)a + (long)16);
+		*(int*)((byte*)a + 24) = 1;
+		return *(int*)((byte*)a + 16);
 	}
 	/// <summary>
 	/// Ownership of the results moves to the caller, and the holder is left empty.
@@ -654,7 +654,7 @@ internal partial class Module1
 	{
 		int results = *(int*)a;
 		*(int*)a = 0;
-		*(sbyte*)((long)a + (long)4) = 0;
+		*(sbyte*)((byte*)a + 4) = 0;
 		return (DSearchResults*)results;
 	}
 	/// <summary>
@@ -662,62 +662,52 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe DSearchResults* DetachSearchResults(DSearchJob* a)
 	{
-		int results = *(int*)((long)a + (long)3744);
-		*(int*)((long)a + (long)3744) = 0;
-		*(sbyte*)((long)a + (long)3744 + (long)4) = 0;
+		int results = *(int*)((byte*)a + 3744);
+		*(int*)((byte*)a + 3744) = 0;
+		*(sbyte*)((byte*)a + 3744 + 4) = 0;
 		return (DSearchResults*)results;
 	}
 	internal static unsafe DSearchResults* TakeSearchResults(DSearchJob* a)
 	{
-		int results = *(int*)((long)a + (long)3744);
-		*(int*)((long)a + (long)3744) = 0;
-		*(sbyte*)((long)a + (long)3744 + (long)4) = 0;
+		int results = *(int*)((byte*)a + 3744);
+		*(int*)((byte*)a + 3744) = 0;
+		*(sbyte*)((byte*)a + 3744 + 4) = 0;
 		return (DSearchResults*)results;
 	}
-    /// <summary>
-    /// A negative index count from the engine means the filter is not usable.
-    /// </summary>
-    [return: MarshalAs(UnmanagedType.U1)]
+	/// <summary>
+	/// A negative index count from the engine means the filter is not usable.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IsValid(dtsSearchFilter* a)
 	{
-bool valid = dtsSF_GetIndexCount(*(int*)a) >= (long)0;
-    return valid;
+		return dtsSF_GetIndexCount(*(int*)a) >= 0;
 	}
 	/// <summary>
 	/// Returns 1 when a native filter handle is present, 0 otherwise.
 	/// </summary>
 	internal static unsafe int HasHandle(dtsSearchFilter* a)
 	{
-		int hasFilter;
-		if (*(int*)a == (long)0)
-		{
-			hasFilter = 0;
-		}
-		else
-		{
-			hasFilter = 1;
-		}
-		return (int)(sbyte)hasFilter;
+		return *(int*)a != 0 ? 1 : 0;
 	}
 	internal static unsafe void VetoItem(DSearchJob* a)
 	{
-		*(sbyte*)((long)a + (long)3768) = 1;
+		*(sbyte*)((byte*)a + 3768) = 1;
 	}
 	internal static unsafe void SetFlags(DSearchReportJob* a, int v)
 	{
-		*(int*)((long)a + (long)712) = v;
+		*(int*)((byte*)a + 712) = v;
 	}
 	internal static unsafe int GetFlags(DSearchReportJob* a)
 	{
-		return *(int*)((long)a + (long)712);
+		return *(int*)((byte*)a + 712);
 	}
 	internal static unsafe void cln(DSearchReportJob* a, int n)
 	{
-		*(int*)((long)a + (long)748) = n;
+		*(int*)((byte*)a + 748) = n;
 	}
 	internal static unsafe void clo(DSearchReportJob* a, int n)
 	{
-		*(int*)((long)a + (long)744) = n;
+		*(int*)((byte*)a + 744) = n;
 	}
 	/// <summary>
 	/// After the union, counts and flags are read again and the cache is marked valid, so
@@ -725,10 +715,10 @@ bool valid = dtsSF_GetIndexCount(*(int*)a) >= (long)0;
 	/// </summary>
 	internal static unsafe void UnionWith(dtsSearchResults* a, dtsSearchResults* other)
 	{
-		dtsSR_UnionWith(*(int*)((long)a + (long)4), *(int*)((long)other + (long)4));
-dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
-dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (int*)((long)a + (long)40));
-		*(int*)((long)a + (long)24) = 1;
+		dtsSR_UnionWith(*(int*)((byte*)a + 4), *(int*)((byte*)other + 4));
+		dtsSR_GetCounts(*(int*)((byte*)a + 4), (int*)((byte*)a + 12), (int*)((byte*)a + 16), (int*)((byte*)a + 20));
+		dtsSR_GetSearchFlags(*(int*)((byte*)a + 4), (int*)((byte*)a + 36), (int*)((byte*)a + 40));
+		*(int*)((byte*)a + 24) = 1;
 	}
 	/// <summary>
 	/// The intersection of A and B is written into this result set, and its cached counts are then
@@ -736,10 +726,10 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// </summary>
 	internal static unsafe void IntersectionOf(dtsSearchResults* a, dtsSearchResults* A, dtsSearchResults* B)
 	{
-		dtsSR_IntersectionOf(*(int*)((long)a + (long)4), *(int*)((long)A + (long)4), *(int*)((long)B + (long)4));
-dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
-dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (int*)((long)a + (long)40));
-		*(int*)((long)a + (long)24) = 1;
+		dtsSR_IntersectionOf(*(int*)((byte*)a + 4), *(int*)((byte*)A + 4), *(int*)((byte*)B + 4));
+		dtsSR_GetCounts(*(int*)((byte*)a + 4), (int*)((byte*)a + 12), (int*)((byte*)a + 16), (int*)((byte*)a + 20));
+		dtsSR_GetSearchFlags(*(int*)((byte*)a + 4), (int*)((byte*)a + 36), (int*)((byte*)a + 40));
+		*(int*)((byte*)a + 24) = 1;
 	}
 	internal static unsafe DWString* Append(DWString* a, sbyte c)
 	{
@@ -752,34 +742,34 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	}
 	internal static unsafe void MakePdfHighlightFile(dtsSearchResults* a, int iItem, sbyte* fn, sbyte* tempFilename)
 	{
-		dtsSR_MakePdfHighlightFile(*(int*)((long)a + (long)4), iItem, fn, tempFilename);
+		dtsSR_MakePdfHighlightFile(*(int*)((byte*)a + 4), iItem, fn, tempFilename);
 	}
 	internal static unsafe int UrlEncodeItem(dtsSearchResults* a, int iItem, sbyte* dest, int maxLen)
 	{
-		return dtsSR_UrlEncodeItem(*(int*)((long)a + (long)4), iItem, dest, maxLen);
+		return dtsSR_UrlEncodeItem(*(int*)((byte*)a + 4), iItem, dest, maxLen);
 	}
 	/// <summary>
 	/// Decoding replaces the contents, so the counts are reloaded before the result is returned.
 	/// </summary>
 	internal static unsafe int UrlDecodeItem(dtsSearchResults* a, sbyte* str)
 	{
-		int result = dtsSR_UrlDecodeItem(*(int*)((long)a + (long)4), str);
-dtsSR_GetCounts(*(int*)((long)a + (long)4), (int*)((long)a + (long)12), (int*)((long)a + (long)16), (int*)((long)a + (long)20));
-dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (int*)((long)a + (long)40));
-		*(int*)((long)a + (long)24) = 1;
+		int result = dtsSR_UrlDecodeItem(*(int*)((byte*)a + 4), str);
+		dtsSR_GetCounts(*(int*)((byte*)a + 4), (int*)((byte*)a + 12), (int*)((byte*)a + 16), (int*)((byte*)a + 20));
+		dtsSR_GetSearchFlags(*(int*)((byte*)a + 4), (int*)((byte*)a + 36), (int*)((byte*)a + 40));
+		*(int*)((byte*)a + 24) = 1;
 		return result;
 	}
 	internal static unsafe void* SerializeAsXml(dtsSearchResults* a, int iItem)
 	{
-		return dtsSR_SerializeAsXml(*(int*)((long)a + (long)4), iItem);
+		return dtsSR_SerializeAsXml(*(int*)((byte*)a + 4), iItem);
 	}
 	/// <summary>
 	/// The cache flag is cleared so the next GetHitCount call re-reads counts for the loaded XML.
 	/// </summary>
 	internal static unsafe void SerializeFromXml(dtsSearchResults* a, sbyte* s)
 	{
-		dtsSR_SerializeFromXml(*(int*)((long)a + (long)4), s);
-		*(int*)((long)a + (long)24) = 0;
+		dtsSR_SerializeFromXml(*(int*)((byte*)a + 4), s);
+		*(int*)((byte*)a + 24) = 0;
 	}
 	/// <summary>
 	/// Like SerializeFromXml(dtsSearchResults*, sbyte*), but this version also calls UpdateCounts
@@ -787,13 +777,13 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// </summary>
 	internal static unsafe void SerializeFromXml(DSearchResults* a, sbyte* s)
 	{
-		dtsSR_SerializeFromXml(*(int*)((long)a + (long)4), s);
-		*(int*)((long)a + (long)24) = 0;
+		dtsSR_SerializeFromXml(*(int*)((byte*)a + 4), s);
+		*(int*)((byte*)a + 24) = 0;
 		UpdateCounts(a);
 	}
 	internal static unsafe void SetSortKey(dtsSearchResults* a, int iItem, sbyte* key)
 	{
-		dtsSR_SetSortKey(*(int*)((long)a + (long)4), iItem, key);
+		dtsSR_SetSortKey(*(int*)((byte*)a + 4), iItem, key);
 	}
 	/// <summary>
 	/// The cache is invalidated before the items are added, so the counts are reloaded even if the
@@ -801,13 +791,13 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// </summary>
 	internal static unsafe int AddItems(dtsSearchResults* a, sbyte* indexRetrievedFrom, int count, int* docIds)
 	{
-		*(int*)((long)a + (long)24) = 0;
-		return dtsSR_AddItems(*(int*)((long)a + (long)4), indexRetrievedFrom, count, docIds);
+		*(int*)((byte*)a + 24) = 0;
+		return dtsSR_AddItems(*(int*)((byte*)a + 4), indexRetrievedFrom, count, docIds);
 	}
 	internal static unsafe int AddItem(dtsSearchResults* a, sbyte* indexRetrievedFrom, int docId, int hitCount, int* hits)
 	{
-		*(int*)((long)a + (long)24) = 0;
-		return dtsSR_AddItem(*(int*)((long)a + (long)4), indexRetrievedFrom, docId, hitCount, hits);
+		*(int*)((byte*)a + 24) = 0;
+		return dtsSR_AddItem(*(int*)((byte*)a + 4), indexRetrievedFrom, docId, hitCount, hits);
 	}
 	/// <summary>
 	/// Messages are logged only when logging is enabled and the text is not blank.
@@ -818,7 +808,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 		{
 			dtssAddToLog(s);
 		}
-	}	
+	}
 	internal static unsafe void Free(dtsJobOptions* a)
 	{
 		uint jobOptions = (uint)*(int*)a;
@@ -874,9 +864,9 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// </summary>
 	internal static unsafe void Adopt(std._Iterator_base12* a, std._Container_base12* _Parent)
 	{
-	if(_Parent != null)
+		if (_Parent != null)
 		{
-	*(int*)a = *(int*)_Parent;
+			*(int*)a = *(int*)_Parent;
 		}
 	}
 	[SpecialName()]
@@ -891,13 +881,13 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	internal static unsafe DFileException* op_Assign(DFileException* a, DFileException* other)
 	{
 		*(long*)a = *(long*)other;
-		SafeCopyString((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024);
+		SafeCopyString((sbyte*)((byte*)a + 8), (sbyte*)((byte*)other + 8), 1024);
 		return a;
 	}
 	internal static unsafe void CopyFrom(DFileException* a, DFileException* other)
 	{
 		*(long*)a = *(long*)other;
-		SafeCopyString((sbyte*)((long)a + (long)8), (sbyte*)((long)other + (long)8), 1024);
+		SafeCopyString((sbyte*)((byte*)a + 8), (sbyte*)((byte*)other + 8), 1024);
 	}
 	/// <summary>
 	/// The size field at +4 is always set to 452, whatever the source holds. The name and string
@@ -905,37 +895,37 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	/// </summary>
 	internal static unsafe void CopyFrom(DIndexInfo* a, DIndexInfo* other)
 	{
-		*(int*)((long)a + (long)4) = 452;
-		*(int*)((long)a + (long)8) = *(int*)((long)other + (long)8);
-		*(int*)((long)a + (long)12) = *(int*)((long)other + (long)12);
-		*(int*)((long)a + (long)16) = *(int*)((long)other + (long)16);
-		*(int*)((long)a + (long)20) = *(int*)((long)other + (long)20);
-		*(int*)((long)a + (long)24) = *(int*)((long)other + (long)24);
-		SafeCopyString((sbyte*)((long)a + (long)28), (sbyte*)((long)other + (long)28), 40);
-		*(ushort*)((long)a + (long)68) = *(ushort*)((long)other + (long)68);
-		*(sbyte*)((long)a + (long)70) = *(sbyte*)((long)other + (long)70);
-		*(sbyte*)((long)a + (long)71) = *(sbyte*)((long)other + (long)71);
-		*(sbyte*)((long)a + (long)72) = *(sbyte*)((long)other + (long)72);
-		*(sbyte*)((long)a + (long)73) = *(sbyte*)((long)other + (long)73);
-		*(sbyte*)((long)a + (long)74) = *(sbyte*)((long)other + (long)74);
-		*(ushort*)((long)a + (long)75) = *(ushort*)((long)other + (long)75);
-		*(sbyte*)((long)a + (long)77) = *(sbyte*)((long)other + (long)77);
-		*(sbyte*)((long)a + (long)78) = *(sbyte*)((long)other + (long)78);
-		*(sbyte*)((long)a + (long)79) = *(sbyte*)((long)other + (long)79);
-		*(sbyte*)((long)a + (long)80) = *(sbyte*)((long)other + (long)80);
-		*(sbyte*)((long)a + (long)81) = *(sbyte*)((long)other + (long)81);
-		*(ushort*)((long)a + (long)82) = *(ushort*)((long)other + (long)82);
-		*(sbyte*)((long)a + (long)84) = *(sbyte*)((long)other + (long)84);
-		*(sbyte*)((long)a + (long)85) = *(sbyte*)((long)other + (long)85);
-		*(sbyte*)((long)a + (long)86) = *(sbyte*)((long)other + (long)86);
-		*(sbyte*)((long)a + (long)87) = *(sbyte*)((long)other + (long)87);
-		*(sbyte*)((long)a + (long)88) = *(sbyte*)((long)other + (long)88);
-		*(sbyte*)((long)a + (long)89) = *(sbyte*)((long)other + (long)89);
-		*(sbyte*)((long)a + (long)90) = *(sbyte*)((long)other + (long)90);
-		*(int*)((long)a + (long)92) = *(int*)((long)other + (long)92);
-		*(long*)((long)a + (long)128) = *(long*)((long)other + (long)128);
-		SafeCopyString((sbyte*)((long)a + (long)96), (sbyte*)((long)other + (long)96), 32);
-		AssignString((DStringProperty*)((long)a + (long)456), (DStringProperty*)((long)other + (long)456));
+		*(int*)((byte*)a + 4) = 452;
+		*(int*)((byte*)a + 8) = *(int*)((byte*)other + 8);
+		*(int*)((byte*)a + 12) = *(int*)((byte*)other + 12);
+		*(int*)((byte*)a + 16) = *(int*)((byte*)other + 16);
+		*(int*)((byte*)a + 20) = *(int*)((byte*)other + 20);
+		*(int*)((byte*)a + 24) = *(int*)((byte*)other + 24);
+		SafeCopyString((sbyte*)((byte*)a + 28), (sbyte*)((byte*)other + 28), 40);
+		*(ushort*)((byte*)a + 68) = *(ushort*)((byte*)other + 68);
+		*(sbyte*)((byte*)a + 70) = *(sbyte*)((byte*)other + 70);
+		*(sbyte*)((byte*)a + 71) = *(sbyte*)((byte*)other + 71);
+		*(sbyte*)((byte*)a + 72) = *(sbyte*)((byte*)other + 72);
+		*(sbyte*)((byte*)a + 73) = *(sbyte*)((byte*)other + 73);
+		*(sbyte*)((byte*)a + 74) = *(sbyte*)((byte*)other + 74);
+		*(ushort*)((byte*)a + 75) = *(ushort*)((byte*)other + 75);
+		*(sbyte*)((byte*)a + 77) = *(sbyte*)((byte*)other + 77);
+		*(sbyte*)((byte*)a + 78) = *(sbyte*)((byte*)other + 78);
+		*(sbyte*)((byte*)a + 79) = *(sbyte*)((byte*)other + 79);
+		*(sbyte*)((byte*)a + 80) = *(sbyte*)((byte*)other + 80);
+		*(sbyte*)((byte*)a + 81) = *(sbyte*)((byte*)other + 81);
+		*(ushort*)((byte*)a + 82) = *(ushort*)((byte*)other + 82);
+		*(sbyte*)((byte*)a + 84) = *(sbyte*)((byte*)other + 84);
+		*(sbyte*)((byte*)a + 85) = *(sbyte*)((byte*)other + 85);
+		*(sbyte*)((byte*)a + 86) = *(sbyte*)((byte*)other + 86);
+		*(sbyte*)((byte*)a + 87) = *(sbyte*)((byte*)other + 87);
+		*(sbyte*)((byte*)a + 88) = *(sbyte*)((byte*)other + 88);
+		*(sbyte*)((byte*)a + 89) = *(sbyte*)((byte*)other + 89);
+		*(sbyte*)((byte*)a + 90) = *(sbyte*)((byte*)other + 90);
+		*(int*)((byte*)a + 92) = *(int*)((byte*)other + 92);
+		*(long*)((byte*)a + 128) = *(long*)((byte*)other + 128);
+		SafeCopyString((sbyte*)((byte*)a + 96), (sbyte*)((byte*)other + 96), 32);
+		AssignString((DStringProperty*)((byte*)a + 456), (DStringProperty*)((byte*)other + 456));
 	}
 	[SpecialName()]
 	internal static unsafe std.ie* op_Assign(std.ie* a, std.ie* b)
@@ -954,7 +944,7 @@ dtsSR_GetSearchFlags(*(int*)((long)a + (long)4), (int*)((long)a + (long)36), (in
 	internal static unsafe void* Destroy(dtsWordListBuilder* a, uint b)
 	{
 		dtsWLB_Free(*(int*)a);
-		if ((b & (long)1u) != (long)0u)
+		if ((b & 1u) != 0u)
 		{
 			delete((void*)a);
 		}
