@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security;
+using evveVan.Engine;
 internal partial class Module1
 {
 	/// <summary>
@@ -365,7 +366,7 @@ internal partial class Module1
 		if (GetSearchStatusHandler((SearchStatusHandlerRoot*)handlerSlot) != null)
 		{
 			NetSearchJob* itemSlot = (NetSearchJob*)((byte*)a + 4068);
-			Assign((SearchResultsItemRoot*)itemSlot, evveVan.Engine.Converters.MakeResultsItem(item));
+			Assign((SearchResultsItemRoot*)itemSlot, Converters.MakeResultsItem(item));
 			// The veto is reset before each callback, so a veto left on a reused item cannot drop
 			// the next item.
 			GetResultsItemTarget((SearchResultsItemRoot*)itemSlot).VetoThisItem = false;
@@ -404,13 +405,13 @@ internal partial class Module1
 	[DebuggerStepThrough()]
 	internal static unsafe SearchStatusHandlerRoot* Init(SearchStatusHandlerRoot* a)
 	{
-		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
+		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
-	internal static unsafe SearchStatusHandlerRoot* Init(SearchStatusHandlerRoot* a, evveVan.Engine.ISearchStatusHandler t)
+	internal static unsafe SearchStatusHandlerRoot* Init(SearchStatusHandlerRoot* a, ISearchStatusHandler t)
 	{
-		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)t);
+		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
@@ -421,10 +422,9 @@ internal partial class Module1
 	[SpecialName()]
 	internal static unsafe SearchStatusHandlerRoot* Init(SearchStatusHandlerRoot* a, SearchStatusHandlerRoot* r)
 	{
-		System.IntPtr sourcePtr = new System.IntPtr(*(int*)r);
-		System.IntPtr handlePtr;
+		IntPtr sourcePtr = new IntPtr(*(int*)r);
 		GCHandle handle = (GCHandle)sourcePtr;
-		handlePtr = (System.IntPtr)GCHandle.Alloc((object)handle.Target);
+		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(handle.Target);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
@@ -436,7 +436,7 @@ internal partial class Module1
 	[DebuggerStepThrough()]
 	internal static unsafe void Free(SearchStatusHandlerRoot* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		handle.Free();
 		*(int*)a = 0;
@@ -447,11 +447,11 @@ internal partial class Module1
 	/// </summary>
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe SearchStatusHandlerRoot* Assign(SearchStatusHandlerRoot* a, evveVan.Engine.ISearchStatusHandler t)
+	internal static unsafe SearchStatusHandlerRoot* Assign(SearchStatusHandlerRoot* a, ISearchStatusHandler t)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		handle.Target = (object)t;
+		handle.Target = t;
 		return a;
 	}
 	/// <summary>
@@ -459,25 +459,25 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe SearchStatusHandlerRoot* Assign(SearchStatusHandlerRoot* a, SearchStatusHandlerRoot* r)
 	{
-		evveVan.Engine.ISearchStatusHandler handler = GetSearchStatusHandler(r);
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		ISearchStatusHandler handler = GetSearchStatusHandler(r);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		handle.Target = (object)handler;
+		handle.Target = handler;
 		return a;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler GetSearchStatusHandler(SearchStatusHandlerRoot* a)
+	internal static unsafe ISearchStatusHandler GetSearchStatusHandler(SearchStatusHandlerRoot* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		return (evveVan.Engine.ISearchStatusHandler)handle.Target;
+		return (ISearchStatusHandler)handle.Target;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler GetSearchStatusHandlerTarget(SearchStatusHandlerRoot* a)
+	internal static unsafe ISearchStatusHandler GetSearchStatusHandlerTarget(SearchStatusHandlerRoot* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		return (evveVan.Engine.ISearchStatusHandler)handle.Target;
+		return (ISearchStatusHandler)handle.Target;
 	}
 	/// <summary>
 	/// Same handle pattern as the status-handler slot: Free frees the handle, and Assign or
@@ -487,7 +487,7 @@ internal partial class Module1
 	[DebuggerStepThrough()]
 	internal static unsafe SearchResultsItemRoot* Init(SearchResultsItemRoot* a)
 	{
-		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
+		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
@@ -495,45 +495,45 @@ internal partial class Module1
 	[DebuggerStepThrough()]
 	internal static unsafe void Free(SearchResultsItemRoot* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		handle.Free();
 		*(int*)a = 0;
 	}
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe SearchResultsItemRoot* Assign(SearchResultsItemRoot* a, evveVan.Engine.SearchResultsItem t)
+	internal static unsafe SearchResultsItemRoot* Assign(SearchResultsItemRoot* a, SearchResultsItem t)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		handle.Target = (object)t;
+		handle.Target = t;
 		return a;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.SearchResultsItem GetResultsItem(SearchResultsItemRoot* a)
+	internal static unsafe SearchResultsItem GetResultsItem(SearchResultsItemRoot* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		return (evveVan.Engine.SearchResultsItem)handle.Target;
+		return (SearchResultsItem)handle.Target;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.SearchResultsItem GetResultsItemTarget(SearchResultsItemRoot* a)
+	internal static unsafe SearchResultsItem GetResultsItemTarget(SearchResultsItemRoot* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		return (evveVan.Engine.SearchResultsItem)handle.Target;
+		return (SearchResultsItem)handle.Target;
 	}
 	[SecuritySafeCritical()]
 	[DebuggerStepThrough()]
 	internal static unsafe SearchStatusHandler2Root* Init(SearchStatusHandler2Root* a)
 	{
-		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)null);
+		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
-	internal static unsafe SearchStatusHandler2Root* Init(SearchStatusHandler2Root* a, evveVan.Engine.ISearchStatusHandler2 t)
+	internal static unsafe SearchStatusHandler2Root* Init(SearchStatusHandler2Root* a, ISearchStatusHandler2 t)
 	{
-		System.IntPtr handlePtr = (System.IntPtr)GCHandle.Alloc((object)t);
+		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(t);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
@@ -543,10 +543,9 @@ internal partial class Module1
 	[SpecialName()]
 	internal static unsafe SearchStatusHandler2Root* Init(SearchStatusHandler2Root* a, SearchStatusHandler2Root* r)
 	{
-		System.IntPtr sourcePtr = new System.IntPtr(*(int*)r);
-		System.IntPtr handlePtr;
+		IntPtr sourcePtr = new IntPtr(*(int*)r);
 		GCHandle handle = (GCHandle)sourcePtr;
-		handlePtr = (System.IntPtr)GCHandle.Alloc((object)handle.Target);
+		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(handle.Target);
 		*(int*)a = (int)handlePtr.ToPointer();
 		return a;
 	}
@@ -554,41 +553,41 @@ internal partial class Module1
 	[DebuggerStepThrough()]
 	internal static unsafe void Free(SearchStatusHandler2Root* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
 		handle.Free();
 		*(int*)a = 0;
 	}
 	[SecurityCritical()]
 	[DebuggerStepThrough()]
-	internal static unsafe SearchStatusHandler2Root* Assign(SearchStatusHandler2Root* a, evveVan.Engine.ISearchStatusHandler2 t)
+	internal static unsafe SearchStatusHandler2Root* Assign(SearchStatusHandler2Root* a, ISearchStatusHandler2 t)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		handle.Target = (object)t;
+		handle.Target = t;
 		return a;
 	}
 	internal static unsafe SearchStatusHandler2Root* Assign(SearchStatusHandler2Root* a, SearchStatusHandler2Root* r)
 	{
-		evveVan.Engine.ISearchStatusHandler2 handler = GetSearchStatusHandler2(r);
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		ISearchStatusHandler2 handler = GetSearchStatusHandler2(r);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		handle.Target = (object)handler;
+		handle.Target = handler;
 		return a;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler2 GetSearchStatusHandler2(SearchStatusHandler2Root* a)
+	internal static unsafe ISearchStatusHandler2 GetSearchStatusHandler2(SearchStatusHandler2Root* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		return (evveVan.Engine.ISearchStatusHandler2)handle.Target;
+		return (ISearchStatusHandler2)handle.Target;
 	}
 	[SecuritySafeCritical()]
-	internal static unsafe evveVan.Engine.ISearchStatusHandler2 GetSearchStatusHandler2Target(SearchStatusHandler2Root* a)
+	internal static unsafe ISearchStatusHandler2 GetSearchStatusHandler2Target(SearchStatusHandler2Root* a)
 	{
-		System.IntPtr handlePtr = new System.IntPtr(*(int*)a);
+		IntPtr handlePtr = new IntPtr(*(int*)a);
 		GCHandle handle = (GCHandle)handlePtr;
-		return (evveVan.Engine.ISearchStatusHandler2)handle.Target;
+		return (ISearchStatusHandler2)handle.Target;
 	}
 	internal static unsafe void SetIndexCache(DSearchJob* a, void* hCache)
 	{
