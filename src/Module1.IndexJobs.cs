@@ -11,41 +11,40 @@ internal partial class Module1
 	{
 		// The first int of each record holds its own size in bytes. A zero size means "use
 		// defaultSize", so records that were never sized still copy.
-		int nBytes, nSize, num = *(int*)pDest;
-		if (num != 0)
+		int sourceSize, destSize, destVersion = *(int*)pDest;
+		if (destVersion != 0)
 		{
-			nSize = num;
+			destSize = destVersion;
 		}
 		else
 		{
-			nSize = defaultSize;
+			destSize = defaultSize;
 		}
-		int nDestSize;
-		int num2 = *(int*)pSource;
-		if (num2 != 0)
+		int bytesCount;
+		int sourceVersion = *(int*)pSource;
+		if (sourceVersion != 0)
 		{
-			nBytes = num2;
+			sourceSize = sourceVersion;
 		}
 		else
 		{
-			nBytes = defaultSize;
+			sourceSize = defaultSize;
 		}
 		// Only the smaller of the two sizes is copied. For example, with a 100-byte destination
 		// and an 80-byte source, 80 bytes are copied and the destination's tail stays as it was.
-		if (nSize < nBytes)
+		if (destSize < sourceSize)
 		{
-			nDestSize = nSize;
+			bytesCount = destSize;
 		}
 		else
 		{
-			nDestSize = nBytes;
+			bytesCount = sourceSize;
 		}
 		// The copy overwrites the destination's size header with the source's, so the original
-		// size is saved here and written back after the memmove. This keeps the caller's declared
-		// size, including a zero one.
-		int nReal = num;
-		memmove((void*)pDest, (void*)pSource, (uint)((ulong)((long)nDestSize)));
-		*(int*)pDest = nReal;
+		// size is written back after the memmove. This keeps the caller's declared size, including
+		// a zero one.
+		memmove((void*)pDest, (void*)pSource, (uint)bytesCount);
+		*(int*)pDest = destVersion;
 	}
 
 	internal static unsafe long GetFileLength(dtsContainerItemInfo* pItem)
@@ -54,7 +53,7 @@ internal partial class Module1
 		// 64-bit length at 2154, so smaller ones must use the 32-bit field at 2134.
 		if ((uint)(*(int*)((byte*)pItem + 1602)) < 2162u)
 		{
-			return (long)(*(int*)((byte*)pItem + 2134));
+			return *(int*)((byte*)pItem + 2134);
 		}
 		long nLength = *(long*)((byte*)pItem + 2154);
 		// A zero 64-bit length is treated as unset, and the 32-bit field is used instead.
@@ -62,7 +61,7 @@ internal partial class Module1
 		{
 			return nLength;
 		}
-		return (long)(*(int*)((byte*)pItem + 2134));
+		return *(int*)((byte*)pItem + 2134);
 	}
 
 	internal static unsafe void SetFileLength(dtsContainerItemInfo* pItem, long l)
@@ -442,9 +441,8 @@ internal partial class Module1
 	internal unsafe static InputStreamHolder* Wrap(InputStreamHolder* self, DInputStreamBase* p)
 	{
 		*(bool*)((byte*)self + 4) = false;
-		*(int*)self = (int)((ulong)((long)p));
-		bool flag = (IntPtr)p != IntPtr.Zero;
-		*(bool*)((byte*)self + 4) = flag;
+		*(int*)self = (int)p;
+		*(bool*)((byte*)self + 4) = p != null;
 		return self;
 	}
 
@@ -805,9 +803,8 @@ internal partial class Module1
 	internal unsafe static JobStatusHolder* Init(JobStatusHolder* self, InternalApiIndexJob.CJobStatus* p)
 	{
 		*(bool*)((byte*)self + 4) = false;
-		*(int*)self = (int)((ulong)((long)p));
-		bool flag = (IntPtr)p != IntPtr.Zero;
-		*(bool*)((byte*)self + 4) = flag;
+		*(int*)self = (int)p;
+		*(bool*)((byte*)self + 4) = p != null;
 		return self;
 	}
 
@@ -888,9 +885,8 @@ internal partial class Module1
 			}
 		}
 		*(bool*)((byte*)self + 4) = false;
-		*(int*)self = (int)((ulong)((long)p));
-		bool flag = (IntPtr)p != IntPtr.Zero;
-		*(bool*)((byte*)self + 4) = flag;
+		*(int*)self = (int)p;
+		*(bool*)((byte*)self + 4) = p != null;
 		return p;
 	}
 
