@@ -74,7 +74,7 @@ internal partial class Module1
 		}
 		// The 32-bit field gets the length only up to int.MaxValue. Larger lengths store 0 there.
 		// For example, 3,000,000,000 leaves 0 at 2134 and the full value at 2154.
-		if (l <= 2147483647L)
+		if (l <= int.MaxValue)
 		{
 			*(int*)((byte*)pItem + 2134) = (int)l;
 			return;

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using evveVan.Engine;
 
 internal partial class Module1
 {
@@ -235,7 +236,7 @@ internal partial class Module1
         sbyte* title = (sbyte*)*((int*)((byte*)(a) + 12));
         sbyte* name;
         bool canReplace;
-        int checkStatus;
+        int typeId;
 
         name = FileNameBase(fileName);
         if (name == null)
@@ -254,17 +255,17 @@ internal partial class Module1
         canReplace = IsBlank(title) == 0 && _stricmp(title, fileName) != 0;
         // This field sits at an odd offset (67), so the read is unaligned. The same offset is used
         // by DisplayText and FileTypeDetail.
-        checkStatus = *((int*)((byte*)(a) + 67));
-        // For type codes 227 and 226 the title is used only when the matching flag allows it. For
+        typeId = *((int*)((byte*)(a) + 67));
+        // For PDF and HTML items the title is used only when the matching flag allows it. For
         // every other type, a usable title always wins.
-        if (checkStatus == 227)
+        if (typeId == (int)TypeId.Pdf)
         {
             if (fPdfUseTitleAsName != 0 && canReplace)
             {
                 name = title;
             }
         }
-        else if (checkStatus == 226)
+        else if (typeId == (int)TypeId.Html)
         {
             if (fHtmlUseTitleAsName != 0 && canReplace)
             {
@@ -288,12 +289,12 @@ internal partial class Module1
         sbyte* title = (sbyte*)*((int*)((byte*)(a) + 12));
         sbyte* result = (sbyte*)*((int*)((byte*)(a) + 16));
 
-        if ((*((int*)((byte*)(a) + 67)) == 227) && (fPdfUseTitleAsName == 0) && (IsBlank(title) == 0))
+        if ((*((int*)((byte*)(a) + 67)) == (int)TypeId.Pdf) && (fPdfUseTitleAsName == 0) && (IsBlank(title) == 0))
         {
             result = title;
         }
 
-        if ((*((int*)((byte*)(a) + 67)) == 226) && (fHtmlUseTitleAsName == 0) && (IsBlank(title) == 0))
+        if ((*((int*)((byte*)(a) + 67)) == (int)TypeId.Html) && (fHtmlUseTitleAsName == 0) && (IsBlank(title) == 0))
         {
             result = title;
         }
@@ -305,9 +306,9 @@ internal partial class Module1
     {
         int type = *((int*)((byte*)(item) + 67));
         // A 212 item whose file name contains '|' is reported as type 232.
-        if (type == 212 && FindChar((sbyte*)*((int*)((byte*)(item) + 8)), 124) != null)
+        if (type == (int)TypeId.Archive && FindChar((sbyte*)*((int*)((byte*)(item) + 8)), 124) != null)
         {
-            type = 232;
+            type = (int)TypeId.ArchiveItem;
         }
 
         return FileTypeDetail(type);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
+using evveVan.Engine;
 
 internal unsafe partial class Module1
 {
@@ -162,10 +163,10 @@ private static readonly Dictionary<int, int> TypeNameText = new Dictionary<int, 
 internal static sbyte* FileTypeDetail(int typeId) {
     string name;
     switch (typeId) {
-        case 212: name = "Archive"; break;
-        case 226: name = "HTML"; break;
-        case 227: name = "PDF"; break;
-        case 232: name = "Archive item"; break;
+        case (int)TypeId.Archive: name = "Archive"; break;
+        case (int)TypeId.Html: name = "HTML"; break;
+        case (int)TypeId.Pdf: name = "PDF"; break;
+        case (int)TypeId.ArchiveItem: name = "Archive item"; break;
         default: name = ""; break;
     }
     lock (TypeNameText) {

@@ -684,7 +684,7 @@ internal static dtsInputStream* CopyInputStream(dtsInputStream* dest, dtsInputSt
 /// </summary>
 internal static void SetInputStreamSize(dtsInputStream* stream, long size) {
     *(long*)((byte*)stream + 86) = size;
-    if (size > 2147483647L) {
+    if (size > int.MaxValue) {
         *(int*)((byte*)stream + 8) = 0;
     } else {
         *(int*)((byte*)stream + 8) = (int)size;
@@ -760,7 +760,7 @@ internal static dtsContainerItemInfo* CopyContainerItemInfo(dtsContainerItemInfo
         *(long*)((byte*)dest + 2154) = size;
     }
     // The 32-bit field holds 0 when the size does not fit in it.
-    if (size <= 2147483647L) {
+    if (size <= int.MaxValue) {
         *(int*)((byte*)dest + 2134) = (int)size;
     } else {
         *(int*)((byte*)dest + 2134) = 0;
@@ -854,7 +854,7 @@ internal static void FillFileInfo(dtsInputStreamReader* reader, dtsFileInfo* fi)
         size = *(int*)((byte*)reader + 4 + 8);
     }
     *(long*)((byte*)fi + 1606) = size;
-    if (size > 2147483647L) {
+    if (size > int.MaxValue) {
         *(int*)((byte*)fi + 1024) = 0;
     } else {
         *(int*)((byte*)fi + 1024) = (int)size;
