@@ -210,12 +210,12 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void Release(dtsIndexCache* self)
 	{
-		uint num = (uint)(*(int*)((byte*)self + 4));
-		if (num != 0u)
+		uint cacheHandle = (uint)(*(int*)((byte*)self + 4));
+		if (cacheHandle != 0u)
 		{
 			if (*(bool*)self)
 			{
-				dtsIndexCache_Free(num);
+				dtsIndexCache_Free(cacheHandle);
 			}
 			*(int*)((byte*)self + 4) = 0;
 			*(bool*)self = false;
@@ -224,35 +224,35 @@ internal partial class Module1
 
 	internal static unsafe void GetStatus(dtsIndexCache* self, dtsIndexCacheStatus* status)
 	{
-		uint num = (uint)(*(int*)((byte*)self + 4));
-		if (num != 0u)
+		uint cacheHandle = (uint)(*(int*)((byte*)self + 4));
+		if (cacheHandle != 0u)
 		{
-			dtsIndexCache_GetStatus(num, status);
+			dtsIndexCache_GetStatus(cacheHandle, status);
 		}
 	}
 
 	internal static unsafe void SetOptions(dtsIndexCache* self, dtsIndexCacheOptions* options)
 	{
-		uint num = (uint)(*(int*)((byte*)self + 4));
-		if (num != 0u)
+		uint cacheHandle = (uint)(*(int*)((byte*)self + 4));
+		if (cacheHandle != 0u)
 		{
-			dtsIndexCache_SetOptions(num, options);
+			dtsIndexCache_SetOptions(cacheHandle, options);
 		}
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool CloseIndex(dtsIndexCache* self, sbyte* filenamePattern)
 	{
-		uint num = (uint)(*(int*)((byte*)self + 4));
-		return num != 0u && dtsIndexCache_CloseIndex(num, filenamePattern) != 0;
+		uint cacheHandle = (uint)(*(int*)((byte*)self + 4));
+		return cacheHandle != 0u && dtsIndexCache_CloseIndex(cacheHandle, filenamePattern) != 0;
 	}
 
 	internal static unsafe void* GetIndexListClone(dtsIndexCache* self)
 	{
-		uint num = (uint)(*(int*)((byte*)self + 4));
-		if (num != 0u)
+		uint cacheHandle = (uint)(*(int*)((byte*)self + 4));
+		if (cacheHandle != 0u)
 		{
-			return (void*)dtsIndexCache_GetOpenIndexes(num);
+			return (void*)dtsIndexCache_GetOpenIndexes(cacheHandle);
 		}
 		return null;
 	}
@@ -268,12 +268,12 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void Destroy(dtsIndexCache* self)
 	{
-		uint num = (uint)(*(int*)((byte*)self + 4));
-		if (num != 0u)
+		uint cacheHandle = (uint)(*(int*)((byte*)self + 4));
+		if (cacheHandle != 0u)
 		{
 			if (*(bool*)self)
 			{
-				dtsIndexCache_Free(num);
+				dtsIndexCache_Free(cacheHandle);
 			}
 			*(int*)((byte*)self + 4) = 0;
 			*(bool*)self = false;
@@ -282,12 +282,12 @@ internal partial class Module1
 
 	internal static unsafe void* Destroy(dtsIndexCache* self, uint flags)
 	{
-		uint num = (uint)(*(int*)((byte*)self + 4));
-		if (num != 0u)
+		uint cacheHandle = (uint)(*(int*)((byte*)self + 4));
+		if (cacheHandle != 0u)
 		{
 			if (*(bool*)self)
 			{
-				dtsIndexCache_Free(num);
+				dtsIndexCache_Free(cacheHandle);
 			}
 			*(int*)((byte*)self + 4) = 0;
 			*(bool*)self = false;
@@ -402,35 +402,35 @@ internal partial class Module1
 
 	internal unsafe static void OnMergeProgress(CApiIndexJobForNet* self, dtsMergeStatusInfo* info)
 	{
-		evveVan.Engine.IndexProgressInfo info2;
-		CApiIndexJobForNet* ptr;
+		evveVan.Engine.IndexProgressInfo progressInfo;
+		CApiIndexJobForNet* progressSlot;
 		// The merge and verify callbacks reuse the shared progress object at 4748, setting step,
 		// update type and percent from the native info before notifying the handler.
 		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
 		if (GetStatusHandler((IndexStatusHandlerRoot*)handler) != null)
 		{
-			ptr = (CApiIndexJobForNet*)((byte*)self + 4748);
-			info2 = GetProgressInfo((IndexProgressInfoRoot*)ptr);
-			info2.Step = evveVan.Engine.IndexingStep.ixStepMergingIndexes;
-			info2.UpdateType = evveVan.Engine.MessageCode.dtsnIndexMergeJobProgress;
-			info2.PercentDone = *(int*)((byte*)info + 44);
-			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)ptr));
+			progressSlot = (CApiIndexJobForNet*)((byte*)self + 4748);
+			progressInfo = GetProgressInfo((IndexProgressInfoRoot*)progressSlot);
+			progressInfo.Step = evveVan.Engine.IndexingStep.ixStepMergingIndexes;
+			progressInfo.UpdateType = evveVan.Engine.MessageCode.dtsnIndexMergeJobProgress;
+			progressInfo.PercentDone = *(int*)((byte*)info + 44);
+			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)progressSlot));
 		}
 	}
 
 	internal unsafe static void OnVerifyProgress(CApiIndexJobForNet* self, dtsVerifyStatusInfo* info)
 	{
-		evveVan.Engine.IndexProgressInfo info2;
-		CApiIndexJobForNet* ptr;
+		evveVan.Engine.IndexProgressInfo progressInfo;
+		CApiIndexJobForNet* progressSlot;
 		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
 		if (GetStatusHandler((IndexStatusHandlerRoot*)handler) != null)
 		{
-			ptr = (CApiIndexJobForNet*)((byte*)self + 4748);
-			info2 = GetProgressInfo((IndexProgressInfoRoot*)ptr);
-			info2.Step = evveVan.Engine.IndexingStep.ixStepVerifyingIndex;
-			info2.UpdateType = evveVan.Engine.MessageCode.dtsnIndexVerifyProgress;
-			info2.PercentDone = *(int*)((byte*)info + 28);
-			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)ptr));
+			progressSlot = (CApiIndexJobForNet*)((byte*)self + 4748);
+			progressInfo = GetProgressInfo((IndexProgressInfoRoot*)progressSlot);
+			progressInfo.Step = evveVan.Engine.IndexingStep.ixStepVerifyingIndex;
+			progressInfo.UpdateType = evveVan.Engine.MessageCode.dtsnIndexVerifyProgress;
+			progressInfo.PercentDone = *(int*)((byte*)info + 28);
+			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)progressSlot));
 		}
 	}
 
@@ -814,12 +814,12 @@ internal partial class Module1
 		// well leaves the wrapper empty whether or not it owned anything.
 		if (*(bool*)((byte*)self + 4))
 		{
-			InternalApiIndexJob.CJobStatus* ptr = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+			InternalApiIndexJob.CJobStatus* ownedStatus = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
 			*(int*)self = 0;
-			if (ptr != null)
+			if (ownedStatus != null)
 			{
-				DestroyJobStatus(ptr);
-				delete((void*)ptr);
+				DestroyJobStatus(ownedStatus);
+				delete((void*)ownedStatus);
 			}
 		}
 		*(int*)self = 0;
@@ -854,12 +854,12 @@ internal partial class Module1
 	{
 		if (*(bool*)((byte*)self + 4))
 		{
-			InternalApiIndexJob.CJobStatus* ptr = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+			InternalApiIndexJob.CJobStatus* ownedStatus = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
 			*(int*)self = 0;
-			if (ptr != null)
+			if (ownedStatus != null)
 			{
-				DestroyJobStatus(ptr);
-				delete((void*)ptr);
+				DestroyJobStatus(ownedStatus);
+				delete((void*)ownedStatus);
 			}
 		}
 		*(int*)self = 0;
@@ -876,12 +876,12 @@ internal partial class Module1
 		}
 		if (*(bool*)((byte*)self + 4))
 		{
-			InternalApiIndexJob.CJobStatus* ptr = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
+			InternalApiIndexJob.CJobStatus* ownedStatus = (InternalApiIndexJob.CJobStatus*)(*(int*)self);
 			*(int*)self = 0;
-			if (ptr != null)
+			if (ownedStatus != null)
 			{
-				DestroyJobStatus(ptr);
-				delete((void*)ptr);
+				DestroyJobStatus(ownedStatus);
+				delete((void*)ownedStatus);
 			}
 		}
 		*(bool*)((byte*)self + 4) = false;
@@ -930,10 +930,10 @@ internal partial class Module1
 	{
 		// The native buffer is released only if present. The two counts are reset so the object
 		// reads as empty.
-		uint num = (uint)(*(int*)((byte*)self + 8));
-		if (num != 0u)
+		uint bufferAddress = (uint)(*(int*)((byte*)self + 8));
+		if (bufferAddress != 0u)
 		{
-			DeleteArray(num);
+			DeleteArray(bufferAddress);
 			*(int*)((byte*)self + 8) = 0;
 		}
 		*(int*)self = 0;
@@ -946,40 +946,40 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int Contains(DStringSetProperty* self, sbyte* s)
 	{
-		int num = 0;
+		int itemIndex = 0;
 		if (0 < GetCount((DStringSet*)self))
 		{
 			while (true)
 			{
-				sbyte* ptr = GetString((DStringSet*)self, num);
-				sbyte b = *s;
-				sbyte b2 = *ptr;
+				sbyte* entryText = GetString((DStringSet*)self, itemIndex);
+				sbyte searchChar = *s;
+				sbyte entryChar = *entryText;
 				// Bytes are compared as signed values. A pair of strings leaves the inner loop as
 				// soon as one byte differs.
-				if (b >= b2)
+				if (searchChar >= entryChar)
 				{
-					// num2 is the distance from the entry to s. Stepping ptr alone then reads both
-					// strings in step.
-					int num2 = (int)((byte*)s - (byte*)ptr);
-					while (b <= b2)
+					// textOffset is the distance from the entry to s. Stepping entryText alone then
+					// reads both strings in step.
+					int textOffset = (int)((byte*)s - (byte*)entryText);
+					while (searchChar <= entryChar)
 					{
 						// Reaching a terminator with every byte equal means the whole string
 						// matched.
-						if (b == 0)
+						if (searchChar == 0)
 						{
-							return num;
+							return itemIndex;
 						}
-						ptr++;
-						b = *(ptr + num2);
-						b2 = *ptr;
-						if (b < b2)
+						entryText++;
+						searchChar = *(entryText + textOffset);
+						entryChar = *entryText;
+						if (searchChar < entryChar)
 						{
 							break;
 						}
 					}
 				}
-				num++;
-				if (num >= GetCount((DStringSet*)self))
+				itemIndex++;
+				if (itemIndex >= GetCount((DStringSet*)self))
 				{
 					break;
 				}
