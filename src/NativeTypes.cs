@@ -3,6 +3,9 @@
 // inside its type's size; the layouts are described where the code that uses them is written.
 using System.Runtime.InteropServices;
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ByteArrayRoot { }
+
 [StructLayout(LayoutKind.Sequential, Size = 5000)]
 internal struct CApiIndexJobForNet { }
 
@@ -99,23 +102,62 @@ internal struct DStringSetProperty { }
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct DWString { }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct DataSourceHolder { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct DataSourceRoot { }
+
+[StructLayout(LayoutKind.Sequential, Size = 28)]
+internal struct DwordArray { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IndexFileInfoRoot { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IndexProgressInfoRoot { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IndexStatusHandlerRoot { }
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct InputStreamHolder { }
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct JobStatusHolder { }
+
 [StructLayout(LayoutKind.Sequential, Size = 4072)]
 internal struct NetSearchJob { }
 
 [StructLayout(LayoutKind.Sequential, Size = 64)]
 internal struct NumImage { }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct OptionsHolder { }
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct SearchFilterHolder { }
+
 [StructLayout(LayoutKind.Sequential, Size = 24)]
 internal struct SearchJobStatus { }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct SearchResultsHolder { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct SearchResultsItemRoot { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct SearchStatusHandler2Root { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct SearchStatusHandlerRoot { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct StreamRoot { }
+
 [StructLayout(LayoutKind.Sequential, Size = 28)]
 internal struct UIntArray { }
-
-[StructLayout(LayoutKind.Sequential, Size = 28)]
-internal struct DwordArray { }
-
-[StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct InputStreamHolder { }
 
 [StructLayout(LayoutKind.Sequential, Size = 21)]
 internal struct dtsBookMark { }
@@ -233,48 +275,6 @@ internal struct dtsViewerInfo { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct dtsWordListBuilder { }
-
-[StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct SearchResultsHolder { }
-
-[StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct SearchFilterHolder { }
-
-[StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct DataSourceHolder { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct StreamRoot { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct DataSourceRoot { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct IndexStatusHandlerRoot { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ByteArrayRoot { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct IndexProgressInfoRoot { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct IndexFileInfoRoot { }
-
-[StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct JobStatusHolder { }
-
-[StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct OptionsHolder { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct SearchStatusHandlerRoot { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct SearchStatusHandler2Root { }
-
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct SearchResultsItemRoot { }
 
 namespace std
 {
