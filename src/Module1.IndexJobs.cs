@@ -402,7 +402,7 @@ internal partial class Module1
 
 	internal unsafe static void OnMergeProgress(CApiIndexJobForNet* self, dtsMergeStatusInfo* info)
 	{
-		evveVan.Engine.IndexProgressInfo progressInfo;
+		IndexProgressInfo progressInfo;
 		CApiIndexJobForNet* progressSlot;
 		// The merge and verify callbacks reuse the shared progress object at 4748, setting step,
 		// update type and percent from the native info before notifying the handler.
@@ -411,8 +411,8 @@ internal partial class Module1
 		{
 			progressSlot = (CApiIndexJobForNet*)((byte*)self + 4748);
 			progressInfo = GetProgressInfo((IndexProgressInfoRoot*)progressSlot);
-			progressInfo.Step = evveVan.Engine.IndexingStep.ixStepMergingIndexes;
-			progressInfo.UpdateType = evveVan.Engine.MessageCode.dtsnIndexMergeJobProgress;
+			progressInfo.Step = IndexingStep.ixStepMergingIndexes;
+			progressInfo.UpdateType = MessageCode.dtsnIndexMergeJobProgress;
 			progressInfo.PercentDone = *(int*)((byte*)info + 44);
 			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)progressSlot));
 		}
@@ -420,15 +420,15 @@ internal partial class Module1
 
 	internal unsafe static void OnVerifyProgress(CApiIndexJobForNet* self, dtsVerifyStatusInfo* info)
 	{
-		evveVan.Engine.IndexProgressInfo progressInfo;
+		IndexProgressInfo progressInfo;
 		CApiIndexJobForNet* progressSlot;
 		CApiIndexJobForNet* handler = (CApiIndexJobForNet*)((byte*)self + 4740);
 		if (GetStatusHandler((IndexStatusHandlerRoot*)handler) != null)
 		{
 			progressSlot = (CApiIndexJobForNet*)((byte*)self + 4748);
 			progressInfo = GetProgressInfo((IndexProgressInfoRoot*)progressSlot);
-			progressInfo.Step = evveVan.Engine.IndexingStep.ixStepVerifyingIndex;
-			progressInfo.UpdateType = evveVan.Engine.MessageCode.dtsnIndexVerifyProgress;
+			progressInfo.Step = IndexingStep.ixStepVerifyingIndex;
+			progressInfo.UpdateType = MessageCode.dtsnIndexVerifyProgress;
 			progressInfo.PercentDone = *(int*)((byte*)info + 28);
 			GetStatusHandlerTarget((IndexStatusHandlerRoot*)handler).OnProgressUpdate(GetProgressInfo((IndexProgressInfoRoot*)progressSlot));
 		}

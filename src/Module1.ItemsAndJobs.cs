@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using evveVan.Engine;
 
 internal partial class Module1
@@ -805,7 +806,7 @@ internal partial class Module1
         UpdateRequest(request);
     }
 
-    internal static unsafe void MakeLocal(DConvertPathRequest* request, int siteId, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool readFromRegistry)
+    internal static unsafe void MakeLocal(DConvertPathRequest* request, int siteId, [MarshalAs(UnmanagedType.U1)] bool readFromRegistry)
     {
         *((int*)((byte*)(request) + 104)) = 2;
         // With readFromRegistry set, bit 64 is added to the mode: 2 becomes 66 here and 1 becomes
@@ -818,7 +819,7 @@ internal partial class Module1
         UpdateRequest(request);
     }
 
-    internal static unsafe void MakeVirtual(DConvertPathRequest* request, int siteId, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool readFromRegistry)
+    internal static unsafe void MakeVirtual(DConvertPathRequest* request, int siteId, [MarshalAs(UnmanagedType.U1)] bool readFromRegistry)
     {
         *((int*)((byte*)(request) + 104)) = 1;
         if (readFromRegistry)
